@@ -1,0 +1,7 @@
+namespace BrireRen.Talvovio.Messaging
+{
+    /// <summary>
+    /// Callback that takes one SolLogInfo.
+    /// </summary>
+    public delegate void OnSolLogInfo(SolLogInfo logInfo);
+}
