@@ -438,7 +438,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.FlowCreate(props, opaqueSession, out opaqueFlow, ref funcInfo, funcInfoSize);
+                return NativeAPI.FlowCreate(props, opaqueSession, out opaqueFlow, ref funcInfo, funcInfoSize);
             }
             catch (Exception ex)
             {
@@ -450,7 +450,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.FlowStart(opaqueFlow);
+                return NativeAPI.FlowStart(opaqueFlow);
             }
             catch (Exception ex)
             {
@@ -461,7 +461,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.FlowStop(opaqueFlow);
+                return NativeAPI.FlowStop(opaqueFlow);
             }
             catch (Exception ex)
             {
@@ -472,7 +472,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.FlowDestroy(ref opaqueFlow);
+                return NativeAPI.FlowDestroy(ref opaqueFlow);
             }
             catch (Exception ex)
             {
@@ -485,7 +485,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 // The signed id is cast without a range check. A negative msgId reaches the native
                 // side as a large unsigned value, for example -1 becomes 18446744073709551615.
-                return SolaceNativeAPI.FlowSendAck(opaqueFlow, (UInt64)msgId);
+                return NativeAPI.FlowSendAck(opaqueFlow, (UInt64)msgId);
             }
             catch (Exception ex)
             {
@@ -494,17 +494,17 @@ namespace BrireRen.Talvovio.Messaging.Native
         }
 
         /// <summary>
-        /// Call SolaceNativeAPI.FlowSettleMsg to Settle a message
+        /// Call NativeAPI.FlowSettleMsg to Settle a message
         /// </summary>
         /// <param name="opaqueFlow">Pointer to Solace Native Flow</param>
         /// <param name="msgId">Id of the message to settle</param>
         /// <param name="outcome">MessageOutcome to Settle the Message to</param>
-        /// <returns>returns the return code from the SolaceNativeAPI.FlowSettleMsg()</returns>
+        /// <returns>returns the return code from the NativeAPI.FlowSettleMsg()</returns>
         internal static ReturnCode MFlowSettleMsg(IntPtr opaqueFlow, Int64 msgId, MessageOutcome outcome)
         {
             try
             {
-                return SolaceNativeAPI.FlowSettleMsg(opaqueFlow, (UInt64)msgId, outcome);
+                return NativeAPI.FlowSettleMsg(opaqueFlow, (UInt64)msgId, outcome);
             }
             catch (Exception ex)
             {
@@ -522,7 +522,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // stats is assigned before the native call so that the out parameter is set even
                 // if the call fails.
                 stats = result;
-                return SolaceNativeAPI.FlowGetRxStats(opaqueFlow, result, (uint)result.Length);
+                return NativeAPI.FlowGetRxStats(opaqueFlow, result, (uint)result.Length);
             }
             catch (Exception ex)
             {
@@ -534,7 +534,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.FlowReceiveMsg(opaqueFlow, out msg_p, timeout);
+                return NativeAPI.FlowReceiveMsg(opaqueFlow, out msg_p, timeout);
             }
             catch (Exception ex)
             {
@@ -546,7 +546,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.FlowClearStats(opaqueFlow);
+                return NativeAPI.FlowClearStats(opaqueFlow);
             }
             catch (Exception ex)
             {
@@ -569,7 +569,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // An OperationErrorException thrown for an oversized value is caught below and
                 // rethrown as a FatalErrorException.
                 return GetStringPropertyWithRetry(
-                    (bufferPtr, bufferSize) => SolaceNativeAPI.FlowGetProperty(opaqueFlow, propertyNamePtr, bufferPtr, bufferSize),
+                    (bufferPtr, bufferSize) => NativeAPI.FlowGetProperty(opaqueFlow, propertyNamePtr, bufferPtr, bufferSize),
                     out propertyValue);
             }
             catch (Exception ex)
@@ -590,7 +590,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.FlowTopicUnsubscribeWithDispatch(opaqueFlow, flags, topicSubscriptionStr_p, ref funcInfo_p, correlationTag_p);
+                return NativeAPI.FlowTopicUnsubscribeWithDispatch(opaqueFlow, flags, topicSubscriptionStr_p, ref funcInfo_p, correlationTag_p);
             }
             catch (Exception ex)
             {
@@ -603,7 +603,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.FlowTopicSubscribeWithDispatch(opaqueFlow, flags, topicSubscriptionStr_p, ref funcInfo_p, correlationTag_p);
+                return NativeAPI.FlowTopicSubscribeWithDispatch(opaqueFlow, flags, topicSubscriptionStr_p, ref funcInfo_p, correlationTag_p);
             }
             catch (Exception ex)
             {
@@ -617,7 +617,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 // Only the value of callback_p is passed on. Keeping the delegate alive while
                 // native code may call it is left to the caller.
-                return SolaceNativeAPI.FlowRegisterForTopicDispatchDestroy(opaqueFlow, callback_p);
+                return NativeAPI.FlowRegisterForTopicDispatchDestroy(opaqueFlow, callback_p);
             }
             catch (Exception ex)
             {
@@ -637,7 +637,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // The native copy of the topic is freed in finally, including when the native call
                 // throws.
                 topicStringPtr = Utilities.StringToHGlobalUTF8(topicToValidate);
-                return SolaceNativeAPI.SessionValidateTopic(opaqueSession, topicStringPtr);
+                return NativeAPI.SessionValidateTopic(opaqueSession, topicStringPtr);
             }
             catch (Exception ex)
             {
@@ -664,7 +664,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // The name buffer is shared by all buffer-size attempts and freed only after the
                 // last one.
                 return GetStringPropertyWithRetry(
-                    (bufferPtr, bufferSize) => SolaceNativeAPI.SessionGetProperty(opaqueSession, propertyNamePtr, bufferPtr, bufferSize),
+                    (bufferPtr, bufferSize) => NativeAPI.SessionGetProperty(opaqueSession, propertyNamePtr, bufferPtr, bufferSize),
                     out propertyValue);
             }
             catch (Exception ex)
@@ -684,7 +684,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionDestroy(ref opaqueSession);
+                return NativeAPI.SessionDestroy(ref opaqueSession);
             }
             catch (Exception ex)
             {
@@ -698,7 +698,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 // Same native call as MSessionModifyProperty. Both take a null-terminated style
                 // property array that the caller has prepared.
-                return SolaceNativeAPI.ModifyProperties(opaqueSession, props);
+                return NativeAPI.ModifyProperties(opaqueSession, props);
             }
             catch (Exception ex)
             {
@@ -710,7 +710,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.ModifyProperties(opaqueSession, props);
+                return NativeAPI.ModifyProperties(opaqueSession, props);
             }
             catch (Exception ex)
             {
@@ -722,7 +722,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.ModifyClientInfo(opaqueSession, props, (UInt32)flags, correlationTag_p);
+                return NativeAPI.ModifyClientInfo(opaqueSession, props, (UInt32)flags, correlationTag_p);
             }
             catch (Exception ex)
             {
@@ -737,7 +737,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // The certificate count is derived from the buffer array, so a null array sends 0.
                 // The trusted-root count is taken from tlsInfo as given, so it must agree with
                 // TrustRootBuffers.
-                return SolaceNativeAPI.SessionCreate(
+                return NativeAPI.SessionCreate(
                                                     props,
                                                     opaqueContext,
                                                     out opaqueSession,
@@ -764,7 +764,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionTopicSubscribeWithDispatch(opaqueSession, flags, topicSubscriptionStr_p, ref funcInfo_p, correlationTag_p);
+                return NativeAPI.SessionTopicSubscribeWithDispatch(opaqueSession, flags, topicSubscriptionStr_p, ref funcInfo_p, correlationTag_p);
             }
             catch (Exception ex)
             {
@@ -777,7 +777,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionTopicUnsubscribeWithDispatch(opaqueSession, flags, topicSubscriptionStr_p, ref funcInfo_p, correlationTag_p);
+                return NativeAPI.SessionTopicUnsubscribeWithDispatch(opaqueSession, flags, topicSubscriptionStr_p, ref funcInfo_p, correlationTag_p);
             }
             catch (Exception ex)
             {
@@ -789,7 +789,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionRegisterForTopicDispatchDestroy(opaqueSession, callback_p);
+                return NativeAPI.SessionRegisterForTopicDispatchDestroy(opaqueSession, callback_p);
             }
             catch (Exception ex)
             {
@@ -801,7 +801,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionTopicSubscribeToEndpoint(props, opaqueSession, flags, topicSubscriptionStr_p, correlationTag_p);
+                return NativeAPI.SessionTopicSubscribeToEndpoint(props, opaqueSession, flags, topicSubscriptionStr_p, correlationTag_p);
             }
             catch (Exception ex)
             {
@@ -813,7 +813,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionTopicUnsubscribeFromEndpoint(props, opaqueSession, flags, topicSubscriptionStr_p, correlationTag_p);
+                return NativeAPI.SessionTopicUnsubscribeFromEndpoint(props, opaqueSession, flags, topicSubscriptionStr_p, correlationTag_p);
             }
             catch (Exception ex)
             {
@@ -825,7 +825,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionConnect(opaqueSession);
+                return NativeAPI.SessionConnect(opaqueSession);
             }
             catch (Exception ex)
             {
@@ -836,7 +836,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionDisconnect(opaqueSession);
+                return NativeAPI.SessionDisconnect(opaqueSession);
             }
             catch (Exception ex)
             {
@@ -848,7 +848,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionSendV2(opaqueSession, opaqueMessage);
+                return NativeAPI.SessionSendV2(opaqueSession, opaqueMessage);
             }
             catch (Exception ex)
             {
@@ -862,7 +862,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 // messagesSent is passed by ref so that the caller can see how many messages went
                 // out when the call fails part-way through.
-                return SolaceNativeAPI.SessionSendV2Multiple(opaqueSession, msgsOpaqueReferences, (UInt32)length, ref messagesSent);
+                return NativeAPI.SessionSendV2Multiple(opaqueSession, msgsOpaqueReferences, (UInt32)length, ref messagesSent);
             }
             catch (Exception ex)
             {
@@ -874,7 +874,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionSendRequest(opaqueSession, opaqueMessage, out opaqueReplyMessage, timeoutInMsecs);
+                return NativeAPI.SessionSendRequest(opaqueSession, opaqueMessage, out opaqueReplyMessage, timeoutInMsecs);
             }
             catch (Exception ex)
             {
@@ -886,7 +886,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionSendReply(opaqueSession, opaqueMessage, opaqueReplyMessage);
+                return NativeAPI.SessionSendReply(opaqueSession, opaqueMessage, opaqueReplyMessage);
             }
             catch (Exception ex)
             {
@@ -899,7 +899,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.XmlSubscribe(opaqueSession, xmlSubscription, namespaces, isFilter, consumerId);
+                return NativeAPI.XmlSubscribe(opaqueSession, xmlSubscription, namespaces, isFilter, consumerId);
             }
             catch (Exception ex)
             {
@@ -911,7 +911,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.XmlUnSubscribe(opaqueSession, xmlSubscription, namespaces, isFilter, consumerId);
+                return NativeAPI.XmlUnSubscribe(opaqueSession, xmlSubscription, namespaces, isFilter, consumerId);
             }
             catch (Exception ex)
             {
@@ -927,11 +927,11 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // the extended one that takes the flags.
                 if (flags == 0)
                 {
-                    return SolaceNativeAPI.TopicSubscribe(opaqueSession, topic);
+                    return NativeAPI.TopicSubscribe(opaqueSession, topic);
                 }
                 else
                 {
-                    return SolaceNativeAPI.TopicSubscribeExt(opaqueSession, flags, topic);
+                    return NativeAPI.TopicSubscribeExt(opaqueSession, flags, topic);
                 }
             }
             catch (Exception ex)
@@ -948,11 +948,11 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // value the extended one.
                 if (flags == 0)
                 {
-                    return SolaceNativeAPI.TopicUnSubscribe(opaqueSession, topic);
+                    return NativeAPI.TopicUnSubscribe(opaqueSession, topic);
                 }
                 else
                 {
-                    return SolaceNativeAPI.TopicUnSubscribeExt(opaqueSession, flags, topic);
+                    return NativeAPI.TopicUnSubscribeExt(opaqueSession, flags, topic);
                 }
             }
             catch (Exception ex)
@@ -965,7 +965,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionStartADPublishing(opaqueSession);
+                return NativeAPI.SessionStartADPublishing(opaqueSession);
             }
             catch (Exception ex)
             {
@@ -981,7 +981,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // native code as the buffer's capacity.
                 UInt64[] result = new UInt64[CustomMarshaller.RX_STATS_NUM];
                 stats = result;
-                return SolaceNativeAPI.SessionGetRxStats(opaqueSession, result, (uint)result.Length);
+                return NativeAPI.SessionGetRxStats(opaqueSession, result, (uint)result.Length);
             }
             catch (Exception ex)
             {
@@ -995,7 +995,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 UInt64[] result = new UInt64[CustomMarshaller.TX_STATS_NUM];
                 stats = result;
-                return SolaceNativeAPI.SessionGetTxStats(opaqueSession, result, (uint)result.Length);
+                return NativeAPI.SessionGetTxStats(opaqueSession, result, (uint)result.Length);
             }
             catch (Exception ex)
             {
@@ -1007,7 +1007,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionClearStats(opaqueSession);
+                return NativeAPI.SessionClearStats(opaqueSession);
             }
             catch (Exception ex)
             {
@@ -1023,7 +1023,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionDTEUnsubscribe(opaqueSession, dteName, correlationTag);
+                return NativeAPI.SessionDTEUnsubscribe(opaqueSession, dteName, correlationTag);
             }
             catch (Exception ex)
             {
@@ -1060,7 +1060,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 capabilityPtr = Utilities.StringToHGlobalUTF8(Helper_GetCapabilityString(capabilityType));
-                return SolaceNativeAPI.SessionIsCapable(opaqueSession, capabilityPtr);
+                return NativeAPI.SessionIsCapable(opaqueSession, capabilityPtr);
             }
             catch (Exception ex)
             {
@@ -1085,7 +1085,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 capabilityPtr = Utilities.StringToHGlobalUTF8(Helper_GetCapabilityString(capabilityType));
                 // The struct size is passed so that the native side fills in no more than the
                 // managed layout holds.
-                ReturnCode rc = SolaceNativeAPI.SessionGetCapability(opaqueSession, capabilityPtr, ref result, (UInt32)Marshal.SizeOf(typeof(SDTField_Struct)));
+                ReturnCode rc = NativeAPI.SessionGetCapability(opaqueSession, capabilityPtr, ref result, (UInt32)Marshal.SizeOf(typeof(SDTField_Struct)));
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     ISDTField field = new SDTFieldImpl(result);
@@ -1119,7 +1119,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // Temporary names come back through the same growing-buffer path as properties, so
                 // names up to the 128KB limit are returned in full.
                 return GetStringPropertyWithRetry(
-                    (bufferPtr, bufferSize) => SolaceNativeAPI.SessionCreateTemporaryQueueName(opaqueSession, bufferPtr, bufferSize),
+                    (bufferPtr, bufferSize) => NativeAPI.SessionCreateTemporaryQueueName(opaqueSession, bufferPtr, bufferSize),
                     out tempQueueName);
             }
             catch (Exception ex)
@@ -1142,7 +1142,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 }
 
                 return GetStringPropertyWithRetry(
-                    (bufferPtr, bufferSize) => SolaceNativeAPI.SessionCreateTemporaryQueueName(opaqueSession, bufferPtr, bufferSize),
+                    (bufferPtr, bufferSize) => NativeAPI.SessionCreateTemporaryQueueName(opaqueSession, bufferPtr, bufferSize),
                     out tempQueueName);
             }
             catch (Exception ex)
@@ -1163,7 +1163,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 return GetStringPropertyWithRetry(
-                    (bufferPtr, bufferSize) => SolaceNativeAPI.SessionCreateTemporaryTopicName(opaqueSession, bufferPtr, bufferSize),
+                    (bufferPtr, bufferSize) => NativeAPI.SessionCreateTemporaryTopicName(opaqueSession, bufferPtr, bufferSize),
                     out tempTopicName);
             }
             catch (Exception ex)
@@ -1178,7 +1178,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 // No extra buffer is supplied here: a null pointer with size 0 goes in the last
                 // two arguments.
-                return SolaceNativeAPI.SessionProvision(props, opaqueSession, (UInt32)flags, correlationPtr, IntPtr.Zero, 0);
+                return NativeAPI.SessionProvision(props, opaqueSession, (UInt32)flags, correlationPtr, IntPtr.Zero, 0);
             }
             catch (Exception ex)
             {
@@ -1190,7 +1190,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SessionDeprovision(props, opaqueSession, (UInt32)flags, correlationPtr);
+                return NativeAPI.SessionDeprovision(props, opaqueSession, (UInt32)flags, correlationPtr);
             }
             catch (Exception ex)
             {
@@ -1203,7 +1203,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 // No per-call extra argument is supplied; IntPtr.Zero is passed.
-                return SolaceNativeAPI.SessionCreateTransactedSession(props, opaqueSession, out opaqueTransactedSession, IntPtr.Zero);
+                return NativeAPI.SessionCreateTransactedSession(props, opaqueSession, out opaqueTransactedSession, IntPtr.Zero);
             }
             catch (Exception ex)
             {
@@ -1219,14 +1219,14 @@ namespace BrireRen.Talvovio.Messaging.Native
         internal static ReturnCode MTransactedSessionDestroy(ref IntPtr opaqueTransactedSession)
         {
             // Does not throw any exceptions. Returns code set in the session
-            return SolaceNativeAPI.TransactedSessionDestroy(ref opaqueTransactedSession);
+            return NativeAPI.TransactedSessionDestroy(ref opaqueTransactedSession);
         }
 
         internal static ReturnCode MTransactedSessionSend(IntPtr opaqueTransactedSession, IntPtr opaqueMsg)
         {
             try
             {
-                return SolaceNativeAPI.TransactedSessionSend(opaqueTransactedSession, opaqueMsg);
+                return NativeAPI.TransactedSessionSend(opaqueTransactedSession, opaqueMsg);
             }
             catch (Exception ex)
             {
@@ -1238,7 +1238,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.TransactedSessionCommit(opaqueTransactedSession);
+                return NativeAPI.TransactedSessionCommit(opaqueTransactedSession);
             }
             catch (Exception ex)
             {
@@ -1250,7 +1250,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.TransactedSessionRollback(opaqueTransactedSession);
+                return NativeAPI.TransactedSessionRollback(opaqueTransactedSession);
             }
             catch (Exception ex)
             {
@@ -1263,7 +1263,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.TransactedSessionCreateFlow(props, opaqueSession, out opaqueFlow, ref funcInfo, funcInfoSize);
+                return NativeAPI.TransactedSessionCreateFlow(props, opaqueSession, out opaqueFlow, ref funcInfo, funcInfoSize);
             }
             catch (Exception ex)
             {
@@ -1276,7 +1276,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 return GetStringPropertyWithRetry(
-                    (bufferPtr, bufferSize) => SolaceNativeAPI.TransactedSessionGetSessionName(opaqueTransactedSession, bufferPtr, bufferSize),
+                    (bufferPtr, bufferSize) => NativeAPI.TransactedSessionGetSessionName(opaqueTransactedSession, bufferPtr, bufferSize),
                     out name);
             }
             catch (Exception ex)
@@ -1303,7 +1303,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 // The Int64 duration is cast to UInt32 unchecked. Values outside 0 to 4294967295
                 // wrap around; for example, 4294967296 ms becomes 0 and -1 becomes 4294967295.
-                return SolaceNativeAPI.ContextStartTimer(contextImpl.GetUnmanagedHandle(), timerMode, (UInt32)durationInMsecs, sdkTimerCallback, userP, ref timerId);
+                return NativeAPI.ContextStartTimer(contextImpl.GetUnmanagedHandle(), timerMode, (UInt32)durationInMsecs, sdkTimerCallback, userP, ref timerId);
             }
             catch (Exception ex)
             {
@@ -1323,7 +1323,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
             try
             {
-                return SolaceNativeAPI.ContextStopTimer(contextImpl.GetUnmanagedHandle(), ref timerId);
+                return NativeAPI.ContextStopTimer(contextImpl.GetUnmanagedHandle(), ref timerId);
             }
             catch (Exception ex)
             {
@@ -1336,7 +1336,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.ContextCreate(props, out opaqueContext, ref funcInfo, funcInfoSize);
+                return NativeAPI.ContextCreate(props, out opaqueContext, ref funcInfo, funcInfoSize);
             }
             catch (Exception ex)
             {
@@ -1348,7 +1348,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.ContextDestroy(ref opaqueContext);
+                return NativeAPI.ContextDestroy(ref opaqueContext);
             }
             catch (Exception ex)
             {
@@ -1364,7 +1364,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.ClientInitialize(initialSDKLogLevel, properties);
+                return NativeAPI.ClientInitialize(initialSDKLogLevel, properties);
             }
             catch (Exception ex)
             {
@@ -1376,7 +1376,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.ClientCleanup();
+                return NativeAPI.ClientCleanup();
             }
             catch (Exception ex)
             {
@@ -1388,7 +1388,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.LogSetCallback(callback, user);
+                return NativeAPI.LogSetCallback(callback, user);
             }
             catch (Exception ex)
             {
@@ -1401,7 +1401,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 // Applies the level to every native log category.
-                return SolaceNativeAPI.LogSetFilterLevel(SDKLogCategory.All, sdkLogLevel);
+                return NativeAPI.LogSetFilterLevel(SDKLogCategory.All, sdkLogLevel);
             }
             catch (Exception ex)
             {
@@ -1419,7 +1419,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 // Note that IntPtr.Zero on return should never happen unless the clib source is modified
-                SDKErrorInfoStruct errorInfoStruct = (SDKErrorInfoStruct)Marshal.PtrToStructure(SolaceNativeAPI.GetLastError(), SDKErrorInfoStructType);
+                SDKErrorInfoStruct errorInfoStruct = (SDKErrorInfoStruct)Marshal.PtrToStructure(NativeAPI.GetLastError(), SDKErrorInfoStructType);
                 // ResponseCode is narrowed to int for the managed error object.
                 return new SDKErrorInfo(errorInfoStruct.SubCode, (int)errorInfoStruct.ResponseCode, errorInfoStruct.ErrorStr);
             }
@@ -1441,7 +1441,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                SolaceNativeAPI.ResetLastError();
+                NativeAPI.ResetLastError();
             }
             catch (Exception ex)
             {
@@ -1459,7 +1459,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 // The native call fills ptr with the address of its version record. The marshalled
                 // copy in v is what the caller keeps.
-                SolaceNativeAPI.GetVersion(ref ptr);
+                NativeAPI.GetVersion(ref ptr);
                 v = (VersionInfoStruct)Marshal.PtrToStructure(ptr, typeof(VersionInfoStruct));
                 return ReturnCode.TALVOVIO_OK;
             }
@@ -1477,7 +1477,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageAlloc(out opaqueMessagePtr);
+                return NativeAPI.MessageAlloc(out opaqueMessagePtr);
             }
             catch (System.Exception ex)
             {
@@ -1489,7 +1489,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageGetADMessageId(opaqueMessagePtr, ref adMessageId);
+                return NativeAPI.MessageGetADMessageId(opaqueMessagePtr, ref adMessageId);
             }
             catch (System.Exception ex)
             {
@@ -1505,7 +1505,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 UInt32 length = 0;
                 // On OK, ptr points into the message's own storage, so the bytes are copied out
                 // before the message can change or be freed.
-                ReturnCode rc = SolaceNativeAPI.MessageGetBinaryAttachmentPtr(opaqueMessagePtr, out ptr, ref length);
+                ReturnCode rc = NativeAPI.MessageGetBinaryAttachmentPtr(opaqueMessagePtr, out ptr, ref length);
                 // The array is created on every path, so a failed call still returns an empty
                 // array of whatever length the native call left (0 unless it was set).
                 _binaryPayload = new byte[length];
@@ -1527,7 +1527,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 IntPtr ptr = IntPtr.Zero;
                 UInt32 length = 0;
-                ReturnCode rc = SolaceNativeAPI.MessageGetCorrelationTagPtr(opaqueMessagePtr, out ptr, ref length);
+                ReturnCode rc = NativeAPI.MessageGetCorrelationTagPtr(opaqueMessagePtr, out ptr, ref length);
                 correlationTags = new byte[length];
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
@@ -1548,7 +1548,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 UInt32 nativeDeliveryModeUInt32 = 0;
                 // Direct is the value reported when the native call fails.
                 _deliveryMode = MessageDeliveryMode.Direct;
-                ReturnCode rc = SolaceNativeAPI.MessageGetDeliveryMode(opaqueMessagePtr, ref nativeDeliveryModeUInt32);
+                ReturnCode rc = NativeAPI.MessageGetDeliveryMode(opaqueMessagePtr, ref nativeDeliveryModeUInt32);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     // The native number is converted with Enum.ToObject, which accepts values that
@@ -1567,7 +1567,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageSetDeliveryMode(opaqueMessagePtr, (UInt32)value);
+                return NativeAPI.MessageSetDeliveryMode(opaqueMessagePtr, (UInt32)value);
             }
             catch (Exception ex)
             {
@@ -1584,7 +1584,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 try
                 {
-                    retVal = SolaceNativeAPI.MessageDeleteReplyToDestination(opaqueMessagePtr);
+                    retVal = NativeAPI.MessageDeleteReplyToDestination(opaqueMessagePtr);
                 }
                 catch (Exception ex)
                 {
@@ -1596,7 +1596,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 try
                 {
                     DestinationStruct destinationStruct = InteropUtilities.CreateStructFromIDestination(value);
-                    retVal = SolaceNativeAPI.MessageSetReplyToDestination(opaqueMessagePtr, ref destinationStruct, (UInt32)Marshal.SizeOf(typeof(DestinationStruct)));
+                    retVal = NativeAPI.MessageSetReplyToDestination(opaqueMessagePtr, ref destinationStruct, (UInt32)Marshal.SizeOf(typeof(DestinationStruct)));
                 }
                 catch (Exception ex)
                 {
@@ -1611,7 +1611,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 DestinationStruct destinationStruct = InteropUtilities.CreateStructFromIDestination(value);
-                return SolaceNativeAPI.MessageSetDestination(opaqueMessagePtr, ref destinationStruct, (UInt32)Marshal.SizeOf(typeof(DestinationStruct)));
+                return NativeAPI.MessageSetDestination(opaqueMessagePtr, ref destinationStruct, (UInt32)Marshal.SizeOf(typeof(DestinationStruct)));
             }
             catch (Exception ex)
             {
@@ -1626,7 +1626,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 DestinationStruct destinationStruct = new DestinationStruct();
-                ReturnCode rc = SolaceNativeAPI.MessageGetReplyToDestination(opaqueMessagePtr,
+                ReturnCode rc = NativeAPI.MessageGetReplyToDestination(opaqueMessagePtr,
                                                                             ref destinationStruct,
                                                                             (UInt32)Marshal.SizeOf(destinationStruct));
 
@@ -1651,7 +1651,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 DestinationStruct destinationStruct = new DestinationStruct();
-                ReturnCode rc = SolaceNativeAPI.MessageGetDestination(opaqueMessagePtr,
+                ReturnCode rc = NativeAPI.MessageGetDestination(opaqueMessagePtr,
                                                                       ref destinationStruct,
                                                                       (UInt32)Marshal.SizeOf(destinationStruct));
 
@@ -1673,7 +1673,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageIsDiscardIndication(opaqueMessagePtr);
+                return NativeAPI.MessageIsDiscardIndication(opaqueMessagePtr);
             }
             catch (Exception ex)
             {
@@ -1688,7 +1688,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 UInt32 swig_result = 0;
                 // Cos1 is the value reported when the native call fails.
                 _userCos = UserCos.Cos1;
-                ReturnCode rc = SolaceNativeAPI.MessageGetClassOfService(opaqueMessagePtr, ref swig_result);
+                ReturnCode rc = NativeAPI.MessageGetClassOfService(opaqueMessagePtr, ref swig_result);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     _userCos = (UserCos)Enum.ToObject(typeof(UserCos), swig_result);
@@ -1705,7 +1705,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageSetClassOfService(opaqueMessagePtr, (UInt32)value);
+                return NativeAPI.MessageSetClassOfService(opaqueMessagePtr, (UInt32)value);
             }
             catch (Exception ex)
             {
@@ -1719,7 +1719,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 IntPtr ptr = IntPtr.Zero;
                 UInt32 length = 0;
-                ReturnCode rc = SolaceNativeAPI.MessageGetUserDataPtr(opaqueMessagePtr, out ptr, ref length);
+                ReturnCode rc = NativeAPI.MessageGetUserDataPtr(opaqueMessagePtr, out ptr, ref length);
                 userDataPayload = new byte[length];
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
@@ -1739,7 +1739,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 IntPtr ptr = IntPtr.Zero;
                 UInt32 length = 0;
-                ReturnCode rc = SolaceNativeAPI.MessageGetXmlPtr(opaqueMessagePtr, out ptr, ref length);
+                ReturnCode rc = NativeAPI.MessageGetXmlPtr(opaqueMessagePtr, out ptr, ref length);
                 xmlPayload = new byte[length];
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
@@ -1759,7 +1759,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 IntPtr ptr = IntPtr.Zero;
                 UInt32 length = 0;
-                ReturnCode rc = SolaceNativeAPI.MessageGetConsumerIdPtr(opaqueMessagePtr, out ptr, ref length);
+                ReturnCode rc = NativeAPI.MessageGetConsumerIdPtr(opaqueMessagePtr, out ptr, ref length);
                 consumerIdTags = new byte[length];
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
@@ -1780,7 +1780,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 UInt32 id = 0;
                 // The index is cast to UInt32 unchecked, so a negative index reaches native code
                 // as a large value; for example, -1 becomes 4294967295.
-                ReturnCode rc = SolaceNativeAPI.MessageGetConsumerIAtIndex(opaqueMessagePtr, (UInt32)index, ref id);
+                ReturnCode rc = NativeAPI.MessageGetConsumerIAtIndex(opaqueMessagePtr, (UInt32)index, ref id);
                 // Widening to long keeps the full unsigned range; 4294967295 stays positive.
                 consumerId = id;
                 return rc;
@@ -1796,7 +1796,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 UInt32 swig_result = 0;
-                ReturnCode rc = SolaceNativeAPI.MessageGetConsumerIdCount(opaqueMessagePtr, ref swig_result);
+                ReturnCode rc = NativeAPI.MessageGetConsumerIdCount(opaqueMessagePtr, ref swig_result);
                 consumerIdCount = swig_result;
                 return rc;
             }
@@ -1818,7 +1818,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     ReturnCode rc2;
                     try
                     {
-                        rc2 = SolaceNativeAPI.MessageSetCorrelationTag(opaqueMessagePtr, new IntPtr(fixedCorrelationTagArray), (UInt32)(correlationTagArray.Length));
+                        rc2 = NativeAPI.MessageSetCorrelationTag(opaqueMessagePtr, new IntPtr(fixedCorrelationTagArray), (UInt32)(correlationTagArray.Length));
                     }
                     catch (Exception ex)
                     {
@@ -1845,7 +1845,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     ReturnCode rc2;
                     try
                     {
-                        rc2 = SolaceNativeAPI.MessageSetBinaryAttachment(opaqueMessagePtr, new IntPtr(fixedBinaryPayloadArray), (UInt32)(binaryPayloadArray.Length));
+                        rc2 = NativeAPI.MessageSetBinaryAttachment(opaqueMessagePtr, new IntPtr(fixedBinaryPayloadArray), (UInt32)(binaryPayloadArray.Length));
                     }
                     catch (Exception ex)
                     {
@@ -1871,7 +1871,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     ReturnCode rc2;
                     try
                     {
-                        rc2 = SolaceNativeAPI.MessageSetUserData(opaqueMessagePtr, new IntPtr(fixedUserDataArray), (UInt32)(userDataArray.Length));
+                        rc2 = NativeAPI.MessageSetUserData(opaqueMessagePtr, new IntPtr(fixedUserDataArray), (UInt32)(userDataArray.Length));
                     }
                     catch (Exception ex)
                     {
@@ -1898,7 +1898,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     ReturnCode rc2;
                     try
                     {
-                        rc2 = SolaceNativeAPI.MessageSetXml(opaqueMessagePtr, new IntPtr(fixedXmlContentArray), (UInt32)(xmlContentArray.Length));
+                        rc2 = NativeAPI.MessageSetXml(opaqueMessagePtr, new IntPtr(fixedXmlContentArray), (UInt32)(xmlContentArray.Length));
                     }
                     catch (Exception ex)
                     {
@@ -1913,7 +1913,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageFree(ref opaqueMessagePtr);
+                return NativeAPI.MessageFree(ref opaqueMessagePtr);
             }
             catch (System.Exception ex)
             {
@@ -1925,7 +1925,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageIsRedelivered(opaqueMessagePtr);
+                return NativeAPI.MessageIsRedelivered(opaqueMessagePtr);
             }
             catch (Exception ex)
             {
@@ -1941,7 +1941,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // string here. On failure str stays null.
                 IntPtr retPtr = IntPtr.Zero;
                 str = null;
-                ReturnCode rc = SolaceNativeAPI.MessageGetApplicationMessageId(ptr, ref retPtr);
+                ReturnCode rc = NativeAPI.MessageGetApplicationMessageId(ptr, ref retPtr);
                 if (rc == ReturnCode.TALVOVIO_OK)
                     str = Utilities.PtrToStringUTF8(retPtr);
                 return rc;
@@ -1958,7 +1958,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 IntPtr retPtr = IntPtr.Zero;
                 str = null;
-                ReturnCode rc = SolaceNativeAPI.MessageGetCorrelationId(ptr, ref retPtr);
+                ReturnCode rc = NativeAPI.MessageGetCorrelationId(ptr, ref retPtr);
                 if (rc == ReturnCode.TALVOVIO_OK)
                     str = Utilities.PtrToStringUTF8(retPtr);
                 return rc;
@@ -1977,7 +1977,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 try
                 {
-                    return SolaceNativeAPI.MessageDeleteApplicationMessageId(ptr);
+                    return NativeAPI.MessageDeleteApplicationMessageId(ptr);
                 }
                 catch (Exception ex)
                 {
@@ -1991,7 +1991,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 {
                     int length = 0;
                     valuePtr = Utilities.StringToHGlobalUTF8(value, out length);
-                    return SolaceNativeAPI.MessageSetApplicationMessageId(ptr, valuePtr);
+                    return NativeAPI.MessageSetApplicationMessageId(ptr, valuePtr);
                 }
                 catch (Exception ex)
                 {
@@ -2013,7 +2013,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 IntPtr retPtr = IntPtr.Zero;
                 str = null;
-                ReturnCode rc = SolaceNativeAPI.MessageGetApplicationMessageType(ptr, ref retPtr);
+                ReturnCode rc = NativeAPI.MessageGetApplicationMessageType(ptr, ref retPtr);
                 if (rc == ReturnCode.TALVOVIO_OK)
                     str = Utilities.PtrToStringUTF8(retPtr);
                 return rc;
@@ -2031,7 +2031,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 try
                 {
-                    return SolaceNativeAPI.MessageDeleteApplicationMessageType(ptr);
+                    return NativeAPI.MessageDeleteApplicationMessageType(ptr);
                 }
                 catch (Exception ex)
                 {
@@ -2045,7 +2045,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 {
                     int length = 0;
                     valuePtr = Utilities.StringToHGlobalUTF8(value, out length);
-                    return SolaceNativeAPI.MessageSetApplicationMessageType(ptr, valuePtr);
+                    return NativeAPI.MessageSetApplicationMessageType(ptr, valuePtr);
                 }
                 catch (Exception ex)
                 {
@@ -2068,7 +2068,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 IntPtr retPtr = IntPtr.Zero;
                 str = null;
-                ReturnCode rc = SolaceNativeAPI.MessageGetSenderId(ptr, ref retPtr);
+                ReturnCode rc = NativeAPI.MessageGetSenderId(ptr, ref retPtr);
                 if (rc == ReturnCode.TALVOVIO_OK)
                     str = Utilities.PtrToStringUTF8(retPtr);
                 return rc;
@@ -2085,7 +2085,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 IntPtr retPtr = IntPtr.Zero;
                 str = null;
-                ReturnCode rc = SolaceNativeAPI.MessageGetDestinationTopicSuffix(ptr, sessionPtr, ref retPtr);
+                ReturnCode rc = NativeAPI.MessageGetDestinationTopicSuffix(ptr, sessionPtr, ref retPtr);
                 if (rc == ReturnCode.TALVOVIO_OK)
                     str = Utilities.PtrToStringUTF8(retPtr);
                 return rc;
@@ -2100,7 +2100,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageGetCacheRequestId(opaqueMessagePtr, ref cacheRequestId);
+                return NativeAPI.MessageGetCacheRequestId(opaqueMessagePtr, ref cacheRequestId);
             }
             catch (Exception ex)
             {
@@ -2112,7 +2112,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageIsReply(opaqueMessagePtr) != 0;
+                return NativeAPI.MessageIsReply(opaqueMessagePtr) != 0;
             }
             catch (Exception ex)
             {
@@ -2124,7 +2124,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageSetAsReplyMsg(opaqueMessagePtr, isReplyMsg);
+                return NativeAPI.MessageSetAsReplyMsg(opaqueMessagePtr, isReplyMsg);
             }
             catch (Exception ex)
             {
@@ -2136,7 +2136,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageGetCacheMsgStatus(opaqueMessagePtr);
+                return NativeAPI.MessageGetCacheMsgStatus(opaqueMessagePtr);
             }
             catch (Exception ex)
             {
@@ -2149,7 +2149,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 UInt64 result = 0;
-                ReturnCode rc = SolaceNativeAPI.MessageGetSequenceNumber(opaqueMessagePtr, ref result);
+                ReturnCode rc = NativeAPI.MessageGetSequenceNumber(opaqueMessagePtr, ref result);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     // The unsigned native value is cast unchecked, so values above Int64.MaxValue
@@ -2170,7 +2170,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 UInt64 result = 0;
-                ReturnCode rc = SolaceNativeAPI.MessageGetTopicSequenceNumber(opaqueMessagePtr, ref result);
+                ReturnCode rc = NativeAPI.MessageGetTopicSequenceNumber(opaqueMessagePtr, ref result);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     topicSequenceNumber = (long)result;
@@ -2191,11 +2191,11 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // for example, -1 becomes 18446744073709551615.
                 if (value == null)
                 {
-                    return SolaceNativeAPI.MessageDeleteSequenceNumber(opaqueMessagePtr);
+                    return NativeAPI.MessageDeleteSequenceNumber(opaqueMessagePtr);
                 }
                 else
                 {
-                    return SolaceNativeAPI.MessageSetSequenceNumber(opaqueMessagePtr, (UInt64)value);
+                    return NativeAPI.MessageSetSequenceNumber(opaqueMessagePtr, (UInt64)value);
                 }
             }
             catch (Exception ex)
@@ -2212,9 +2212,9 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // other negative values, is stored as given.
                 if (value == -1)
                 {
-                    return SolaceNativeAPI.MessageDeleteSenderTimestamp(opaqueMessagePtr);
+                    return NativeAPI.MessageDeleteSenderTimestamp(opaqueMessagePtr);
                 }
-                return SolaceNativeAPI.MessageSetSenderTimestamp(opaqueMessagePtr, value);
+                return NativeAPI.MessageSetSenderTimestamp(opaqueMessagePtr, value);
             }
             catch (Exception ex)
             {
@@ -2229,7 +2229,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 try
                 {
-                    return SolaceNativeAPI.MessageDeleteSenderId(opaqueMessagePtr);
+                    return NativeAPI.MessageDeleteSenderId(opaqueMessagePtr);
                 }
                 catch (Exception ex)
                 {
@@ -2243,7 +2243,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 {
                     int length = 0;
                     valuePtr = Utilities.StringToHGlobalUTF8(value, out length);
-                    return SolaceNativeAPI.MessageSetSenderId(opaqueMessagePtr, valuePtr);
+                    return NativeAPI.MessageSetSenderId(opaqueMessagePtr, valuePtr);
                 }
                 catch (Exception ex)
                 {
@@ -2268,7 +2268,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // Unlike the other string setters, a null suffix is not turned into a delete call.
                 // It is passed to StringToHGlobalUTF8 as given.
                 valuePtr = Utilities.StringToHGlobalUTF8(value, out length);
-                return SolaceNativeAPI.MessageSetReplyToSuffix(opaqueMessagePtr, opaqueSessionPtr, valuePtr);
+                return NativeAPI.MessageSetReplyToSuffix(opaqueMessagePtr, opaqueSessionPtr, valuePtr);
             }
             catch (Exception ex)
             {
@@ -2290,7 +2290,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 try
                 {
-                    return SolaceNativeAPI.MessageDeleteCorrelationId(opaqueMessagePtr);
+                    return NativeAPI.MessageDeleteCorrelationId(opaqueMessagePtr);
                 }
                 catch (Exception ex)
                 {
@@ -2304,7 +2304,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 {
                     int length = 0;
                     valuePtr = Utilities.StringToHGlobalUTF8(value, out length);
-                    return SolaceNativeAPI.MessageSetCorrelationId(opaqueMessagePtr, valuePtr);
+                    return NativeAPI.MessageSetCorrelationId(opaqueMessagePtr, valuePtr);
                 }
                 catch (Exception ex)
                 {
@@ -2325,7 +2325,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 // The native side takes a byte flag: 1 for true, 0 for false.
-                return SolaceNativeAPI.MessageSetDeliverToOne(opaqueMessagePtr, (byte)(value ? 1 : 0));
+                return NativeAPI.MessageSetDeliverToOne(opaqueMessagePtr, (byte)(value ? 1 : 0));
             }
             catch (Exception ex)
             {
@@ -2337,7 +2337,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageIsDeliverToOne(opaqueMessagePtr) != 0;
+                return NativeAPI.MessageIsDeliverToOne(opaqueMessagePtr) != 0;
             }
             catch (Exception ex)
             {
@@ -2350,7 +2350,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 Int64 result = 0;
-                ReturnCode rc = SolaceNativeAPI.MessageGetTxTimestamp(opaqueMessagePtr, ref result);
+                ReturnCode rc = NativeAPI.MessageGetTxTimestamp(opaqueMessagePtr, ref result);
                 // The ref argument is written only on OK, so the caller's previous value survives
                 // a failure. The same applies to the receive timestamp below.
                 if (rc == ReturnCode.TALVOVIO_OK)
@@ -2371,7 +2371,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 Int64 result = 0;
-                ReturnCode rc = SolaceNativeAPI.MessageGetRxTimestamp(opaqueMessagePtr, ref result);
+                ReturnCode rc = NativeAPI.MessageGetRxTimestamp(opaqueMessagePtr, ref result);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     timestamp = result;
@@ -2388,7 +2388,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageReset(opaqueMessagePtr);
+                return NativeAPI.MessageReset(opaqueMessagePtr);
             }
             catch (Exception ex)
             {
@@ -2400,7 +2400,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageDump(opaqueMessagePtr, unmanagedBufferPtr, unmanagedBufferSize);
+                return NativeAPI.MessageDump(opaqueMessagePtr, unmanagedBufferPtr, unmanagedBufferSize);
             }
             catch (Exception ex)
             {
@@ -2412,7 +2412,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageDumpExt(opaqueMessagePtr, unmanagedBufferPtr, unmanagedBufferSize, (UInt32)mode);
+                return NativeAPI.MessageDumpExt(opaqueMessagePtr, unmanagedBufferPtr, unmanagedBufferSize, (UInt32)mode);
             }
             catch (Exception ex)
             {
@@ -2426,7 +2426,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 IntPtr retPtr = IntPtr.Zero;
                 str = null;
-                ReturnCode rc = SolaceNativeAPI.MessageGetHttpContentType(ptr, ref retPtr);
+                ReturnCode rc = NativeAPI.MessageGetHttpContentType(ptr, ref retPtr);
                 if (rc == ReturnCode.TALVOVIO_OK)
                     str = Utilities.PtrToStringUTF8(retPtr);
                 return rc;
@@ -2444,7 +2444,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 try
                 {
-                    return SolaceNativeAPI.MessageDeleteHttpContentType(opaqueMessagePtr);
+                    return NativeAPI.MessageDeleteHttpContentType(opaqueMessagePtr);
                 }
                 catch (Exception ex)
                 {
@@ -2458,7 +2458,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 {
                     int length = 0;
                     valuePtr = Utilities.StringToHGlobalUTF8(value, out length);
-                    return SolaceNativeAPI.MessageSetHttpContentType(opaqueMessagePtr, valuePtr);
+                    return NativeAPI.MessageSetHttpContentType(opaqueMessagePtr, valuePtr);
                 }
                 catch (Exception ex)
                 {
@@ -2480,7 +2480,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 IntPtr retPtr = IntPtr.Zero;
                 str = null;
-                ReturnCode rc = SolaceNativeAPI.MessageGetHttpContentEncoding(ptr, ref retPtr);
+                ReturnCode rc = NativeAPI.MessageGetHttpContentEncoding(ptr, ref retPtr);
                 if (rc == ReturnCode.TALVOVIO_OK)
                     str = Utilities.PtrToStringUTF8(retPtr);
                 return rc;
@@ -2498,7 +2498,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 try
                 {
-                    return SolaceNativeAPI.MessageDeleteHttpContentEncoding(opaqueMessagePtr);
+                    return NativeAPI.MessageDeleteHttpContentEncoding(opaqueMessagePtr);
                 }
                 catch (Exception ex)
                 {
@@ -2512,7 +2512,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 {
                     int length = 0;
                     valuePtr = Utilities.StringToHGlobalUTF8(value, out length);
-                    return SolaceNativeAPI.MessageSetHttpContentEncoding(opaqueMessagePtr, valuePtr);
+                    return NativeAPI.MessageSetHttpContentEncoding(opaqueMessagePtr, valuePtr);
                 }
                 catch (Exception ex)
                 {
@@ -2532,7 +2532,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageGetDeliveryCount(opaqueMessage, ref deliveryCount);
+                return NativeAPI.MessageGetDeliveryCount(opaqueMessage, ref deliveryCount);
             }
             catch (Exception ex)
             {
@@ -2544,7 +2544,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageGetPriority(opaqueMessagePtr, ref priority);
+                return NativeAPI.MessageGetPriority(opaqueMessagePtr, ref priority);
             }
             catch (Exception ex)
             {
@@ -2556,7 +2556,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageSetPriority(opaqueMessagePtr, value);
+                return NativeAPI.MessageSetPriority(opaqueMessagePtr, value);
             }
             catch (Exception ex)
             {
@@ -2570,7 +2570,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 // 16 is passed as the size of the replication group message id struct. It must
                 // match the struct's marshalled size.
-                return SolaceNativeAPI.MessageGetReplicationGroupMessageId(opaqueMessagePtr, ref rmid, 16);
+                return NativeAPI.MessageGetReplicationGroupMessageId(opaqueMessagePtr, ref rmid, 16);
             }
             catch (Exception ex)
             {
@@ -2582,7 +2582,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.RMIDIsValid(ref rmid);
+                return NativeAPI.RMIDIsValid(ref rmid);
             }
             catch (Exception ex)
             {
@@ -2600,7 +2600,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // 42 bytes are allocated and the same size is passed to the native call, so the
                 // two numbers must change together.
                 strValuePtr = Marshal.AllocHGlobal(42);   // Max length expected is 42 , if the S/R message ID changes this should be changed
-                ReturnCode rc = SolaceNativeAPI.RMIDToString(ref rmid, 16, strValuePtr, Convert.ToUInt32(42));
+                ReturnCode rc = NativeAPI.RMIDToString(ref rmid, 16, strValuePtr, Convert.ToUInt32(42));
                 // On any non-OK code strValue stays null. The buffer is freed in finally on every
                 // path.
                 if (rc == ReturnCode.TALVOVIO_OK)
@@ -2626,7 +2626,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.RMIDCompare(ref rmid, ref otherRmid, ref compare);
+                return NativeAPI.RMIDCompare(ref rmid, ref otherRmid, ref compare);
             }
             catch (Exception ex)
             {
@@ -2643,7 +2643,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 rmidStrPtr = Utilities.StringToHGlobalUTF8(rmidStr);
                 // The native parse writes into the caller's struct. 16 is the struct size here as
                 // well.
-                return SolaceNativeAPI.RMIDFromString(ref rmid, 16, rmidStrPtr);
+                return NativeAPI.RMIDFromString(ref rmid, 16, rmidStrPtr);
 
             }
             catch (Exception ex)
@@ -2663,7 +2663,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageSetTimeToLive(opaqueMessagePtr, timeToLive);
+                return NativeAPI.MessageSetTimeToLive(opaqueMessagePtr, timeToLive);
             }
             catch (Exception ex)
             {
@@ -2675,7 +2675,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageSetExpiration(opaqueMessagePtr, expiration);
+                return NativeAPI.MessageSetExpiration(opaqueMessagePtr, expiration);
             }
             catch (Exception ex)
             {
@@ -2688,7 +2688,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 Int64 swig_result = 0;
-                ReturnCode rc = SolaceNativeAPI.MessageGetTimeToLive(opaqueMessagePtr, ref swig_result);
+                ReturnCode rc = NativeAPI.MessageGetTimeToLive(opaqueMessagePtr, ref swig_result);
                 // Assigned whatever the rc, so a failed call leaves timeToLive at 0. The
                 // expiration getter below does the same.
                 timeToLive = swig_result;
@@ -2705,7 +2705,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 Int64 swig_result = 0;
-                ReturnCode rc = SolaceNativeAPI.MessageGetExpiration(opaqueMessagePtr, ref swig_result);
+                ReturnCode rc = NativeAPI.MessageGetExpiration(opaqueMessagePtr, ref swig_result);
                 expiration = swig_result;
                 return rc;
             }
@@ -2719,7 +2719,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageIsDMQEligible(opaqueMessagePtr) != 0;
+                return NativeAPI.MessageIsDMQEligible(opaqueMessagePtr) != 0;
             }
             catch (Exception ex)
             {
@@ -2731,7 +2731,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageSetDMQEligible(opaqueMessagePtr, DMQEligible);
+                return NativeAPI.MessageSetDMQEligible(opaqueMessagePtr, DMQEligible);
             }
             catch (Exception ex)
             {
@@ -2743,7 +2743,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageIsElidingEligible(opaqueMessagePtr) != 0;
+                return NativeAPI.MessageIsElidingEligible(opaqueMessagePtr) != 0;
             }
             catch (Exception ex)
             {
@@ -2755,7 +2755,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageSetElidingEligible(opaqueMessagePtr, ElidignEligible);
+                return NativeAPI.MessageSetElidingEligible(opaqueMessagePtr, ElidignEligible);
             }
             catch (Exception ex)
             {
@@ -2767,7 +2767,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageSetAckImmediately(opaqueMessagePtr, AckImmediately);
+                return NativeAPI.MessageSetAckImmediately(opaqueMessagePtr, AckImmediately);
             }
             catch (Exception ex)
             {
@@ -2780,7 +2780,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageGetIsAckImmediately(opaqueMessagePtr) != 0;
+                return NativeAPI.MessageGetIsAckImmediately(opaqueMessagePtr) != 0;
             }
             catch (Exception ex)
             {
@@ -2801,7 +2801,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             map = null;
             try
             {
-                ReturnCode rc = SolaceNativeAPI.MessageGetUserPropertyMap(ptr, ref retPtr);
+                ReturnCode rc = NativeAPI.MessageGetUserPropertyMap(ptr, ref retPtr);
                 if (rc == ReturnCode.TALVOVIO_OK)
                     map = new SDTMapContainerImpl(retPtr);
                 return rc;
@@ -2819,7 +2819,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 // 1000 is passed to the native call as the size argument for the new property map.
-                ReturnCode rc = SolaceNativeAPI.MessageCreateUserPropertyMap(ptr, ref retPtr, 1000);
+                ReturnCode rc = NativeAPI.MessageCreateUserPropertyMap(ptr, ref retPtr, 1000);
                 if (rc == ReturnCode.TALVOVIO_OK)
                     map = new SDTMapContainerImpl(retPtr);
                 return rc;
@@ -2834,7 +2834,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageSetUserPropertyMap(ptr, map);
+                return NativeAPI.MessageSetUserPropertyMap(ptr, map);
             }
             catch (Exception ex)
             {
@@ -2851,7 +2851,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 namePtr = Utilities.StringToHGlobalUTF8(name);
-                return SolaceNativeAPI.SDTDeleteField(opaqueMapContainer, namePtr);
+                return NativeAPI.SDTDeleteField(opaqueMapContainer, namePtr);
             }
             catch (Exception ex)
             {
@@ -2883,7 +2883,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
                 // The struct size is passed so that the native side writes no more than the
                 // managed layout.
-                ReturnCode rc = SolaceNativeAPI.SDTGetFieldByName(opaqueMapContainer, ref container, (uint)Marshal.SizeOf(typeof(SDTField_Struct)), namePtr);
+                ReturnCode rc = NativeAPI.SDTGetFieldByName(opaqueMapContainer, ref container, (uint)Marshal.SizeOf(typeof(SDTField_Struct)), namePtr);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     field = new SDTFieldImpl(container);
@@ -2916,7 +2916,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 int length = 0;
                 // Unlike the other adders, this one converts the name without a null check.
                 namePtr = Utilities.StringToHGlobalUTF8(name, out length);
-                return SolaceNativeAPI.SDTAddInt32(opaqueMapContainer, value, namePtr);
+                return NativeAPI.SDTAddInt32(opaqueMapContainer, value, namePtr);
             }
             catch (Exception ex)
             {
@@ -2935,7 +2935,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SDTCloseContainer(ref opaqueMapContainer);
+                return NativeAPI.SDTCloseContainer(ref opaqueMapContainer);
             }
             catch (Exception ex)
             {
@@ -2952,7 +2952,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 // expectedSize is cast to UInt32 unchecked, so a negative size wraps; for example,
                 // -1 becomes 4294967295. The same holds for the stream variant below.
-                return SolaceNativeAPI.SDTCreateBinaryAttachmentMapInMessage(opaqueMessage, out opaqueMapContainer, (UInt32)expectedSize);
+                return NativeAPI.SDTCreateBinaryAttachmentMapInMessage(opaqueMessage, out opaqueMapContainer, (UInt32)expectedSize);
             }
             catch (Exception ex)
             {
@@ -2964,7 +2964,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SDTCreateBinaryAttachmentStreamInMessage(opaqueMessage, out opaqueStreamContainer, (UInt32)expectedSize);
+                return NativeAPI.SDTCreateBinaryAttachmentStreamInMessage(opaqueMessage, out opaqueStreamContainer, (UInt32)expectedSize);
             }
             catch (Exception ex)
             {
@@ -2978,7 +2978,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 // The native side builds the container over the caller's unmanaged buffer. The
                 // caller owns that buffer.
-                return SolaceNativeAPI.SDTCreateStream(out opaqueStreamContainer, unmanagedByteBuffer, (UInt32)unmanagedByteBufferSize);
+                return NativeAPI.SDTCreateStream(out opaqueStreamContainer, unmanagedByteBuffer, (UInt32)unmanagedByteBufferSize);
             }
             catch (Exception ex)
             {
@@ -2990,7 +2990,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SDTCreateMap(out opaqueMapContainer, unmanagedByteBuffer, (UInt32)unmanagedByteBufferSize);
+                return NativeAPI.SDTCreateMap(out opaqueMapContainer, unmanagedByteBuffer, (UInt32)unmanagedByteBufferSize);
             }
             catch (Exception ex)
             {
@@ -3002,7 +3002,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SDTSetBinaryAttachmentContainer(opaqueMessage, opaqueContainer);
+                return NativeAPI.SDTSetBinaryAttachmentContainer(opaqueMessage, opaqueContainer);
             }
             catch (Exception ex)
             {
@@ -3025,7 +3025,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
             try
             {
-                return SolaceNativeAPI.SDTOpenSubMap(container, out mapContainer, namePtr);
+                return NativeAPI.SDTOpenSubMap(container, out mapContainer, namePtr);
             }
             catch (Exception ex)
             {
@@ -3050,7 +3050,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
             try
             {
-                return SolaceNativeAPI.SDTOpenSubStream(container, out streamContainer, namePtr);
+                return NativeAPI.SDTOpenSubStream(container, out streamContainer, namePtr);
             }
             catch (Exception ex)
             {
@@ -3078,7 +3078,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTGetUint8(opaqueContainer, out value, namePtr);
+                return NativeAPI.SDTGetUint8(opaqueContainer, out value, namePtr);
             }
             catch (Exception ex)
             {
@@ -3104,7 +3104,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 }
 
                 sbyte nativeValue;
-                ReturnCode rc = SolaceNativeAPI.SDTGetInt8(opaqueContainer, out nativeValue, namePtr);
+                ReturnCode rc = NativeAPI.SDTGetInt8(opaqueContainer, out nativeValue, namePtr);
 
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
@@ -3143,7 +3143,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 }
 
                 ushort nativeValue;
-                ReturnCode rc = SolaceNativeAPI.SDTGetUint16(opaqueContainer, out nativeValue, namePtr);
+                ReturnCode rc = NativeAPI.SDTGetUint16(opaqueContainer, out nativeValue, namePtr);
 
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
@@ -3181,7 +3181,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTGetInt16(opaqueContainer, out value, namePtr);
+                return NativeAPI.SDTGetInt16(opaqueContainer, out value, namePtr);
             }
             catch (Exception ex)
             {
@@ -3206,7 +3206,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 }
 
                 uint nativeValue;
-                ReturnCode rc = SolaceNativeAPI.SDTGetUint32(opaqueContainer, out nativeValue, namePtr);
+                ReturnCode rc = NativeAPI.SDTGetUint32(opaqueContainer, out nativeValue, namePtr);
 
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
@@ -3242,7 +3242,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTGetInt32(opaqueContainer, out value, namePtr);
+                return NativeAPI.SDTGetInt32(opaqueContainer, out value, namePtr);
             }
             catch (Exception ex)
             {
@@ -3266,7 +3266,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTGetInt64(opaqueContainer, out value, namePtr);
+                return NativeAPI.SDTGetInt64(opaqueContainer, out value, namePtr);
             }
             catch (Exception ex)
             {
@@ -3291,7 +3291,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 }
 
                 ulong nativeValue;
-                ReturnCode rc = SolaceNativeAPI.SDTGetUint64(opaqueContainer, out nativeValue, namePtr);
+                ReturnCode rc = NativeAPI.SDTGetUint64(opaqueContainer, out nativeValue, namePtr);
 
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
@@ -3345,7 +3345,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 }
 
                 int nativeValue;
-                ReturnCode rc = SolaceNativeAPI.SDTGetIntWChar(opaqueContainer, out nativeValue, namePtr);
+                ReturnCode rc = NativeAPI.SDTGetIntWChar(opaqueContainer, out nativeValue, namePtr);
 
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
@@ -3384,7 +3384,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTGetFloat(opaqueContainer, out value, namePtr);
+                return NativeAPI.SDTGetFloat(opaqueContainer, out value, namePtr);
             }
             catch (Exception ex)
             {
@@ -3409,7 +3409,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTGetDouble(opaqueContainer, out value, namePtr);
+                return NativeAPI.SDTGetDouble(opaqueContainer, out value, namePtr);
             }
             catch (Exception ex)
             {
@@ -3435,7 +3435,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 }
 
                 IntPtr ptr;
-                ReturnCode rc = SolaceNativeAPI.SDTGetStringPtr(opaqueContainer, out ptr, namePtr);
+                ReturnCode rc = NativeAPI.SDTGetStringPtr(opaqueContainer, out ptr, namePtr);
 
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
@@ -3473,7 +3473,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 }
 
                 DestinationStruct destinationStruct = new DestinationStruct();
-                ReturnCode rc = SolaceNativeAPI.SDTGetDestination(opaqueContainer,
+                ReturnCode rc = NativeAPI.SDTGetDestination(opaqueContainer,
                                                                  ref destinationStruct,
                                                                  (UInt32)Marshal.SizeOf(typeof(DestinationStruct)),
                                                                  namePtr);
@@ -3514,7 +3514,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
                 IntPtr valuePtr;
                 uint length = 0;
-                ReturnCode rc = SolaceNativeAPI.SDTGetByteArrayPtr(opaqueContainer, out valuePtr, out length, namePtr);
+                ReturnCode rc = NativeAPI.SDTGetByteArrayPtr(opaqueContainer, out valuePtr, out length, namePtr);
 
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
@@ -3558,7 +3558,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTGetNull(opaqueContainer, namePtr);
+                return NativeAPI.SDTGetNull(opaqueContainer, namePtr);
             }
             catch (Exception ex)
             {
@@ -3585,7 +3585,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
                 IntPtr ptr = IntPtr.Zero;
                 uint length = 0;
-                ReturnCode rc = SolaceNativeAPI.SDTGetSmfPtr(opaqueContainer, out ptr, out length, namePtr);
+                ReturnCode rc = NativeAPI.SDTGetSmfPtr(opaqueContainer, out ptr, out length, namePtr);
 
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
@@ -3623,7 +3623,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 }
 
                 byte nativeValue;
-                ReturnCode rc = SolaceNativeAPI.SDTGetBoolean(opaqueContainer, out nativeValue, namePtr);
+                ReturnCode rc = NativeAPI.SDTGetBoolean(opaqueContainer, out nativeValue, namePtr);
 
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
@@ -3662,7 +3662,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTAddUint8(opaqueContainer, value, namePtr);
+                return NativeAPI.SDTAddUint8(opaqueContainer, value, namePtr);
             }
             catch (Exception ex)
             {
@@ -3689,7 +3689,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
                 // The signed input is reinterpreted as unsigned, so -1 is stored as
                 // 18446744073709551615.
-                return SolaceNativeAPI.SDTAddUint64(opaqueContainer, (ulong)value, namePtr);
+                return NativeAPI.SDTAddUint64(opaqueContainer, (ulong)value, namePtr);
             }
             catch (Exception ex)
             {
@@ -3716,7 +3716,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
                 // The cast keeps only the low 32 bits. For example, 4294967296 is stored as 0 and
                 // -1 as 4294967295.
-                return SolaceNativeAPI.SDTAddUint32(opaqueContainer, (uint)value, namePtr);
+                return NativeAPI.SDTAddUint32(opaqueContainer, (uint)value, namePtr);
             }
             catch (Exception ex)
             {
@@ -3743,7 +3743,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
                 // The cast keeps only the low 16 bits. For example, 65536 is stored as 0 and -1 as
                 // 65535.
-                return SolaceNativeAPI.SDTAddUint16(opaqueContainer, (ushort)value, namePtr);
+                return NativeAPI.SDTAddUint16(opaqueContainer, (ushort)value, namePtr);
             }
             catch (Exception ex)
             {
@@ -3772,7 +3772,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // The value is converted with no null check; only the name is optional.
                 valuePtr = Utilities.StringToHGlobalUTF8(value);
 
-                return SolaceNativeAPI.SDTAddString(opaqueContainer, valuePtr, namePtr);
+                return NativeAPI.SDTAddString(opaqueContainer, valuePtr, namePtr);
             }
             catch (Exception ex)
             {
@@ -3803,7 +3803,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
                 // The message must be an SMFMessageImpl. Any other ISmfMessage causes an
                 // InvalidCastException, which is reported as a fatal interop error.
-                return SolaceNativeAPI.SDTAddSmfMessage(opaqueContainer, ((SMFMessageImpl)message).SMFMessagePtr, ((SMFMessageImpl)message).SMFMessageLength, namePtr);
+                return NativeAPI.SDTAddSmfMessage(opaqueContainer, ((SMFMessageImpl)message).SMFMessagePtr, ((SMFMessageImpl)message).SMFMessageLength, namePtr);
             }
             catch (Exception ex)
             {
@@ -3830,7 +3830,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
                 // The field must be an UnknownSDTFieldImpl. Any other implementation fails the
                 // cast and is reported as fatal.
-                return SolaceNativeAPI.SDTAddUnknownField(opaqueContainer, ((UnknownSDTFieldImpl)field).SDTFieldPtr, ((UnknownSDTFieldImpl)field).SDTFieldLength, namePtr);
+                return NativeAPI.SDTAddUnknownField(opaqueContainer, ((UnknownSDTFieldImpl)field).SDTFieldPtr, ((UnknownSDTFieldImpl)field).SDTFieldLength, namePtr);
             }
             catch (Exception ex)
             {
@@ -3855,7 +3855,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTAddContainer(opaqueContainer, subContainer, namePtr);
+                return NativeAPI.SDTAddContainer(opaqueContainer, subContainer, namePtr);
             }
             catch (Exception ex)
             {
@@ -3882,7 +3882,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                ReturnCode rc = SolaceNativeAPI.SDTGetSubMap(container, out subContainer, namePtr);
+                ReturnCode rc = NativeAPI.SDTGetSubMap(container, out subContainer, namePtr);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     value = new SDTMapContainerImpl(subContainer);
@@ -3914,7 +3914,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                ReturnCode rc = SolaceNativeAPI.SDTGetSubStream(container, out subContainer, namePtr);
+                ReturnCode rc = NativeAPI.SDTGetSubStream(container, out subContainer, namePtr);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     value = new SDTStreamContainerImpl(subContainer);
@@ -3944,7 +3944,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTAddNull(opaqueContainer, namePtr);
+                return NativeAPI.SDTAddNull(opaqueContainer, namePtr);
             }
             catch (Exception ex)
             {
@@ -3971,7 +3971,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
                 // The Int16 is cast to sbyte unchecked, so only the low byte is kept. For example,
                 // 200 becomes -56 and 256 becomes 0.
-                return SolaceNativeAPI.SDTAddInt8(opaqueContainer, (sbyte)value, namePtr);
+                return NativeAPI.SDTAddInt8(opaqueContainer, (sbyte)value, namePtr);
             }
             catch (Exception ex)
             {
@@ -3996,7 +3996,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTAddInt64(opaqueContainer, (long)value, namePtr);
+                return NativeAPI.SDTAddInt64(opaqueContainer, (long)value, namePtr);
             }
             catch (Exception ex)
             {
@@ -4021,7 +4021,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTAddInt16(opaqueContainer, value, namePtr);
+                return NativeAPI.SDTAddInt16(opaqueContainer, value, namePtr);
             }
             catch (Exception ex)
             {
@@ -4046,7 +4046,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTAddFloat(opaqueContainer, value, namePtr);
+                return NativeAPI.SDTAddFloat(opaqueContainer, value, namePtr);
             }
             catch (Exception ex)
             {
@@ -4071,7 +4071,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTAddDouble(opaqueContainer, value, namePtr);
+                return NativeAPI.SDTAddDouble(opaqueContainer, value, namePtr);
             }
             catch (Exception ex)
             {
@@ -4097,7 +4097,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 }
 
                 DestinationStruct dest = InteropUtilities.CreateStructFromIDestination(destination);
-                return SolaceNativeAPI.SDTAddDestination(opaqueContainer, ref dest, (UInt32)Marshal.SizeOf(dest), namePtr);
+                return NativeAPI.SDTAddDestination(opaqueContainer, ref dest, (UInt32)Marshal.SizeOf(dest), namePtr);
             }
             catch (Exception ex)
             {
@@ -4122,7 +4122,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return SolaceNativeAPI.SDTAddWChar(opaqueContainer, Convert.ToInt32(value), namePtr);
+                return NativeAPI.SDTAddWChar(opaqueContainer, Convert.ToInt32(value), namePtr);
             }
             catch (Exception ex)
             {
@@ -4151,7 +4151,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // A null array throws here and is reported as fatal.
                 if (values.Length == 0)
                 {
-                    return SolaceNativeAPI.SDTAddByteArray(opaqueContainer, IntPtr.Zero, 0, namePtr);
+                    return NativeAPI.SDTAddByteArray(opaqueContainer, IntPtr.Zero, 0, namePtr);
                 }
 
                 unsafe
@@ -4160,7 +4160,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     // must be copied before the call returns.
                     fixed (byte* valuesFixed = values)
                     {
-                        return SolaceNativeAPI.SDTAddByteArray(opaqueContainer, new IntPtr(valuesFixed), (UInt32)values.Length, namePtr);
+                        return NativeAPI.SDTAddByteArray(opaqueContainer, new IntPtr(valuesFixed), (UInt32)values.Length, namePtr);
                     }
                 }
             }
@@ -4188,7 +4188,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 }
 
                 // Encoded as the byte 1 for true and 0 for false.
-                return SolaceNativeAPI.SDTAddBoolean(opaqueContainer, (byte)(value ? 1 : 0), namePtr);
+                return NativeAPI.SDTAddBoolean(opaqueContainer, (byte)(value ? 1 : 0), namePtr);
             }
             catch (Exception ex)
             {
@@ -4214,7 +4214,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
             try
             {
-                ReturnCode rc = SolaceNativeAPI.SDTGetNextField(opaqueMapContainer, ref sdtFieldStruct, (uint)Marshal.SizeOf(typeof(SDTField_Struct)), ref retPtr);
+                ReturnCode rc = NativeAPI.SDTGetNextField(opaqueMapContainer, ref sdtFieldStruct, (uint)Marshal.SizeOf(typeof(SDTField_Struct)), ref retPtr);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     field = new SDTFieldImpl(sdtFieldStruct);
@@ -4239,7 +4239,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SDTRewindContainer(opaqueContainer);
+                return NativeAPI.SDTRewindContainer(opaqueContainer);
             }
             catch (Exception ex)
             {
@@ -4252,7 +4252,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 // Any nonzero native result means more fields remain.
-                return SolaceNativeAPI.SDTContainerHasNext(opaqueContainer) != 0;
+                return NativeAPI.SDTContainerHasNext(opaqueContainer) != 0;
             }
             catch (Exception ex)
             {
@@ -4266,7 +4266,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
             try
             {
-                ReturnCode rc = SolaceNativeAPI.MessageGetBinaryAttachmentField(mesageOpaqueContainer, ref nativeField, (uint)Marshal.SizeOf(typeof(SDTField_Struct)));
+                ReturnCode rc = NativeAPI.MessageGetBinaryAttachmentField(mesageOpaqueContainer, ref nativeField, (uint)Marshal.SizeOf(typeof(SDTField_Struct)));
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     field = new SDTFieldImpl(nativeField);
@@ -4287,7 +4287,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.MessageGetBinaryAttachmentString(message, ref textPtr);
+                return NativeAPI.MessageGetBinaryAttachmentString(message, ref textPtr);
             }
             catch (Exception ex)
             {
@@ -4303,7 +4303,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
             try
             {
-                return SolaceNativeAPI.MessageSetBinaryAttachmentString(message, textPtr);
+                return NativeAPI.MessageSetBinaryAttachmentString(message, textPtr);
             }
             catch (Exception ex)
             {
@@ -4326,7 +4326,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         internal static ReturnCode MCacheSessionCancelRequests(IntPtr opaqueCacheSession)
         {
             // Not throwing any exceptions at this point.
-            return SolaceNativeAPI.SolcacheCancelCacheRequests(opaqueCacheSession);
+            return NativeAPI.SolcacheCancelCacheRequests(opaqueCacheSession);
         }
 
         internal static ReturnCode MCacheSessionSendRequest(IntPtr opaqueCacheSession, ulong cacheRequestId, ITopic topic,
@@ -4346,12 +4346,12 @@ namespace BrireRen.Talvovio.Messaging.Native
                 if (reqOpts == null)
                 {
                     // Regular API
-                    return SolaceNativeAPI.SolcacheSendCacheRequest(opaqueCacheSession, ((TopicImpl)topic).GetUnmanagedHandle(), cacheRequestId, callbackFunc, IntPtr.Zero, flags, flags2);
+                    return NativeAPI.SolcacheSendCacheRequest(opaqueCacheSession, ((TopicImpl)topic).GetUnmanagedHandle(), cacheRequestId, callbackFunc, IntPtr.Zero, flags, flags2);
                 }
                 else
                 {
                     // Sequence API
-                    return SolaceNativeAPI.SolcacheSendCacheRequestSequence(opaqueCacheSession, ((TopicImpl)topic).GetUnmanagedHandle(), cacheRequestId, callbackFunc, IntPtr.Zero, flags, flags2,
+                    return NativeAPI.SolcacheSendCacheRequestSequence(opaqueCacheSession, ((TopicImpl)topic).GetUnmanagedHandle(), cacheRequestId, callbackFunc, IntPtr.Zero, flags, flags2,
                         reqOpts.startSeqNumber, reqOpts.endSeqNumber);
                 }
             }
@@ -4365,7 +4365,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SolcacheCreateSession(props, opaqueSession, out opaqueCacheSession);
+                return NativeAPI.SolcacheCreateSession(props, opaqueSession, out opaqueCacheSession);
             }
             catch (Exception ex)
             {
@@ -4377,7 +4377,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                return SolaceNativeAPI.SolcacheDestroySession(ref opaqueCacheSession);
+                return NativeAPI.SolcacheDestroySession(ref opaqueCacheSession);
             }
             catch (Exception ex)
             {
@@ -4413,7 +4413,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 ptr = Marshal.AllocHGlobal(Marshal.SizeOf(newVersion.GetType()));
                 Marshal.StructureToPtr(newVersion, ptr, false);
 
-                return SolaceNativeAPI.SetVersion(ptr);
+                return NativeAPI.SetVersion(ptr);
             }
             catch (Exception ex)
             {
@@ -4435,7 +4435,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 // Message-level statistics use index 0. -1 is returned on any non-OK code, so
                 // callers cannot tell a failure apart from a stored value of -1.
-                ReturnCode rc = SolaceNativeAPI.GetMessgeLevelStat((Int32)statEnum, 0, ref result);
+                ReturnCode rc = NativeAPI.GetMessgeLevelStat((Int32)statEnum, 0, ref result);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     return (long)result;
@@ -4455,7 +4455,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 // Quanta-level statistics use the same native call as message-level ones, with the
                 // caller's index. A result above Int64.MaxValue is cast to a negative number.
-                ReturnCode rc = SolaceNativeAPI.GetMessgeLevelStat((Int32)statEnum, index, ref result);
+                ReturnCode rc = NativeAPI.GetMessgeLevelStat((Int32)statEnum, index, ref result);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     return (long)result;
@@ -4491,7 +4491,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // The network name is fetched through the growing-buffer path, and both input
                 // buffers stay alive until every attempt has finished.
                 return GetStringPropertyWithRetry(
-                    (bufferPtr, bufferSize) => SolaceNativeAPI.CreateQueueNetworkName(namePtr, virtualRouterNamePtr, opaqueSession, durable, bufferPtr, bufferSize),
+                    (bufferPtr, bufferSize) => NativeAPI.CreateQueueNetworkName(namePtr, virtualRouterNamePtr, opaqueSession, durable, bufferPtr, bufferSize),
                     out qnn);
             }
             catch (Exception ex)
@@ -4521,7 +4521,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 baggageLen = 0;
                 // baggageLen is passed back as the native call reports it. str is decoded up to
                 // the terminator, not by that length.
-                ReturnCode rc = SolaceNativeAPI.MessageTracingGetBaggage(msgPtr, ref resultPtr, out baggageLen);
+                ReturnCode rc = NativeAPI.MessageTracingGetBaggage(msgPtr, ref resultPtr, out baggageLen);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     str = Utilities.PtrToStringUTF8(resultPtr);
@@ -4545,7 +4545,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 int managedBufferSize = Marshal.SizeOf(traceIdByteArray[0]) * traceIdByteArray.Length;
                 unmanagedBufferPtr = Marshal.AllocHGlobal(managedBufferSize);
 
-                ReturnCode result = SolaceNativeAPI.MessageTracingGetTraceId(msgPtr, ctxtype, unmanagedBufferPtr, (uint)traceIdByteArray.Length);
+                ReturnCode result = NativeAPI.MessageTracingGetTraceId(msgPtr, ctxtype, unmanagedBufferPtr, (uint)traceIdByteArray.Length);
                 if (result == ReturnCode.TALVOVIO_OK)
                 {
                     Marshal.Copy(unmanagedBufferPtr, traceIdByteArray, 0, managedBufferSize);
@@ -4582,7 +4582,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 int managedBufferSize = Marshal.SizeOf(spanIdByteArray[0]) * spanIdByteArray.Length;
                 unmanagedBufferPtr = Marshal.AllocHGlobal(managedBufferSize);
 
-                ReturnCode result = SolaceNativeAPI.MessageTracingGetSpanId(msgPtr, ctxtype, unmanagedBufferPtr, 8);
+                ReturnCode result = NativeAPI.MessageTracingGetSpanId(msgPtr, ctxtype, unmanagedBufferPtr, 8);
                 if (result == ReturnCode.TALVOVIO_OK)
                 {
                     Marshal.Copy(unmanagedBufferPtr, spanIdByteArray, 0, managedBufferSize);
@@ -4634,7 +4634,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 byte result;
-                ReturnCode rc = SolaceNativeAPI.MessageTracingIsSampled(msgPtr, ctxtype, out result);
+                ReturnCode rc = NativeAPI.MessageTracingIsSampled(msgPtr, ctxtype, out result);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     value = result != 0;
@@ -4658,7 +4658,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 IntPtr resultPtr = IntPtr.Zero;
                 str = null;
                 traceStateSize = 0;
-                ReturnCode rc = SolaceNativeAPI.MessageTracingGetTraceState(msgPtr, ctxtype, out resultPtr, out traceStateSize);
+                ReturnCode rc = NativeAPI.MessageTracingGetTraceState(msgPtr, ctxtype, out resultPtr, out traceStateSize);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     // The trace state is decoded with the length reported by native code, not read
@@ -4682,7 +4682,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 try
                 {
-                    return SolaceNativeAPI.MessageTracingDeleteBaggage(msgPtr);
+                    return NativeAPI.MessageTracingDeleteBaggage(msgPtr);
                 }
                 catch (Exception ex)
                 {
@@ -4696,7 +4696,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     int length = 0;
                     strPtr = Utilities.StringToHGlobalUTF8(str, out length);
 
-                    return SolaceNativeAPI.MessageTracingSetBaggage(msgPtr, strPtr);
+                    return NativeAPI.MessageTracingSetBaggage(msgPtr, strPtr);
                 }
                 catch (Exception ex)
                 {
@@ -4723,7 +4723,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // The length sent is the managed character count, with 0 for a null string. For
                 // multi-byte UTF-8 text it is lower than the number of bytes in the encoded
                 // buffer.
-                return SolaceNativeAPI.MessageTracingSetTraceStatePtr(msgPtr, ctxtype, strPtr, Convert.ToUInt64(str?.Length ?? 0));
+                return NativeAPI.MessageTracingSetTraceStatePtr(msgPtr, ctxtype, strPtr, Convert.ToUInt64(str?.Length ?? 0));
             }
             catch (Exception ex)
             {
@@ -4743,7 +4743,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 // Sampled is sent as the byte 1 for true and 0 for false.
-                return SolaceNativeAPI.MessageTracingSetSampled(msgPtr, ctxtype, (byte)(value ? 1 : 0));
+                return NativeAPI.MessageTracingSetSampled(msgPtr, ctxtype, (byte)(value ? 1 : 0));
             }
             catch (Exception ex)
             {
@@ -4763,7 +4763,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 byteArr_p = Marshal.AllocHGlobal(spanIdByteArray.Length);
                 Marshal.Copy(spanIdByteArray, 0, byteArr_p, spanIdByteArray.Length);
 
-                return SolaceNativeAPI.MessageTracingSetSpanId(msgPtr, ctxtype, byteArr_p, (uint)spanIdByteArray.Length);
+                return NativeAPI.MessageTracingSetSpanId(msgPtr, ctxtype, byteArr_p, (uint)spanIdByteArray.Length);
             }
             catch (Exception ex)
             {
@@ -4790,7 +4790,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 byteArr_p = Marshal.AllocHGlobal(traceIdByteArray.Length);
                 Marshal.Copy(traceIdByteArray, 0, byteArr_p, traceIdByteArray.Length);
 
-                return SolaceNativeAPI.MessageTracingSetTraceId(msgPtr, ctxtype, byteArr_p, (uint)traceIdByteArray.Length);
+                return NativeAPI.MessageTracingSetTraceId(msgPtr, ctxtype, byteArr_p, (uint)traceIdByteArray.Length);
             }
             catch (Exception ex)
             {

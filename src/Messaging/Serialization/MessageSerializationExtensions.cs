@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BrireRen.Talvovio.Messaging.Native;
-using Solace.Serdes;
+using BrireRen.Serdes;
 using BrireRen.Talvovio.Messaging.SDT;
 using BrireRen.Talvovio.Utils.Logger;
 
