@@ -142,6 +142,14 @@ namespace BrireRen.Talvovio.Messaging
             m_returnCode = returnCode;
         }
 
+        /// <summary>
+        /// Does not fetch the last native error; the cause carries the failure.
+        /// </summary>
+        internal OperationErrorException(ReturnCode returnCode, string message, System.Exception cause)
+            : this(returnCode, message, cause, false)
+        {
+        }
+
         internal OperationErrorException(ReturnCode returnCode, string message, System.Exception cause, bool fetchLastSDKError)
             : base(message, cause)
         {

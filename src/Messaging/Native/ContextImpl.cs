@@ -27,7 +27,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 // Cloned so later changes to the caller's properties object do not affect this
                 // context.
-                m_ctxProps = ctxProps.Clone();
+                m_ctxProps = (ContextProperties)ctxProps.Clone();
             }
             else
             {
@@ -242,7 +242,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             get
             {
                 // Returns a copy each time, so callers cannot change the stored properties.
-                return m_ctxProps.Clone();
+                return (ContextProperties)m_ctxProps.Clone();
             }
         }
 

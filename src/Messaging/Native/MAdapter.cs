@@ -332,7 +332,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return MAdapter.SdkStringToBool(value); // bool
             }
 
-            if (property == FlowProperties.CSDKPROPERTY.FLOW_ACTIVE)
+            if (property == FlowProperties.CSDKPROPERTY.FLOW_ACTIVE_FLOW_IND)
             {
                 return MAdapter.SdkStringToBool(value); // bool
             }
@@ -344,7 +344,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
             if (property == FlowProperties.CSDKPROPERTY.FLOW_BIND_ENTITY_ID)
             {
-                return value.ToEnum<FlowProperties.BIND_ENTITY>();
+                return Utilities.ToEnum<FlowProperties.BIND_ENTITY>(value);
             }
 
             if (property == FlowProperties.CSDKPROPERTY.FLOW_BIND_NAME)
@@ -384,7 +384,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
             if (property == FlowProperties.CSDKPROPERTY.FLOW_ACKMODE)
             {
-                return value.ToEnum<MessageAckMode>();
+                return Utilities.ToEnum<MessageAckMode>(value);
             }
 
             if (property == FlowProperties.CSDKPROPERTY.ENDPOINT_PERMISSION)
@@ -395,7 +395,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 int index = Array.IndexOf(EndpointProperties.EndpointPermissionToCSDKValues, value);
                 if (index != -1)
                 {
-                    EndpointProperties.EndpointPermission enumValue = index.ToEnum<EndpointProperties.EndpointPermission>();
+                    EndpointProperties.EndpointPermission enumValue = Utilities.ToEnum<EndpointProperties.EndpointPermission>(index);
                     // Guards against an array entry whose position has no matching enum member.
                     if (!Enum.IsDefined(typeof(EndpointProperties.EndpointPermission), enumValue))
                     {
@@ -414,7 +414,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
             if (property == FlowProperties.CSDKPROPERTY.ENDPOINT_ACCESSTYPE)
             {
-                return value.ToEnum<EndpointProperties.EndpointAccessType>();
+                return Utilities.ToEnum<EndpointProperties.EndpointAccessType>(value);
             }
 
             if (property == FlowProperties.CSDKPROPERTY.ENDPOINT_QUOTA_MB
@@ -1039,11 +1039,12 @@ namespace BrireRen.Talvovio.Messaging.Native
             switch (capabilityType)
             {
                 case (CapabilityType.COMPRESSION):
-                case (CapabilityType.ELIDING):
-                case (CapabilityType.REAPPLY_SUBSCRIPTIONS):
+                case (CapabilityType.PEER_SOFTWARE_VERSION):
+                case (CapabilityType.PEER_SOFTWARE_DATE):
                 case (CapabilityType.PEER_ROUTER_NAME):
-                case (CapabilityType.PEER_VERSION):
-                case (CapabilityType.PEER_VERSION_NAME):
+                case (CapabilityType.PEER_PLATFORM):
+                case (CapabilityType.PEER_PORT_SPEED):
+                case (CapabilityType.PEER_PORT_TYPE):
                     {
                         return "SESSION_" + capabilityType.ToString();
                     }

@@ -2,6 +2,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 {
     using System;
     using BrireRen.Talvovio.Utils;
+    using BrireRen.Talvovio.Utils.Types;
 
     /// <summary>
     /// Wraps SDKVersionImpl and exposes its assembly and native library version fields as IVersion.

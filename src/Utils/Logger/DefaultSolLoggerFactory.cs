@@ -21,6 +21,15 @@ namespace BrireRen.Talvovio.Utils.Logger
             SOL_LOGGERS_BYNAME.Clear();
         }
 
+        /// <summary>
+        /// Also sets the global threshold that every DefaultSolLogger reads (see SolLogManager).
+        /// </summary>
+        internal DefaultSolLoggerFactory(BrireRen.Talvovio.Messaging.OnSolLogInfo logDelegate, BrireRen.Talvovio.Messaging.SolLogLevel logLevel)
+            : this(logDelegate)
+        {
+            SolLogManager.SetLogLevel(logLevel);
+        }
+
         public ISolLogger GetSolLogger(string name)
         {
             ISolLogger logger;

@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using System.IO;
 using BrireRen.Talvovio.Utils.Logger;
 using System.Security.Cryptography.X509Certificates;
-using BrireRen.Talvovio.Messaging.SessionProperties;
+using static BrireRen.Talvovio.Messaging.SessionProperties;
 using BrireRen.Talvovio.Messaging.Native;
 
 namespace BrireRen.Talvovio.Utils.Types
@@ -624,7 +624,7 @@ namespace BrireRen.Talvovio.Utils.Types
             }
         }
 
-        internal static void GuardAgainstNotOk(ReturnCode returnCode, string message, bool includeSdkError, ISolLogger logger) {
+        internal static void GuardAgainstNotOk(ReturnCode returnCode, string message, bool includeSdkError = true, ISolLogger logger = null) {
 
             // Any code other than OK throws, so this is the strictest of these guards.
             if (returnCode != ReturnCode.TALVOVIO_OK) {
@@ -634,7 +634,7 @@ namespace BrireRen.Talvovio.Utils.Types
                 throw new OperationErrorException(returnCode, message, null, includeSdkError);
             }
         }
-        internal static void GuardAgainstFail(ReturnCode returnCode, string message, bool includeSdkError, ISolLogger logger) {
+        internal static void GuardAgainstFail(ReturnCode returnCode, string message, bool includeSdkError = true, ISolLogger logger = null) {
             if (returnCode == ReturnCode.TALVOVIO_FAIL) {
                 if ((logger != null) && (logger.IsWarnEnabled)) {
                     logger.Warn(message + " ReturnCode is: " + returnCode.ToString());
@@ -643,7 +643,7 @@ namespace BrireRen.Talvovio.Utils.Types
             }
         }
 
-        internal static void GuardAgainstFieldNotFound(ReturnCode rc, string fieldName, string message, ISolLogger logger) {
+        internal static void GuardAgainstFieldNotFound(ReturnCode rc, string fieldName, string message, ISolLogger logger = null) {
             if (rc == ReturnCode.TALVOVIO_NOT_FOUND) {
                 if ((logger != null) && (logger.IsWarnEnabled)) {
                     logger.Warn(fieldName + " " + message);
