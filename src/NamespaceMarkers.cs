@@ -27,11 +27,3 @@ namespace BrireRen.Talvovio.Utils.Runtime
     {
     }
 }
-
-namespace BrireRen.Talvovio.Messaging.Cache.Impl
-{
-    /// <summary>Keeps the namespace imported by Messaging/Native/MAdapter.cs.</summary>
-    internal static class NamespaceMarker
-    {
-    }
-}
