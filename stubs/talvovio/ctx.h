@@ -18,12 +18,12 @@ typedef struct tv_context tv_context_t;
 typedef void (*tv_job_fn)(void *arg);
 
 /* Queues the job run(arg) for the context thread, as a job of `owner` (any pointer identifying
-   the object the job belongs to, e.g. a session or flow; NULL is allowed and is then cancelled
-   only by ContextDestroy). Jobs run one at a time, in posting order, with no native lock held.
+   the object the job belongs to, e.g. a session or flow; NULL is allowed too). Jobs run one at a time, in posting order, with no native lock held.
    If the job is cancelled before it runs (tv_ctx_cancel of its owner, or ContextDestroy), then
    drop(arg) runs instead (drop may be NULL), on the cancelling thread, to free what arg holds.
-   Posting to a context that is being destroyed drops the job at once (drop(arg) on the calling
-   thread). May be called from any thread, including the context thread and from within a job. */
+   Once ContextDestroy has destroyed the children and begun stopping the thread, a post drops
+   the job at once (drop(arg) on the calling thread). May be called from any thread, including
+   the context thread and from within a job. */
 void tv_ctx_post(tv_context_t *ctx, const void *owner, tv_job_fn run, tv_job_fn drop, void *arg);
 
 /* Drops every pending job of `owner` (their drop functions run on the calling thread) and, unless
