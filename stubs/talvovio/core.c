@@ -412,11 +412,14 @@ int64_t tv_wallclock_ms(void)
 /* ---- version ---- */
 
 static pthread_mutex_t g_versionMutex = PTHREAD_MUTEX_INITIALIZER;
-static talvovio_version_t g_version = {
-    "1.0.0",
-    __DATE__ " " __TIME__,
-    "talvovio C stand-in, in-process router"
-};
+#define TV_VERSION_RECORD { "1.0.0", __DATE__ " " __TIME__, "talvovio C stand-in, in-process router" }
+static const talvovio_version_t k_builtinVersion = TV_VERSION_RECORD;
+static talvovio_version_t g_version = TV_VERSION_RECORD;
+
+const talvovio_version_t *tv_version_builtin(void)
+{
+    return &k_builtinVersion;
+}
 
 talvovio_returnCode_t GetVersion(talvovio_version_t **versionInfo)
 {

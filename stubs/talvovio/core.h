@@ -60,6 +60,10 @@ char *tv_strdup(const char *s);
 void *tv_malloc(size_t n);
 void *tv_calloc(size_t count, size_t n);
 
+/* The version record this library was built with (GetVersion's until SetVersion replaces it):
+   the router reports it as its peer software version, date and platform. */
+const talvovio_version_t *tv_version_builtin(void);
+
 /* Milliseconds of CLOCK_MONOTONIC, and of the wall clock since 1970. */
 int64_t tv_now_ms(void);
 int64_t tv_wallclock_ms(void);

@@ -396,6 +396,10 @@ typedef enum talvovio_msgStat {
 
 /* SubscribeFlag (Messaging/SubscribeFlag.cs): flags of the subscribe/unsubscribe calls */
 #define TALVOVIO_SUBSCRIBE_FLAGS_WAITFORCONFIRM     0x02
+/* Internal (no SubscribeFlag member): SessionImpl adds it when the ITopic subscribed was created
+   receive-all-deliver-to-one; the session then receives every deliver-to-one message matching
+   that subscription (others compete for one copy). */
+#define TALVOVIO_SUBSCRIBE_FLAGS_RX_ALL_DELIVER_TO_ONE 0x04
 #define TALVOVIO_SUBSCRIBE_FLAGS_LOCAL_DISPATCH_ONLY 0x08
 #define TALVOVIO_SUBSCRIBE_FLAGS_REQUEST_CONFIRM    0x10
 
@@ -802,12 +806,14 @@ TALVOVIO_API talvovio_returnCode_t SessionCreate(talvovio_propertyArray_pt props
    *opaqueSession on OK. No callback of the session runs after it returns. */
 TALVOVIO_API talvovio_returnCode_t SessionDestroy(talvovio_session_pt *opaqueSession);
 
-/* Connects to the in-process router, in the partition of SESSION_VPN_NAME. With
-   SESSION_CONNECT_BLOCKING "1" (default) returns OK once up; with "0" returns IN_PROGRESS. Either
-   way an UpNotice event follows on the context thread. Once up, these read back through
-   SessionGetProperty: SESSION_VPN_NAME_IN_USE, SESSION_VIRTUAL_ROUTER_NAME, SESSION_CLIENT_NAME
-   (generated, unique, when it was empty), SESSION_USER_ID and SESSION_REPLY_TO_DEFAULT_DEST (the
-   P2P inbox base B: the inbox topic is B + "/#", the session is subscribed to B + "/>", see
+/* Connects to the in-process router, in the partition of SESSION_VPN_NAME ("default" when empty).
+   With SESSION_CONNECT_BLOCKING "1" (default) returns OK once up; with "0" returns IN_PROGRESS.
+   Either way an UpNotice event follows on the context thread. A client name already connected in
+   the VPN: FAIL CLIENT_NAME_ALREADY_IN_USE (non-blocking: a ConnectFailedError event). Once up,
+   these read back through SessionGetProperty: SESSION_VPN_NAME_IN_USE, SESSION_VIRTUAL_ROUTER_NAME,
+   SESSION_CLIENT_NAME (generated, unique, when it was empty), SESSION_USER_ID (SESSION_USERNAME,
+   or "default") and SESSION_REPLY_TO_DEFAULT_DEST (the P2P inbox base B = "#P2P/v:<router>/<client
+   name>": the inbox topic is B + "/#", the session is subscribed to B + "/>", see
    TopicUtil.GetP2PInboxTopic/Subscription). Already connected: OK. */
 TALVOVIO_API talvovio_returnCode_t SessionConnect(talvovio_session_pt opaqueSession);
 
@@ -815,8 +821,9 @@ TALVOVIO_API talvovio_returnCode_t SessionConnect(talvovio_session_pt opaqueSess
    application disconnect. OK. */
 TALVOVIO_API talvovio_returnCode_t SessionDisconnect(talvovio_session_pt opaqueSession);
 
-/* OK when topic is a valid topic name (levels split by '/', not empty, <= 250 bytes), else FAIL
-   with subcode INVALID_TOPIC_SYNTAX or TOPIC_TOO_LARGE. */
+/* OK when topic is a valid topic name by TopicUtil.ValidateTopic's rules (1..250 characters, no
+   empty level, '*' only at the end of a level), else FAIL with subcode INVALID_TOPIC_SYNTAX or
+   TOPIC_TOO_LARGE. Subscribe and send calls check their topics the same way. */
 TALVOVIO_API talvovio_returnCode_t SessionValidateTopic(talvovio_session_pt opaqueSession, const char *topic);
 
 /* Caller-buffer string (see top) with the value of property `propertyName` in the text format of
@@ -825,7 +832,8 @@ TALVOVIO_API talvovio_returnCode_t SessionGetProperty(talvovio_session_pt opaque
                                                       char *buffer, uint32_t bufferSize);
 
 /* Changes the listed session properties (used for SESSION_APPLICATION_DESCRIPTION, SESSION_CLIENT_NAME
-   and other modifiable ones). OK; FAIL (PARAM_OUT_OF_RANGE) for an unknown name or a bad value. */
+   and other modifiable ones). OK; FAIL (PARAM_OUT_OF_RANGE) for an unknown or read-only name or a
+   bad value; FAIL CLIENT_NAME_ALREADY_IN_USE for a client name taken in the VPN. */
 TALVOVIO_API talvovio_returnCode_t ModifyProperties(talvovio_session_pt opaqueSession, talvovio_propertyArray_pt props);
 
 /* Like ModifyProperties for client info (SESSION_APPLICATION_DESCRIPTION, SESSION_CLIENT_NAME),
@@ -839,8 +847,8 @@ TALVOVIO_API talvovio_returnCode_t ModifyClientInfo(talvovio_session_pt opaqueSe
    to funcInfo->callback_p(session, msg, funcInfo->user_p) instead of the session rx callback (a
    message matching several targets reaches each; a message matching only subscriptions without
    target reaches the session rx callback once). flags: SubscribeFlag bits; LOCAL_DISPATCH_ONLY adds
-   the target without a router subscription. Returns OK (confirmed / WAITFORCONFIRM) or IN_PROGRESS.
-   Errors: FAIL with INVALID_TOPIC_SYNTAX, SUBSCRIPTION_ALREADY_PRESENT (OK instead when
+   the target without a router subscription. Returns OK (WAITFORCONFIRM) or IN_PROGRESS; with a
+   non-NULL correlation or the REQUEST_CONFIRM flag one SubscriptionOk event follows. Errors: FAIL with INVALID_TOPIC_SYNTAX, SUBSCRIPTION_ALREADY_PRESENT (OK instead when
    SESSION_IGNORE_DUP_SUBSCRIPTION_ERROR is "1"), SESSION_NOT_ESTABLISHED. Correlation rule: top. */
 TALVOVIO_API talvovio_returnCode_t SessionTopicSubscribeWithDispatch(talvovio_session_pt opaqueSession, uint32_t flags,
                                                                      const char *topicSubscription,
@@ -860,13 +868,17 @@ TALVOVIO_API talvovio_returnCode_t SessionRegisterForTopicDispatchDestroy(talvov
                                                                           talvovio_session_dispatchDestroyCallback_ft callback);
 
 /* Adds topic subscription `topicSubscription` to the queue named by ENDPOINT_NAME (ENDPOINT_ID
-   QUEUE): guaranteed messages published to matching topics are spooled on it. flags: SubscribeFlag
-   bits. OK / IN_PROGRESS; FAIL UNKNOWN_QUEUE_NAME, SUBSCRIPTION_ALREADY_PRESENT. Correlation rule. */
+   QUEUE): guaranteed messages published to matching topics are spooled on it. ENDPOINT_ID
+   CLIENT_NAME (subscription manager): adds it as a router subscription of the connected session of
+   the caller's VPN whose client name is ENDPOINT_NAME (FAIL UNKNOWN_CLIENT_NAME when there is
+   none). flags: SubscribeFlag bits. OK (WAITFORCONFIRM) / IN_PROGRESS; FAIL UNKNOWN_QUEUE_NAME,
+   SUBSCRIPTION_ALREADY_PRESENT. Correlation rule (and REQUEST_CONFIRM) as above. */
 TALVOVIO_API talvovio_returnCode_t SessionTopicSubscribeToEndpoint(talvovio_propertyArray_pt endpointProps,
                                                                    talvovio_session_pt opaqueSession, uint32_t flags,
                                                                    const char *topicSubscription, void *correlationTag);
 
-/* Removes such a queue subscription. FAIL UNKNOWN_QUEUE_NAME, SUBSCRIPTION_NOT_FOUND. */
+/* Removes such a queue / client subscription. FAIL UNKNOWN_QUEUE_NAME, UNKNOWN_CLIENT_NAME,
+   SUBSCRIPTION_NOT_FOUND. */
 TALVOVIO_API talvovio_returnCode_t SessionTopicUnsubscribeFromEndpoint(talvovio_propertyArray_pt endpointProps,
                                                                        talvovio_session_pt opaqueSession, uint32_t flags,
                                                                        const char *topicSubscription, void *correlationTag);
@@ -892,8 +904,10 @@ TALVOVIO_API talvovio_returnCode_t SessionSendV2Multiple(talvovio_session_pt opa
    and a unique correlation id (if it has none), sends it, and blocks until a reply carrying that
    correlation id reaches this session: OK with *opaqueReplyMsg (owned by the caller, freed with
    MessageFree); the reply is not also passed to the rx callback. No reply within timeoutInMsecs:
-   INCOMPLETE, subcode TIMEOUT, *opaqueReplyMsg = NULL. Must not deadlock when called on the
-   context thread (the reply is produced by another session's callback on that same thread). */
+   INCOMPLETE, subcode TIMEOUT, *opaqueReplyMsg = NULL. The reply completes the request directly,
+   not through a context queue, so the call does not deadlock on a context's thread: a reply from a
+   session of another context arrives; a session of the caller's own context cannot answer (its
+   callback waits behind the caller), and the call times out. */
 TALVOVIO_API talvovio_returnCode_t SessionSendRequest(talvovio_session_pt opaqueSession, talvovio_msg_pt opaqueMsg,
                                                       talvovio_msg_pt *opaqueReplyMsg, uint32_t timeoutInMsecs);
 
@@ -905,14 +919,17 @@ TALVOVIO_API talvovio_returnCode_t SessionSendReply(talvovio_session_pt opaqueSe
 
 /* XPE (XPath) subscription on the messages' XML content (MessageSetXml), evaluated with libxml2.
    namespaces: NULL-terminated array alternating prefix and URI, may be NULL. isFilter 0: messages
-   whose XML matches are delivered to the session; 1: a filter - a message delivered to the
-   session must also match every filter it has. consumerId != 0 is added to the consumer id list
-   (MessageGetConsumerIdCount/AtIndex) of messages it matched. OK; FAIL XML_PARSE_ERROR for a bad
-   expression. */
+   whose XML matches are delivered to the session; 1: a filter - a message that a non-filter XPE of
+   the session matches is delivered only when every filter of the session matches too (filters do
+   not affect topic subscriptions). consumerId other than XpeProperties.NULL_CONSUMERID
+   (0xFFFFFFFF) is added to the consumer id list (MessageGetConsumerIdCount/AtIndex) of messages it
+   matched. OK; FAIL XML_PARSE_ERROR for a bad expression, SESSION_NOT_ESTABLISHED, and
+   SUBSCRIPTION_ALREADY_PRESENT as for topics. */
 TALVOVIO_API talvovio_returnCode_t XmlSubscribe(talvovio_session_pt opaqueSession, const char *xpe,
                                                 const char *const *namespaces, int32_t isFilter, uint32_t consumerId);
 
-/* Removes the XPE subscription with the same arguments. FAIL SUBSCRIPTION_NOT_FOUND when absent. */
+/* Removes the XPE subscription with the same arguments. Absent: FAIL SUBSCRIPTION_NOT_FOUND (OK
+   when SESSION_IGNORE_DUP_SUBSCRIPTION_ERROR is "1"). */
 TALVOVIO_API talvovio_returnCode_t XmlUnSubscribe(talvovio_session_pt opaqueSession, const char *xpe,
                                                   const char *const *namespaces, int32_t isFilter, uint32_t consumerId);
 
@@ -920,7 +937,8 @@ TALVOVIO_API talvovio_returnCode_t XmlUnSubscribe(talvovio_session_pt opaqueSess
    waiting per SESSION_SUBSCRIBE_BLOCKING. */
 TALVOVIO_API talvovio_returnCode_t TopicSubscribe(talvovio_session_pt opaqueSession, const char *topicSubscription);
 
-/* Subscribe with SubscribeFlag bits (C# uses it whenever flags != 0). */
+/* Subscribe with SubscribeFlag bits and TALVOVIO_SUBSCRIBE_FLAGS_RX_ALL_DELIVER_TO_ONE (C# uses
+   it whenever flags != 0): OK with WAITFORCONFIRM, IN_PROGRESS without. */
 TALVOVIO_API talvovio_returnCode_t TopicSubscribeExt(talvovio_session_pt opaqueSession, int32_t flags,
                                                      const char *topicSubscription);
 
@@ -957,7 +975,8 @@ TALVOVIO_API talvovio_bool_t SessionIsCapable(talvovio_session_pt opaqueSession,
 
 /* OK with the capability as a field: BOOL for the yes/no ones, UINT32 for MAX_GUARANTEED_MSG_SIZE,
    MAX_DIRECT_MSG_SIZE, PEER_PORT_SPEED and PEER_PORT_TYPE, STRING for PEER_SOFTWARE_VERSION,
-   PEER_SOFTWARE_DATE, PEER_PLATFORM and PEER_ROUTER_NAME (pointer valid while the session lives).
+   PEER_SOFTWARE_DATE, PEER_PLATFORM (the version, date and variant the library was built with,
+   not what SetVersion put in its record) and PEER_ROUTER_NAME (pointer valid while the session lives).
    Unknown name: NOT_FOUND. fieldSize = sizeof(talvovio_sdtField_t). */
 TALVOVIO_API talvovio_returnCode_t SessionGetCapability(talvovio_session_pt opaqueSession, const char *capabilityName,
                                                         talvovio_sdtField_t *field, uint32_t fieldSize);
