@@ -29,6 +29,11 @@ namespace BrireRen.Talvovio.Messaging.Native
         /// </summary>
         private const int PKEY_TYPE_PKCS8_DER = 1;
 
+        /// <summary>
+        /// Subscribe flag (no SubscribeFlag member) for a topic created receive-all-deliver-to-one.
+        /// </summary>
+        private const int SUBSCRIBE_FLAGS_RX_ALL_DELIVER_TO_ONE = 0x04;
+
         private IntPtr m_opaque = IntPtr.Zero;
         private readonly ContextImpl m_context;
         private readonly SessionProperties m_sessionProps;
@@ -726,6 +731,10 @@ namespace BrireRen.Talvovio.Messaging.Native
             if (subscription is ITopic)
             {
                 int flags = waitForConfirm ? SubscribeFlag.WaitForConfirm : 0;
+                if (((ITopic)subscription).IsReceiveAllDeliverToOne)
+                {
+                    flags |= SUBSCRIBE_FLAGS_RX_ALL_DELIVER_TO_ONE;
+                }
                 rc = WithUtf8(((ITopic)subscription).Name, topic => add
                     ? MAdapter.MSessionTopicSubscribe(m_opaque, topic, flags)
                     : MAdapter.MSessionTopicUnSubscribe(m_opaque, topic, flags));
