@@ -1,6 +1,6 @@
 /* Stand-in for the native libtalvovio library: the in-process message router (router.c) and the
-   session object (session.c), with the extension points of the endpoint code (spool.c), the cache
-   (cachestore.c) and XML subscriptions (xpe.c).
+   session object (session.c), with the extension points of the endpoint code (endpoint.c, see
+   endpoint.h), the cache (cachestore.c) and XML subscriptions (xpe.c).
 
    The router. One per process, partitioned by VPN name (tv_vpn_t): each partition holds its
    connected sessions. A session's router subscriptions (tv_sub_t), XPE subscriptions (tv_xpe_t)
@@ -15,12 +15,10 @@
    for a running job, which may be a job that takes the router lock) or any destroy of a context.
 
    Extension points for the endpoint code (issue 5) and the cache (issue 6):
-   - tv_router_spool (spool.c, owned by the endpoint code): every guaranteed message and every
-     message sent to a queue ends there. Today's spool.c does what a router without endpoints does:
-     discards it and acknowledges it (tv_session_ack).
-   - tv_router_endpoint_subscription (spool.c): SessionTopicSubscribeToEndpoint /
-     UnsubscribeFromEndpoint of a queue or topic endpoint (ENDPOINT_ID 2 / 3). Today: FAIL
-     UNKNOWN_QUEUE_NAME, as no endpoint exists.
+   - tv_router_spool (endpoint.c): every guaranteed message and every message sent to a queue
+     ends there: spooled on the endpoints and acknowledged (tv_session_ack).
+   - tv_router_endpoint_subscription (endpoint.c): SessionTopicSubscribeToEndpoint /
+     UnsubscribeFromEndpoint of a queue or topic endpoint (ENDPOINT_ID 2 / 3).
    - tv_cachestore_put (cachestore.c, owned by the cache code): every direct topic message, before
      it is delivered. Today: nothing is kept.
    - Children of a session (flows, transacted and cache sessions): tv_session_add_child registers
@@ -216,7 +214,7 @@ void tv_xpe_free(tv_xpe_t *x);
 int tv_xpe_deliver(const tv_xpe_t *xpes, const tv_msg_t *m, void **doc, uint32_t **ids, uint32_t *count);
 void tv_xpe_doc_free(void *doc);
 
-/* ---- spool.c (the endpoint code's) ---- */
+/* ---- endpoint.c (the endpoint code's) ---- */
 
 /* Takes the guaranteed message or message for a queue m (router-owned copy, correlation tag
    intact) that up session s sent. Router lock held. Returns what SessionSendV2 returns. */

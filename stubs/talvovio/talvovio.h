@@ -872,7 +872,9 @@ TALVOVIO_API talvovio_returnCode_t SessionRegisterForTopicDispatchDestroy(talvov
    CLIENT_NAME (subscription manager): adds it as a router subscription of the connected session of
    the caller's VPN whose client name is ENDPOINT_NAME (FAIL UNKNOWN_CLIENT_NAME when there is
    none). flags: SubscribeFlag bits. OK (WAITFORCONFIRM) / IN_PROGRESS; FAIL UNKNOWN_QUEUE_NAME,
-   SUBSCRIPTION_ALREADY_PRESENT. Correlation rule (and REQUEST_CONFIRM) as above. */
+   SUBSCRIPTION_ALREADY_PRESENT. Correlation rule (and REQUEST_CONFIRM) as above; for a queue or
+   TE, such a failure without WAITFORCONFIRM but with a correlation (or REQUEST_CONFIRM) is
+   IN_PROGRESS and a SubscriptionError event instead. */
 TALVOVIO_API talvovio_returnCode_t SessionTopicSubscribeToEndpoint(talvovio_propertyArray_pt endpointProps,
                                                                    talvovio_session_pt opaqueSession, uint32_t flags,
                                                                    const char *topicSubscription, void *correlationTag);
@@ -961,7 +963,8 @@ TALVOVIO_API talvovio_returnCode_t SessionClearStats(talvovio_session_pt opaqueS
 
 /* Removes the durable topic endpoint named teName (its spooled messages are lost). Note: the
    correlation arrives as an integer value here; the TEUnsubscribeOk/TEUnsubscribeError event
-   carries it as (void *)(uintptr_t)correlationTag. OK / IN_PROGRESS; FAIL UNKNOWN_TE_NAME. */
+   carries it as (void *)(uintptr_t)correlationTag. correlationTag 0: OK or FAIL UNKNOWN_TE_NAME;
+   otherwise IN_PROGRESS and the outcome as a TEUnsubscribeOk / TEUnsubscribeError event. */
 TALVOVIO_API talvovio_returnCode_t SessionDTEUnsubscribe(talvovio_session_pt opaqueSession, const char *teName,
                                                          uint32_t correlationTag);
 
@@ -983,7 +986,7 @@ TALVOVIO_API talvovio_returnCode_t SessionGetCapability(talvovio_session_pt opaq
 
 /* Caller-buffer string: a new temporary queue name, unique in the process (e.g.
    "#P2P/QTMP/<router>/<unique>"). The queue comes to exist when a flow binds to it with
-   FLOW_BIND_ENTITY_DURABLE "0" and goes away with the session that created it. */
+   FLOW_BIND_ENTITY_DURABLE "0" and goes away with the session of that flow (destroy, disconnect). */
 TALVOVIO_API talvovio_returnCode_t SessionCreateTemporaryQueueName(talvovio_session_pt opaqueSession, char *buffer,
                                                                    uint32_t bufferSize);
 
@@ -994,7 +997,8 @@ TALVOVIO_API talvovio_returnCode_t SessionCreateTemporaryTopicName(talvovio_sess
 
 /* Creates the durable queue (ENDPOINT_ID QUEUE) or topic endpoint (TE) named ENDPOINT_NAME with the
    given ENDPOINT_* properties. flags: ProvisionFlag bits. WAITFORCONFIRM: OK when created; otherwise
-   IN_PROGRESS. Exists already: FAIL ENDPOINT_ALREADY_EXISTS (OK with IGNORE_EXIST_ERRORS).
+   IN_PROGRESS, and the outcome follows as a ProvisionOk / ProvisionError event (correlation NULL
+   when none was given). Exists already: FAIL ENDPOINT_ALREADY_EXISTS (OK with IGNORE_EXIST_ERRORS).
    queueNetworkName/queueNetworkNameSize: optional output buffer, C# passes NULL, 0. Correlation
    rule: top (ProvisionOk/ProvisionError). */
 TALVOVIO_API talvovio_returnCode_t SessionProvision(talvovio_propertyArray_pt endpointProps, talvovio_session_pt opaqueSession,
@@ -1062,8 +1066,10 @@ TALVOVIO_API talvovio_returnCode_t TransactedSessionGetSessionName(talvovio_tran
    "2" client: FlowSendAck/FlowSettleMsg), FLOW_WINDOWSIZE / FLOW_MAX_UNACKED_MESSAGES (at most that
    many unacknowledged messages outstanding), FLOW_START_STATE ("0": created stopped, see FlowStart),
    FLOW_ACTIVE_FLOW_IND ("1": FlowActive/FlowInactive events; an exclusive endpoint (ENDPOINT_ACCESSTYPE
-   "1") has one active flow at a time), FLOW_NO_LOCAL, FLOW_REPLAY_START_LOCATION (replay of the
-   spooled messages from there), FLOW_REQUIRED_OUTCOME_FAILED/REJECTED ("1": FlowSettleMsg may use
+   "1") has one active flow at a time), FLOW_NO_LOCAL, FLOW_REPLAY_START_LOCATION (the endpoint's
+   available messages are replaced by those of its replay log from there: from the beginning, spooled
+   from that date on, or after that RMID; FAIL UNKNOWN_START_LOCATION,
+   REPLAY_START_MESSAGE_UNAVAILABLE), FLOW_REQUIRED_OUTCOME_FAILED/REJECTED ("1": FlowSettleMsg may use
    that outcome), FLOW_BROWSER ("1": messages are shown, not consumed; acknowledging removes them).
    FLOW_BIND_BLOCKING "1": returns OK once bound (an UpNotice event follows too) or FAIL with
    UNKNOWN_QUEUE_NAME / UNKNOWN_TE_NAME / INVALID_SELECTOR / ...; "0": returns IN_PROGRESS and then
@@ -1281,7 +1287,8 @@ TALVOVIO_API talvovio_returnCode_t MessageSetPriority(talvovio_msg_pt opaqueMsg,
 
 /* Time to live (ms, 0 = none) and expiration (ms since 1970, 0 = none; set on send to now + TTL
    when SESSION_CALCULATE_MESSAGE_EXPIRATION is "1"). Get: OK with 0 when unset. Expired spooled
-   messages are not delivered. */
+   messages are not delivered (on endpoints with ENDPOINT_RESPECTS_MSG_TTL "1"; the expiration, or
+   the spool time + TTL). */
 TALVOVIO_API talvovio_returnCode_t MessageGetTimeToLive(talvovio_msg_pt opaqueMsg, int64_t *timeToLive);
 TALVOVIO_API talvovio_returnCode_t MessageSetTimeToLive(talvovio_msg_pt opaqueMsg, int64_t timeToLive);
 TALVOVIO_API talvovio_returnCode_t MessageGetExpiration(talvovio_msg_pt opaqueMsg, int64_t *expiration);
