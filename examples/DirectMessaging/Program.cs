@@ -7,7 +7,8 @@ namespace BrireRen.Talvovio.Examples
 {
     /// <summary>
     /// Two sessions on the in-process router: a wildcard subscription receives some of the
-    /// messages published, then one request gets its reply.
+    /// messages published, one request gets its reply, and a persistent message sent to a queue
+    /// is consumed through a flow and acknowledged.
     /// </summary>
     public static class Program
     {
@@ -72,6 +73,24 @@ namespace BrireRen.Talvovio.Examples
                         Console.WriteLine("request: {0}, reply: {1}", rc, answer != null ? Text(answer) : "none");
                     }
                     answer?.Dispose();
+
+                    // A queue keeps a persistent message until a consumer of a flow acknowledges it.
+                    IQueue queue = ContextFactory.Instance.CreateQueue("example/orders");
+                    publisher.Provision(queue, new EndpointProperties(), ProvisionFlag.WaitForConfirm, null);
+                    using (IMessage order = TextMessage("unused", "order 1"))
+                    {
+                        order.Destination = queue;
+                        order.DeliveryMode = MessageDeliveryMode.Persistent;
+                        publisher.Send(order);
+                    }
+                    FlowProperties flowProps = new FlowProperties();
+                    flowProps.AckMode = MessageAckMode.ClienAck;
+                    using (IFlow flow = subscriber.CreateFlow(flowProps, queue, null, null, null))
+                    using (IMessage msg = flow.ReceiveMsg(5000))
+                    {
+                        Console.WriteLine("consumed from {0}: {1}", queue.Name, Text(msg));
+                        flow.Ack(msg.ADMessageId);
+                    }
                 }
             }
             finally
