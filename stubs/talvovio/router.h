@@ -22,7 +22,8 @@
      UnsubscribeFromEndpoint of a queue or topic endpoint (ENDPOINT_ID 2 / 3). Today: FAIL
      UNKNOWN_QUEUE_NAME, as no endpoint exists.
    - tv_cachestore_put (cachestore.c, owned by the cache code): every direct topic message, before
-     it is delivered. Today: nothing is kept.
+     it is delivered. The cache store keeps recent ones per topic and numbers them (see cachestore.c,
+     cache.h, cache.c).
    - Children of a session (flows, transacted and cache sessions): tv_session_add_child registers
      the child's operations; SessionDestroy destroys the children first, SessionDisconnect tells
      them the session went down, SessionClearStats clears their counters.
@@ -201,6 +202,9 @@ void tv_session_ack(tv_session_t *s, const tv_msg_t *m, int ok, int32_t response
 /* Registers / unregisters a child (ops must outlive it). Router lock held. */
 void tv_session_add_child(tv_session_t *s, void *child, const tv_session_child_ops_t *ops);
 void tv_session_remove_child(tv_session_t *s, void *child);
+/* Adds router subscription `topic` to s without a confirmation (present already: no error), as a
+   cache request does. Router lock held. */
+void tv_session_subscribe(tv_session_t *s, const char *topic, int receiveAll);
 
 /* ---- xpe.c ---- */
 

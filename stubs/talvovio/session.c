@@ -622,6 +622,11 @@ static talvovio_returnCode_t sub_add(tv_session_t *s, const char *topic, int rec
     return TALVOVIO_OK;
 }
 
+void tv_session_subscribe(tv_session_t *s, const char *topic, int receiveAll)
+{
+    sub_add(s, topic, receiveAll, 1);
+}
+
 static talvovio_returnCode_t sub_remove(tv_session_t *s, const char *topic, int ignoreDup)
 {
     tv_sub_t **pp = find_sub(s, topic);

@@ -1501,10 +1501,12 @@ TALVOVIO_API talvovio_returnCode_t SolcacheDestroySession(talvovio_cacheSession_
    (within MAX_MSGS / MAX_AGE) are delivered like received messages through the session's rx path
    (dispatch targets / rx callback), with cache status CACHED and cache request id cacheRequestId.
    Unless flags has NO_SUBSCRIBE the session is also subscribed to the topic. flags also carries
-   the CacheLiveDataAction bits (how live messages arriving during the request are handled; the
-   stand-in may deliver them as usual) and flags2 RETURN_TO_ALL_DELIVER_TO_ONE.
+   the CacheLiveDataAction bits (how live messages arriving during the request are handled: live
+   messages always come after the cached ones; with FULFILL one completes the request, OK with
+   subcode CACHE_LIVE_DATA_FULFILL, see cache.c) and flags2 RETURN_TO_ALL_DELIVER_TO_ONE.
    callback NULL: blocks until done, then returns OK (messages delivered) or INCOMPLETE (subcode
-   CACHE_NO_DATA: nothing cached); C# throws only on FAIL and NOT_READY.
+   CACHE_NO_DATA: nothing cached); C# throws only on FAIL and NOT_READY. Called on the context
+   thread, it returns OK at once and the messages are delivered right after the running callback.
    callback not NULL (flags has RETURN_EVERYTHING): returns IN_PROGRESS, delivers the messages, then
    calls callback(cacheSession, &info, user) exactly once on the context thread (info.rc OK or
    INCOMPLETE as above). C# drops the callback after that first call. */
