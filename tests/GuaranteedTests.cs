@@ -80,7 +80,7 @@ namespace BrireRen.Talvovio.Tests
         private static FlowProperties ClientAck(Action<FlowProperties> more = null)
         {
             FlowProperties props = new FlowProperties();
-            props.AckMode = MessageAckMode.ClienAck;
+            props.AckMode = MessageAckMode.ClientAck;
             more?.Invoke(props);
             return props;
         }
@@ -130,7 +130,7 @@ namespace BrireRen.Talvovio.Tests
             // the fully qualified name of a queue names the same queue
             Consumer c = Bind(ContextFactory.Instance.CreateQueue(queue.Name, m_session.Properties.VirtualRouterName), ClientAck());
             c.Await(FlowEvent.UpNotice);
-            Assert.Equal(MessageAckMode.ClienAck, c.Flow.Properties.AckMode);
+            Assert.Equal(MessageAckMode.ClientAck, c.Flow.Properties.AckMode);
 
             Assert.Equal(ReturnCode.TALVOVIO_IN_PROGRESS, m_session.Deprovision(queue, 0, "d"));
             Assert.Equal("d", Await(SessionEvent.ProvisionOk).CorrelationKey);

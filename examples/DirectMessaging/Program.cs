@@ -84,7 +84,7 @@ namespace BrireRen.Talvovio.Examples
                         publisher.Send(order);
                     }
                     FlowProperties flowProps = new FlowProperties();
-                    flowProps.AckMode = MessageAckMode.ClienAck;
+                    flowProps.AckMode = MessageAckMode.ClientAck;
                     using (IFlow flow = subscriber.CreateFlow(flowProps, queue, null, null, null))
                     using (IMessage msg = flow.ReceiveMsg(5000))
                     {
