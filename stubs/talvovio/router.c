@@ -271,7 +271,7 @@ static void clear_router_fields(tv_msg_t *m)
     tv_msg_set_consumer_ids(m, NULL, 0);
 }
 
-talvovio_returnCode_t tv_router_send(tv_session_t *s, tv_msg_t *m)
+talvovio_returnCode_t tv_router_stamp(tv_session_t *s, tv_msg_t *m)
 {
     talvovio_destinationType_t type;
     const char *dest = tv_msg_destination(m, &type);
@@ -281,10 +281,8 @@ talvovio_returnCode_t tv_router_send(tv_session_t *s, tv_msg_t *m)
         rc = tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_TOPIC_MISSING, 0, "The message has no destination");
     else if (!toQueue)
         rc = tv_topic_check(dest);
-    if (rc != TALVOVIO_OK) {
-        tv_msg_free(m);
+    if (rc != TALVOVIO_OK)
         return rc;
-    }
 
     clear_router_fields(m);
     if (tv_session_prop_on(s, "SESSION_SEND_SENDER_ID") && m->senderId == NULL)
@@ -299,7 +297,14 @@ talvovio_returnCode_t tv_router_send(tv_session_t *s, tv_msg_t *m)
     }
     if (tv_session_prop_on(s, "SESSION_CALCULATE_MESSAGE_EXPIRATION") && m->ttl > 0)
         m->expiration = tv_wallclock_ms() + m->ttl;
+    return TALVOVIO_OK;
+}
 
+int tv_router_count_tx(tv_session_t *s, const tv_msg_t *m)
+{
+    talvovio_destinationType_t type;
+    tv_msg_destination(m, &type);
+    int toQueue = type == TALVOVIO_QUEUE_DESTINATION || type == TALVOVIO_QUEUE_TEMP_DESTINATION;
     uint64_t bytes = tv_msg_payload_size(m);
     int mode = m->deliveryMode == TALVOVIO_DELIVERY_MODE_PERSISTENT ? TALVOVIO_STATS_TX_PERSISTENT_MSGS
              : m->deliveryMode == TALVOVIO_DELIVERY_MODE_NON_PERSISTENT ? TALVOVIO_STATS_TX_NONPERSISTENT_MSGS
@@ -308,8 +313,17 @@ talvovio_returnCode_t tv_router_send(tv_session_t *s, tv_msg_t *m)
     s->tx[TALVOVIO_STATS_TX_TOTAL_DATA_BYTES] += bytes;
     s->tx[mode]++;
     s->tx[mode - 1] += bytes;    /* each *_BYTES counter precedes its *_MSGS */
+    return mode != TALVOVIO_STATS_TX_DIRECT_MSGS || toQueue;
+}
 
-    if (mode != TALVOVIO_STATS_TX_DIRECT_MSGS || toQueue)
+talvovio_returnCode_t tv_router_send(tv_session_t *s, tv_msg_t *m)
+{
+    talvovio_returnCode_t rc = tv_router_stamp(s, m);
+    if (rc != TALVOVIO_OK) {
+        tv_msg_free(m);
+        return rc;
+    }
+    if (tv_router_count_tx(s, m))
         return tv_router_spool(s, m);
     tv_cachestore_put(s, m);
     tv_router_deliver(s, m);

@@ -165,6 +165,13 @@ tv_session_t *tv_router_find_client(tv_vpn_t *vpn, const char *clientName);
    tv_router_spool, and delivers direct topic messages (tv_cachestore_put, tv_router_deliver).
    Router lock held. OK, or a failure with the last error set. */
 talvovio_returnCode_t tv_router_send(tv_session_t *s, tv_msg_t *m);
+/* tv_router_send's first steps, for messages sent later (transacted sessions): checks m's
+   destination (OK, or FAIL with the last error set; m kept either way), then drops the fields an
+   earlier router set and stamps the sender fields as s's properties ask. Router lock held. */
+talvovio_returnCode_t tv_router_stamp(tv_session_t *s, tv_msg_t *m);
+/* Counts m (stamped) in s's tx statistics as sent; 1 when it goes to the endpoint code
+   (tv_router_spool), 0 when it is a direct topic message. Router lock held. */
+int tv_router_count_tx(tv_session_t *s, const tv_msg_t *m);
 /* Delivers the direct message m (not consumed) to the up sessions of sender's partition whose
    P2P inbox, subscriptions or XPEs match (the sender too unless its SESSION_NO_LOCAL is "1"): to
    each, or for a deliver-to-one message to those whose matching subscription was made receive-all

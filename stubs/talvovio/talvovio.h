@@ -1032,7 +1032,9 @@ TALVOVIO_API talvovio_returnCode_t CreateQueueNetworkName(const char *name, cons
    on OK. Also called from the finalizer thread; C# catches nothing around it. */
 TALVOVIO_API talvovio_returnCode_t TransactedSessionDestroy(talvovio_transactedSession_pt *opaqueTransactedSession);
 
-/* Adds a copy of the (guaranteed) message to the open transaction; published on commit. OK. */
+/* Adds a copy of the (guaranteed) message to the open transaction; published on commit. OK; FAIL
+   for a direct message (DELIVERY_MODE_UNSUPPORTED) or TRANSACTEDSESSION_HAS_PUBLISHER "0"
+   (PUBLISHER_NOT_CREATED). */
 TALVOVIO_API talvovio_returnCode_t TransactedSessionSend(talvovio_transactedSession_pt opaqueTransactedSession,
                                                          talvovio_msg_pt opaqueMsg);
 
