@@ -64,6 +64,17 @@ namespace BrireRen.Talvovio.Messaging.Native
                                            IntPtr opaqueMessage,
                                            IntPtr user)
         {
+            return Deliver(this, m_messageHandler, opaqueMessage, user, logger,
+                           "Client application threw an exception in message rx dispatch callback ");
+        }
+
+        /// <summary>
+        /// The receive callback of dispatch targets, sessions and flows: hands the message to
+        /// messageHandler with sender; an exception of the handler is logged with warning.
+        /// </summary>
+        internal static RxMsgCallbackReturnCode Deliver(object sender, EventHandler<MessageEventArgs> messageHandler,
+                                                        IntPtr opaqueMessage, IntPtr user, ISolLogger logger, string warning)
+        {
             // The event args are built before the null check, but they are only used when a
             // message was obtained.
             BasicMessageImpl msg = CustomMarshaller.getRawMessageV2(opaqueMessage, user);
@@ -73,7 +84,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 try
                 {
                     // Invoke client handler method
-                    m_messageHandler(this, msgEventArgs);
+                    messageHandler(sender, msgEventArgs);
                 }
                 catch (Exception ex)
                 {
@@ -81,7 +92,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     // is still reported as taken.
                     if (logger.IsWarnEnabled)
                     {
-                        logger.WarnException("Client application threw an exception in message rx dispatch callback ", ex);
+                        logger.WarnException(warning, ex);
                     }
                 }
                 // TAKE_MSG is returned whenever a message object was produced. A null message

@@ -281,35 +281,13 @@ namespace BrireRen.Talvovio.Messaging.Native
         private ReturnCode DispatchTargetSubscription(IDispatchTarget dispatchTarget, int flags, object correlationKey, bool add)
         {
             CheckDisposed(add ? "IFlow.Subscribe" : "IFlow.Unsubscribe");
-            Utilities.GuardAgainstNullArgument(dispatchTarget, "dispatchTarget");
-            DispatchTargetImpl target = (DispatchTargetImpl)dispatchTarget;
-            ITopic topic = target.Subscription as ITopic;
-            if (topic == null)
+            return m_session.DispatchTargetSubscription(dispatchTarget, correlationKey, add, m_dispatchTargets, m_lock, logger, (target, name, id) =>
             {
-                throw new ArgumentOutOfRangeException("dispatchTarget", "the dispatch target's subscription must be a topic");
-            }
-            Flow_rxMsgDispatchFuncInfo funcInfo = target.GetFlowCallbackFuncInfo();
-            uint id = m_session.RegisterCorrelation(correlationKey);
-            ReturnCode rc = SessionImpl.WithUtf8(topic.Name, name => add
-                ? MAdapter.MFlowTopicSubscribeWithDispatch(m_opaque, (uint)flags, name, ref funcInfo, new IntPtr(id))
-                : MAdapter.MFlowTopicUnsubscribeWithDispatch(m_opaque, (uint)flags, name, ref funcInfo, new IntPtr(id)));
-            m_session.ReleaseCorrelationIfDone(rc, id);
-            Utilities.GuardAgainstFail(rc, add ? "Failed to subscribe dispatch target" : "Failed to unsubscribe dispatch target", true, logger);
-            if (rc == ReturnCode.TALVOVIO_OK || rc == ReturnCode.TALVOVIO_IN_PROGRESS)
-            {
-                lock (m_lock)
-                {
-                    if (add)
-                    {
-                        m_dispatchTargets.Add(target);
-                    }
-                    else
-                    {
-                        m_dispatchTargets.Remove(target);
-                    }
-                }
-            }
-            return rc;
+                Flow_rxMsgDispatchFuncInfo funcInfo = target.GetFlowCallbackFuncInfo();
+                return add
+                    ? MAdapter.MFlowTopicSubscribeWithDispatch(m_opaque, (uint)flags, name, ref funcInfo, id)
+                    : MAdapter.MFlowTopicUnsubscribeWithDispatch(m_opaque, (uint)flags, name, ref funcInfo, id);
+            });
         }
 
         #endregion
@@ -318,23 +296,8 @@ namespace BrireRen.Talvovio.Messaging.Native
 
         private RxMsgCallbackReturnCode RxMsgCallbackFunc(IntPtr opaqueFlow, IntPtr opaqueMsg, IntPtr user)
         {
-            BasicMessageImpl msg = CustomMarshaller.getRawMessageV2(opaqueMsg, user);
-            if (msg == null)
-            {
-                return RxMsgCallbackReturnCode.TALVOVIO_CALLBACK_OK;
-            }
-            try
-            {
-                m_messageHandler(this, new MessageEventArgs(msg, null));
-            }
-            catch (Exception ex)
-            {
-                if (logger.IsWarnEnabled)
-                {
-                    logger.WarnException("Client application threw an exception in flow message handler ", ex);
-                }
-            }
-            return RxMsgCallbackReturnCode.TALVOVIO_CALLBACK_TAKE_MSG;
+            return DispatchTargetImpl.Deliver(this, m_messageHandler, opaqueMsg, user, logger,
+                                              "Client application threw an exception in flow message handler ");
         }
 
         private void EventCallbackFunc(IntPtr opaqueFlow, ref Flow_EventCallbackInfo eventInfo, IntPtr user)

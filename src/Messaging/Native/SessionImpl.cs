@@ -803,6 +803,24 @@ namespace BrireRen.Talvovio.Messaging.Native
         private ReturnCode DispatchTargetSubscription(IDispatchTarget dispatchTarget, int flags, object correlationKey, bool add)
         {
             CheckDisposed(add ? "ISession.Subscribe" : "ISession.Unsubscribe");
+            return DispatchTargetSubscription(dispatchTarget, correlationKey, add, m_dispatchTargets, m_lock, logger, (target, name, id) =>
+            {
+                Session_rxMsgDispatchFuncInfo funcInfo = target.GetSessionCallbackFuncInfo();
+                return add
+                    ? MAdapter.MSessionTopicSubscribeWithDispatch(m_opaque, (uint)flags, name, ref funcInfo, id)
+                    : MAdapter.MSessionTopicUnsubscribeWithDispatch(m_opaque, (uint)flags, name, ref funcInfo, id);
+            });
+        }
+
+        /// <summary>
+        /// Subscribes (add) or unsubscribes the topic of a dispatch target of this session or of
+        /// one of its flows: call makes the native call with the target, the topic name and the
+        /// id of correlationKey, and once the call is taken the target is kept in (or dropped
+        /// from) targets under targetsLock, so that its callback stays referenced.
+        /// </summary>
+        internal ReturnCode DispatchTargetSubscription(IDispatchTarget dispatchTarget, object correlationKey, bool add,
+            List<DispatchTargetImpl> targets, object targetsLock, ISolLogger log, Func<DispatchTargetImpl, IntPtr, IntPtr, ReturnCode> call)
+        {
             Utilities.GuardAgainstNullArgument(dispatchTarget, "dispatchTarget");
             DispatchTargetImpl target = (DispatchTargetImpl)dispatchTarget;
             ITopic topic = target.Subscription as ITopic;
@@ -810,24 +828,21 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 throw new ArgumentOutOfRangeException("dispatchTarget", "the dispatch target's subscription must be a topic");
             }
-            Session_rxMsgDispatchFuncInfo funcInfo = target.GetSessionCallbackFuncInfo();
             uint id = RegisterCorrelation(correlationKey);
-            ReturnCode rc = WithUtf8(topic.Name, name => add
-                ? MAdapter.MSessionTopicSubscribeWithDispatch(m_opaque, (uint)flags, name, ref funcInfo, new IntPtr(id))
-                : MAdapter.MSessionTopicUnsubscribeWithDispatch(m_opaque, (uint)flags, name, ref funcInfo, new IntPtr(id)));
+            ReturnCode rc = WithUtf8(topic.Name, name => call(target, name, new IntPtr(id)));
             ReleaseCorrelationIfDone(rc, id);
-            Utilities.GuardAgainstFail(rc, add ? "Failed to subscribe dispatch target" : "Failed to unsubscribe dispatch target", true, logger);
+            Utilities.GuardAgainstFail(rc, add ? "Failed to subscribe dispatch target" : "Failed to unsubscribe dispatch target", true, log);
             if (rc == ReturnCode.TALVOVIO_OK || rc == ReturnCode.TALVOVIO_IN_PROGRESS)
             {
-                lock (m_lock)
+                lock (targetsLock)
                 {
                     if (add)
                     {
-                        m_dispatchTargets.Add(target);
+                        targets.Add(target);
                     }
                     else
                     {
-                        m_dispatchTargets.Remove(target);
+                        targets.Remove(target);
                     }
                 }
             }
@@ -908,23 +923,8 @@ namespace BrireRen.Talvovio.Messaging.Native
 
         private RxMsgCallbackReturnCode RxMsgCallbackFunc(IntPtr opaqueSession, IntPtr opaqueMsg, IntPtr user)
         {
-            BasicMessageImpl msg = CustomMarshaller.getRawMessageV2(opaqueMsg, user);
-            if (msg == null)
-            {
-                return RxMsgCallbackReturnCode.TALVOVIO_CALLBACK_OK;
-            }
-            try
-            {
-                m_messageHandler(this, new MessageEventArgs(msg, null));
-            }
-            catch (Exception ex)
-            {
-                if (logger.IsWarnEnabled)
-                {
-                    logger.WarnException("Client application threw an exception in session message handler ", ex);
-                }
-            }
-            return RxMsgCallbackReturnCode.TALVOVIO_CALLBACK_TAKE_MSG;
+            return DispatchTargetImpl.Deliver(this, m_messageHandler, opaqueMsg, user, logger,
+                                              "Client application threw an exception in session message handler ");
         }
 
         private void EventCallbackFunc(IntPtr opaqueSession, ref Session_EventCallbackInfo eventInfo, IntPtr user)
