@@ -264,7 +264,7 @@ static talvovio_returnCode_t send_request(talvovio_cacheSession_pt h, const char
     tv_session_t *s = cs->s;
     if (s->state != TV_SESSION_UP) {
         tv_router_unlock();
-        return tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_SESSION_NOT_ESTABLISHED, 0, "The session is not connected");
+        return tv_session_not_up();
     }
     if (!(flags & TALVOVIO_CACHEREQUEST_FLAGS_NO_SUBSCRIBE))
         tv_session_subscribe(s, topic, (flags2 & TALVOVIO_CACHEREQUEST_FLAGS2_RETURN_TO_ALL_DELIVER_TO_ONE) != 0);

@@ -578,21 +578,6 @@ talvovio_returnCode_t tv_endpoint_outcome(tv_session_t *s, talvovio_returnCode_t
     return rc == TALVOVIO_OK && !wait ? TALVOVIO_IN_PROGRESS : rc;
 }
 
-/* Takes the router lock and returns the up session of h; or NULL (lock released, error set). */
-static tv_session_t *lock_up(talvovio_session_pt h)
-{
-    tv_router_lock();
-    tv_session_t *s = tv_session_get(h);
-    if (s != NULL && s->state == TV_SESSION_UP)
-        return s;
-    tv_router_unlock();
-    if (s == NULL)
-        tv_bad_handle("session");
-    else
-        tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_SESSION_NOT_ESTABLISHED, 0, "The session is not connected");
-    return NULL;
-}
-
 static int endpoint_kind(talvovio_propertyArray_pt props)
 {
     return tv_prop_int(props, "ENDPOINT_ID", TALVOVIO_ENDPOINT_ENTITY_TE) == TALVOVIO_ENDPOINT_ENTITY_QUEUE
@@ -609,7 +594,7 @@ static talvovio_returnCode_t unknown(int kind, const char *name)
 static talvovio_returnCode_t provision(talvovio_propertyArray_pt props, talvovio_session_pt h, uint32_t flags,
                                        void *correlation, int add, char *networkName, uint32_t networkNameSize)
 {
-    tv_session_t *s = lock_up(h);
+    tv_session_t *s = tv_session_lock_up(h);
     if (s == NULL)
         return TALVOVIO_FAIL;
     int kind = endpoint_kind(props);
@@ -650,7 +635,7 @@ talvovio_returnCode_t SessionDeprovision(talvovio_propertyArray_pt endpointProps
 
 talvovio_returnCode_t SessionDTEUnsubscribe(talvovio_session_pt opaqueSession, const char *teName, uint32_t correlationTag)
 {
-    tv_session_t *s = lock_up(opaqueSession);
+    tv_session_t *s = tv_session_lock_up(opaqueSession);
     if (s == NULL)
         return TALVOVIO_FAIL;
     const char *name = teName != NULL ? teName : "";

@@ -300,11 +300,9 @@ talvovio_returnCode_t tv_flow_create(talvovio_propertyArray_pt props, talvovio_s
         return tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PARAM_NULL_REFERENCE, 0, "FlowCreate: NULL %s",
                        opaqueFlow == NULL ? "flow pointer" : "function info");
     *opaqueFlow = NULL;
-    tv_router_lock();
-    tv_session_t *s = tv_session_get(session);
-    if (s == NULL || s->state != TV_SESSION_UP)
-        return unlock_rc(s == NULL ? tv_bad_handle("session")
-                         : tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_SESSION_NOT_ESTABLISHED, 0, "The session is not connected"));
+    tv_session_t *s = tv_session_lock_up(session);
+    if (s == NULL)
+        return TALVOVIO_FAIL;
     tv_flow_t *f = tv_calloc(1, sizeof *f);
     f->s = s;
     f->ctx = s->ctx;

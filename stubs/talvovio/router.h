@@ -192,6 +192,11 @@ void tv_router_post_rx(tv_session_t *s, const void *owner, talvovio_session_rxMs
 
 /* The live session behind a handle, or NULL. Router lock held. */
 tv_session_t *tv_session_get(talvovio_session_pt h);
+/* Takes the router lock and returns the up session of h; or NULL (lock released, last error set:
+   a bad handle, or tv_session_not_up's). */
+tv_session_t *tv_session_lock_up(talvovio_session_pt h);
+/* FAIL / SESSION_NOT_ESTABLISHED "The session is not connected" (last error set). */
+talvovio_returnCode_t tv_session_not_up(void);
 /* The value of session property `name` (as set, or its default; NULL for an unknown name).
    Router lock held. */
 const char *tv_session_prop(const tv_session_t *s, const char *name);

@@ -156,7 +156,7 @@ static talvovio_returnCode_t unlock_rc(talvovio_returnCode_t rc)
     return rc;
 }
 
-static talvovio_returnCode_t not_up(void)
+talvovio_returnCode_t tv_session_not_up(void)
 {
     return tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_SESSION_NOT_ESTABLISHED, 0, "The session is not connected");
 }
@@ -674,7 +674,7 @@ static talvovio_returnCode_t topic_subscription(talvovio_session_pt h, uint32_t 
     int local = (flags & TALVOVIO_SUBSCRIBE_FLAGS_LOCAL_DISPATCH_ONLY) != 0;
     int ignoreDup = tv_session_prop_on(s, "SESSION_IGNORE_DUP_SUBSCRIPTION_ERROR");
     if (s->state != TV_SESSION_UP && !(local && callback != NULL))
-        return unlock_rc(not_up());
+        return unlock_rc(tv_session_not_up());
 
     talvovio_returnCode_t rc = TALVOVIO_OK;
     tv_target_t *gone = NULL;
@@ -767,7 +767,7 @@ static talvovio_returnCode_t endpoint_subscription(talvovio_propertyArray_pt end
     if (s == NULL)
         return TALVOVIO_FAIL;
     if (s->state != TV_SESSION_UP)
-        return unlock_rc(not_up());
+        return unlock_rc(tv_session_not_up());
     if (tv_prop_int(endpointProps, "ENDPOINT_ID", 0) != TALVOVIO_ENDPOINT_ENTITY_CLIENT_NAME)
         return unlock_rc(tv_router_endpoint_subscription(s, endpointProps, flags, topic, correlation, add));
     const char *name = tv_prop_str(endpointProps, "ENDPOINT_NAME", "");
@@ -800,7 +800,7 @@ static talvovio_returnCode_t xml_subscription(talvovio_session_pt h, const char 
     if (s == NULL)
         return TALVOVIO_FAIL;
     if (s->state != TV_SESSION_UP)
-        return unlock_rc(not_up());
+        return unlock_rc(tv_session_not_up());
     int ignoreDup = tv_session_prop_on(s, "SESSION_IGNORE_DUP_SUBSCRIPTION_ERROR");
     tv_xpe_t **pp = &s->xpes;
     while (*pp != NULL && !tv_xpe_same(*pp, xpe, namespaces, isFilter, consumerId))
@@ -837,12 +837,12 @@ talvovio_returnCode_t XmlUnSubscribe(talvovio_session_pt opaqueSession, const ch
 /* ---- sending ---- */
 
 /* The router lock held by lock_session, the session up: OK; else FAIL released. */
-static tv_session_t *lock_up_session(talvovio_session_pt h)
+tv_session_t *tv_session_lock_up(talvovio_session_pt h)
 {
     tv_session_t *s = lock_session(h);
     if (s != NULL && s->state != TV_SESSION_UP) {
         tv_router_unlock();
-        not_up();
+        tv_session_not_up();
         return NULL;
     }
     return s;
@@ -857,7 +857,7 @@ static talvovio_returnCode_t send_copy(tv_session_t *s, talvovio_msg_pt h)
 
 talvovio_returnCode_t SessionSendV2(talvovio_session_pt opaqueSession, talvovio_msg_pt opaqueMsg)
 {
-    tv_session_t *s = lock_up_session(opaqueSession);
+    tv_session_t *s = tv_session_lock_up(opaqueSession);
     return s != NULL ? unlock_rc(send_copy(s, opaqueMsg)) : TALVOVIO_FAIL;
 }
 
@@ -867,7 +867,7 @@ talvovio_returnCode_t SessionSendV2Multiple(talvovio_session_pt opaqueSession, c
     if (messagesSent == NULL || (opaqueMsgs == NULL && count > 0))
         return tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PARAM_NULL_REFERENCE, 0, "SessionSendV2Multiple: NULL argument");
     *messagesSent = 0;
-    tv_session_t *s = lock_up_session(opaqueSession);
+    tv_session_t *s = tv_session_lock_up(opaqueSession);
     if (s == NULL)
         return TALVOVIO_FAIL;
     talvovio_returnCode_t rc = TALVOVIO_OK;
@@ -884,7 +884,7 @@ talvovio_returnCode_t SessionSendRequest(talvovio_session_pt opaqueSession, talv
     if (opaqueReplyMsg == NULL)
         return tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PARAM_NULL_REFERENCE, 0, "SessionSendRequest: NULL reply pointer");
     *opaqueReplyMsg = NULL;
-    tv_session_t *s = lock_up_session(opaqueSession);
+    tv_session_t *s = tv_session_lock_up(opaqueSession);
     if (s == NULL)
         return TALVOVIO_FAIL;
     tv_msg_t *m = tv_msg_dup(opaqueMsg);
@@ -941,7 +941,7 @@ talvovio_returnCode_t SessionSendRequest(talvovio_session_pt opaqueSession, talv
 talvovio_returnCode_t SessionSendReply(talvovio_session_pt opaqueSession, talvovio_msg_pt opaqueRequestMsg,
                                        talvovio_msg_pt opaqueReplyMsg)
 {
-    tv_session_t *s = lock_up_session(opaqueSession);
+    tv_session_t *s = tv_session_lock_up(opaqueSession);
     if (s == NULL)
         return TALVOVIO_FAIL;
     tv_msg_t *m = tv_msg_dup(opaqueReplyMsg);

@@ -103,11 +103,9 @@ talvovio_returnCode_t SessionCreateTransactedSession(talvovio_propertyArray_pt p
         return tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PARAM_NULL_REFERENCE, 0,
                        "SessionCreateTransactedSession: NULL transacted session pointer");
     *opaqueTransactedSession = NULL;
-    tv_router_lock();
-    tv_session_t *s = tv_session_get(opaqueSession);
-    if (s == NULL || s->state != TV_SESSION_UP)
-        return unlock_rc(s == NULL ? tv_bad_handle("session")
-                         : tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_SESSION_NOT_ESTABLISHED, 0, "The session is not connected"));
+    tv_session_t *s = tv_session_lock_up(opaqueSession);
+    if (s == NULL)
+        return TALVOVIO_FAIL;
     tv_txsession_t *tx = tv_calloc(1, sizeof *tx);
     tx->s = s;
     tx->props = tv_props_copy(props, "TRANSACTEDSESSION_");
@@ -140,7 +138,7 @@ talvovio_returnCode_t TransactedSessionSend(talvovio_transactedSession_pt opaque
     if (tx == NULL)
         return TALVOVIO_FAIL;
     if (tx->s->state != TV_SESSION_UP)
-        return unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_SESSION_NOT_ESTABLISHED, 0, "The session is not connected"));
+        return unlock_rc(tv_session_not_up());
     if (!tv_prop_bool((talvovio_propertyArray_pt)tx->props, "TRANSACTEDSESSION_HAS_PUBLISHER", 1))
         return unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PUBLISHER_NOT_CREATED, 0,
                                  "The transacted session was created without a publisher"));
