@@ -255,12 +255,9 @@ static talvovio_returnCode_t send_request(talvovio_cacheSession_pt h, const char
 {
     if (tv_topic_check(topic) != TALVOVIO_OK)
         return TALVOVIO_FAIL;
-    tv_router_lock();
-    tv_cache_session_t *cs = tv_handle_is(h, TV_KIND_CACHESESSION) ? h : NULL;
-    if (cs == NULL) {
-        tv_router_unlock();
-        return tv_bad_handle("cache session");
-    }
+    tv_cache_session_t *cs = tv_router_lock_handle(h, TV_KIND_CACHESESSION, "cache session");
+    if (cs == NULL)
+        return TALVOVIO_FAIL;
     tv_session_t *s = cs->s;
     if (s->state != TV_SESSION_UP) {
         tv_router_unlock();
@@ -413,12 +410,9 @@ talvovio_returnCode_t SolcacheCreateSession(talvovio_propertyArray_pt props, tal
 {
     if (opaqueCacheSession == NULL)
         return tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PARAM_NULL_REFERENCE, 0, "SolcacheCreateSession: NULL cache session pointer");
-    tv_router_lock();
-    tv_session_t *s = tv_session_get(opaqueSession);
-    if (s == NULL) {
-        tv_router_unlock();
-        return tv_bad_handle("session");
-    }
+    tv_session_t *s = tv_router_lock_handle(opaqueSession, TV_KIND_SESSION, "session");
+    if (s == NULL)
+        return TALVOVIO_FAIL;
     tv_cache_session_t *cs = tv_calloc(1, sizeof *cs);
     cs->s = s;
     cs->ctx = s->ctx;

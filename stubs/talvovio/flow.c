@@ -34,18 +34,7 @@ static int flow_on(const tv_flow_t *f, const char *name)
 /* Takes the router lock and returns the flow of h; or NULL (lock released, error set). */
 static tv_flow_t *lock_flow(talvovio_flow_pt h)
 {
-    tv_router_lock();
-    if (tv_handle_is(h, TV_KIND_FLOW))
-        return h;
-    tv_router_unlock();
-    tv_bad_handle("flow");
-    return NULL;
-}
-
-static talvovio_returnCode_t unlock_rc(talvovio_returnCode_t rc)
-{
-    tv_router_unlock();
-    return rc;
+    return tv_router_lock_handle(h, TV_KIND_FLOW, "flow");
 }
 
 /* ---- events ---- */
@@ -192,8 +181,8 @@ talvovio_returnCode_t FlowReceiveMsg(talvovio_flow_pt opaqueFlow, talvovio_msg_p
     if (f == NULL)
         return TALVOVIO_FAIL;
     if (f->fn.rxMsgCallback != NULL)
-        return unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_INVALID_FLOW_OPERATION, 0,
-                                 "The flow has a message callback: FlowReceiveMsg is for flows without one"));
+        return tv_router_unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_INVALID_FLOW_OPERATION, 0,
+                                           "The flow has a message callback: FlowReceiveMsg is for flows without one"));
     /* messages reach f->pulled under the router lock, not through the context: no deadlock on
        a context thread */
     int64_t deadline = tv_now_ms() + (timeoutInMsecs > 0 ? timeoutInMsecs : 0);
@@ -220,9 +209,9 @@ talvovio_returnCode_t FlowReceiveMsg(talvovio_flow_pt opaqueFlow, talvovio_msg_p
     if (--f->waiters == 0 && dead)
         pthread_cond_broadcast(&f->arrived);
     if (*opaqueMsg != NULL)
-        return unlock_rc(TALVOVIO_OK);
-    return unlock_rc(dead ? tv_bad_handle("flow")
-                     : tv_fail(TALVOVIO_INCOMPLETE, TALVOVIO_SUBCODE_TIMEOUT, 0, "No message within %d ms", timeoutInMsecs));
+        return tv_router_unlock_rc(TALVOVIO_OK);
+    return tv_router_unlock_rc(dead ? tv_bad_handle("flow")
+                               : tv_fail(TALVOVIO_INCOMPLETE, TALVOVIO_SUBCODE_TIMEOUT, 0, "No message within %d ms", timeoutInMsecs));
 }
 
 /* ---- life cycle ---- */
@@ -337,7 +326,7 @@ talvovio_returnCode_t tv_flow_create(talvovio_propertyArray_pt props, talvovio_s
     }
     if (rc != TALVOVIO_OK)
         tv_flow_event(f, TALVOVIO_FLOW_EVENT_BIND_FAILED_ERROR, GetLastError()->responseCode, GetLastError()->errorStr);
-    return unlock_rc(blocking ? TALVOVIO_OK : TALVOVIO_IN_PROGRESS);
+    return tv_router_unlock_rc(blocking ? TALVOVIO_OK : TALVOVIO_IN_PROGRESS);
 }
 
 talvovio_returnCode_t FlowCreate(talvovio_propertyArray_pt props, talvovio_session_pt opaqueSession,
@@ -354,7 +343,7 @@ talvovio_returnCode_t FlowDestroy(talvovio_flow_pt *opaqueFlow)
         return TALVOVIO_OK;
     tv_router_lock();
     if (!tv_handle_remove(*opaqueFlow, TV_KIND_FLOW))
-        return unlock_rc(tv_bad_handle("flow"));
+        return tv_router_unlock_rc(tv_bad_handle("flow"));
     flow_destroy(*opaqueFlow);
     *opaqueFlow = NULL;
     return TALVOVIO_OK;
@@ -383,7 +372,7 @@ talvovio_returnCode_t FlowRegisterForTopicDispatchDestroy(talvovio_flow_pt opaqu
     if (f == NULL)
         return TALVOVIO_FAIL;
     f->dispatchDestroy = callback;
-    return unlock_rc(TALVOVIO_OK);
+    return tv_router_unlock_rc(TALVOVIO_OK);
 }
 
 static talvovio_returnCode_t start_stop(talvovio_flow_pt h, int start)
@@ -394,7 +383,7 @@ static talvovio_returnCode_t start_stop(talvovio_flow_pt h, int start)
     f->started = start;
     if (start && f->ep != NULL)
         tv_endpoint_dispatch(f->ep);
-    return unlock_rc(TALVOVIO_OK);
+    return tv_router_unlock_rc(TALVOVIO_OK);
 }
 
 talvovio_returnCode_t FlowStart(talvovio_flow_pt opaqueFlow)
@@ -415,17 +404,17 @@ static talvovio_returnCode_t settle(talvovio_flow_pt h, uint64_t msgId, talvovio
     if (f == NULL)
         return TALVOVIO_FAIL;
     if (outcome != TALVOVIO_OUTCOME_ACCEPTED && outcome != TALVOVIO_OUTCOME_FAILED && outcome != TALVOVIO_OUTCOME_REJECTED)
-        return unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PARAM_OUT_OF_RANGE, 0, "Unknown outcome %d", (int)outcome));
+        return tv_router_unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PARAM_OUT_OF_RANGE, 0, "Unknown outcome %d", (int)outcome));
     if ((outcome == TALVOVIO_OUTCOME_FAILED && !f->outcomeFailed) || (outcome == TALVOVIO_OUTCOME_REJECTED && !f->outcomeRejected))
-        return unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_INVALID_FLOW_OPERATION, 0,
-                                 "The flow was not created with FLOW_REQUIRED_OUTCOME_%s \"1\"",
-                                 outcome == TALVOVIO_OUTCOME_FAILED ? "FAILED" : "REJECTED"));
+        return tv_router_unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_INVALID_FLOW_OPERATION, 0,
+                                           "The flow was not created with FLOW_REQUIRED_OUTCOME_%s \"1\"",
+                                           outcome == TALVOVIO_OUTCOME_FAILED ? "FAILED" : "REJECTED"));
     /* a transacted flow's messages are settled by the transaction; an unknown id is done */
     tv_spooled_t *e = f->txOwner != NULL || f->ep == NULL ? NULL
                       : f->browser ? tv_endpoint_find_msg(f->ep, msgId) : tv_endpoint_held(f, msgId, 0);
     if (e != NULL)
         tv_endpoint_settle(f, e, outcome);
-    return unlock_rc(TALVOVIO_OK);
+    return tv_router_unlock_rc(TALVOVIO_OK);
 }
 
 talvovio_returnCode_t FlowSendAck(talvovio_flow_pt opaqueFlow, uint64_t msgId)
@@ -448,7 +437,7 @@ talvovio_returnCode_t FlowGetRxStats(talvovio_flow_pt opaqueFlow, uint64_t *stat
     if (f == NULL)
         return TALVOVIO_FAIL;
     memcpy(stats, f->rx, (statsCount < TALVOVIO_STATS_RX_NUM ? statsCount : TALVOVIO_STATS_RX_NUM) * sizeof *stats);
-    return unlock_rc(TALVOVIO_OK);
+    return tv_router_unlock_rc(TALVOVIO_OK);
 }
 
 talvovio_returnCode_t FlowClearStats(talvovio_flow_pt opaqueFlow)
@@ -457,7 +446,7 @@ talvovio_returnCode_t FlowClearStats(talvovio_flow_pt opaqueFlow)
     if (f == NULL)
         return TALVOVIO_FAIL;
     memset(f->rx, 0, sizeof f->rx);
-    return unlock_rc(TALVOVIO_OK);
+    return tv_router_unlock_rc(TALVOVIO_OK);
 }
 
 talvovio_returnCode_t FlowGetProperty(talvovio_flow_pt opaqueFlow, const char *propertyName, char *buffer, uint32_t bufferSize)
@@ -468,7 +457,7 @@ talvovio_returnCode_t FlowGetProperty(talvovio_flow_pt opaqueFlow, const char *p
     const char *name = propertyName != NULL ? propertyName : "(null)";
     const char *value = tv_endpoint_attr(f->ep, (talvovio_propertyArray_pt)f->props, name);
     if (value == NULL && tv_prop(k_flowProps, name) == NULL)
-        return unlock_rc(tv_fail(TALVOVIO_NOT_FOUND, TALVOVIO_SUBCODE_PARAM_OUT_OF_RANGE, 0, "Unknown flow property '%s'", name));
+        return tv_router_unlock_rc(tv_fail(TALVOVIO_NOT_FOUND, TALVOVIO_SUBCODE_PARAM_OUT_OF_RANGE, 0, "Unknown flow property '%s'", name));
     if (value == NULL) {
         if (strcmp(name, "FLOW_ACTIVE_FLOW_IND") == 0)
             value = f->activeInd && f->active ? "1" : "0";
@@ -483,7 +472,7 @@ talvovio_returnCode_t FlowGetProperty(talvovio_flow_pt opaqueFlow, const char *p
         else
             value = flow_prop(f, name);
     }
-    return unlock_rc(tv_copy_out(value, buffer, bufferSize));
+    return tv_router_unlock_rc(tv_copy_out(value, buffer, bufferSize));
 }
 
 /* ---- dispatch targets ---- */

@@ -20,6 +20,16 @@ void tv_router_unlock(void)
     pthread_mutex_unlock(&g_routerMutex);
 }
 
+void *tv_router_lock_handle(void *h, tv_kind_t kind, const char *what)
+{
+    tv_router_lock();
+    if (tv_handle_is(h, kind))
+        return h;
+    tv_router_unlock();
+    tv_bad_handle(what);
+    return NULL;
+}
+
 void tv_router_cond_init(pthread_cond_t *cond)
 {
     pthread_condattr_t ca;

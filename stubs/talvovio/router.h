@@ -144,6 +144,15 @@ struct tv_session {
 
 void tv_router_lock(void);
 void tv_router_unlock(void);
+/* Takes the router lock and returns h when it is a live handle of that kind; else NULL, the lock
+   released and tv_bad_handle(what) recorded. */
+void *tv_router_lock_handle(void *h, tv_kind_t kind, const char *what);
+/* Releases the router lock and returns rc. */
+static inline talvovio_returnCode_t tv_router_unlock_rc(talvovio_returnCode_t rc)
+{
+    tv_router_unlock();
+    return rc;
+}
 /* Waits on cond with the router lock (held) until signalled or until deadlineMs (tv_now_ms
    time); 0 once the deadline has passed. cond must use CLOCK_MONOTONIC (tv_router_cond_init). */
 int tv_router_wait(pthread_cond_t *cond, int64_t deadlineMs);

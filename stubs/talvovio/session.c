@@ -141,19 +141,7 @@ tv_session_t *tv_session_get(talvovio_session_pt h)
 /* Takes the router lock and returns the session of h; or NULL (lock released, last error set). */
 static tv_session_t *lock_session(talvovio_session_pt h)
 {
-    tv_router_lock();
-    tv_session_t *s = tv_session_get(h);
-    if (s == NULL) {
-        tv_router_unlock();
-        tv_bad_handle("session");
-    }
-    return s;
-}
-
-static talvovio_returnCode_t unlock_rc(talvovio_returnCode_t rc)
-{
-    tv_router_unlock();
-    return rc;
+    return tv_router_lock_handle(h, TV_KIND_SESSION, "session");
 }
 
 talvovio_returnCode_t tv_session_not_up(void)
@@ -427,16 +415,16 @@ talvovio_returnCode_t SessionConnect(talvovio_session_pt opaqueSession)
     if (s == NULL)
         return TALVOVIO_FAIL;
     if (s->state != TV_SESSION_IDLE)
-        return unlock_rc(s->state == TV_SESSION_UP ? TALVOVIO_OK : TALVOVIO_IN_PROGRESS);
+        return tv_router_unlock_rc(s->state == TV_SESSION_UP ? TALVOVIO_OK : TALVOVIO_IN_PROGRESS);
     if (!tv_session_prop_on(s, "SESSION_CONNECT_BLOCKING")) {
         s->state = TV_SESSION_CONNECTING;
         tv_ctx_post(s->ctx, s, connect_run, NULL, s);
-        return unlock_rc(TALVOVIO_IN_PROGRESS);
+        return tv_router_unlock_rc(TALVOVIO_IN_PROGRESS);
     }
     talvovio_returnCode_t rc = join(s);
     if (rc == TALVOVIO_OK)
         up_notice(s);
-    return unlock_rc(rc);
+    return tv_router_unlock_rc(rc);
 }
 
 talvovio_returnCode_t SessionDisconnect(talvovio_session_pt opaqueSession)
@@ -446,7 +434,7 @@ talvovio_returnCode_t SessionDisconnect(talvovio_session_pt opaqueSession)
         return TALVOVIO_FAIL;
     leave(s);
     children_call(s, 0);
-    return unlock_rc(TALVOVIO_OK);
+    return tv_router_unlock_rc(TALVOVIO_OK);
 }
 
 /* Destroys a session whose handle is already unregistered (no router lock held). */
@@ -532,7 +520,7 @@ talvovio_returnCode_t SessionRegisterForTopicDispatchDestroy(talvovio_session_pt
     if (s == NULL)
         return TALVOVIO_FAIL;
     s->dispatchDestroy = callback;
-    return unlock_rc(TALVOVIO_OK);
+    return tv_router_unlock_rc(TALVOVIO_OK);
 }
 
 /* Implements msg.h's hook: the P2P inbox topic of an up session. */
@@ -555,8 +543,8 @@ talvovio_returnCode_t SessionGetProperty(talvovio_session_pt opaqueSession, cons
         return TALVOVIO_FAIL;
     const prop_def_t *d = prop_def(propertyName);
     if (d == NULL)
-        return unlock_rc(tv_fail(TALVOVIO_NOT_FOUND, TALVOVIO_SUBCODE_PARAM_OUT_OF_RANGE, 0,
-                                 "Unknown session property '%s'", propertyName != NULL ? propertyName : "(null)"));
+        return tv_router_unlock_rc(tv_fail(TALVOVIO_NOT_FOUND, TALVOVIO_SUBCODE_PARAM_OUT_OF_RANGE, 0,
+                                           "Unknown session property '%s'", propertyName != NULL ? propertyName : "(null)"));
     int up = s->state == TV_SESSION_UP;
     const char *value = tv_session_prop(s, d->name);
     if (strcmp(d->name, "SESSION_CLIENT_NAME") == 0 && up)
@@ -569,7 +557,7 @@ talvovio_returnCode_t SessionGetProperty(talvovio_session_pt opaqueSession, cons
         value = up ? s->inboxBase : "";
     else if (strcmp(d->name, "SESSION_VIRTUAL_ROUTER_NAME") == 0)
         value = up ? TV_ROUTER_NAME : "";
-    return unlock_rc(tv_copy_out(value, buffer, bufferSize));
+    return tv_router_unlock_rc(tv_copy_out(value, buffer, bufferSize));
 }
 
 talvovio_returnCode_t ModifyProperties(talvovio_session_pt opaqueSession, talvovio_propertyArray_pt props)
@@ -578,7 +566,7 @@ talvovio_returnCode_t ModifyProperties(talvovio_session_pt opaqueSession, talvov
     if (s == NULL)
         return TALVOVIO_FAIL;
     talvovio_returnCode_t rc = props_check(props, 0);
-    return unlock_rc(rc == TALVOVIO_OK ? props_apply(s, props) : rc);
+    return tv_router_unlock_rc(rc == TALVOVIO_OK ? props_apply(s, props) : rc);
 }
 
 talvovio_returnCode_t ModifyClientInfo(talvovio_session_pt opaqueSession, talvovio_propertyArray_pt props, uint32_t flags,
@@ -591,10 +579,10 @@ talvovio_returnCode_t ModifyClientInfo(talvovio_session_pt opaqueSession, talvov
     if (rc == TALVOVIO_OK)
         rc = props_apply(s, props);
     if (rc != TALVOVIO_OK)
-        return unlock_rc(rc);
+        return tv_router_unlock_rc(rc);
     if (correlationTag != NULL)
         tv_session_post_event(s, TALVOVIO_SESSION_EVENT_MODIFY_PROPERTY_OK, 0, "Client info modified", correlationTag);
-    return unlock_rc(flags & TALVOVIO_MODIFYPROP_FLAGS_WAITFORCONFIRM ? TALVOVIO_OK : TALVOVIO_IN_PROGRESS);
+    return tv_router_unlock_rc(flags & TALVOVIO_MODIFYPROP_FLAGS_WAITFORCONFIRM ? TALVOVIO_OK : TALVOVIO_IN_PROGRESS);
 }
 
 /* ---- subscriptions ---- */
@@ -674,7 +662,7 @@ static talvovio_returnCode_t topic_subscription(talvovio_session_pt h, uint32_t 
     int local = (flags & TALVOVIO_SUBSCRIBE_FLAGS_LOCAL_DISPATCH_ONLY) != 0;
     int ignoreDup = tv_session_prop_on(s, "SESSION_IGNORE_DUP_SUBSCRIPTION_ERROR");
     if (s->state != TV_SESSION_UP && !(local && callback != NULL))
-        return unlock_rc(tv_session_not_up());
+        return tv_router_unlock_rc(tv_session_not_up());
 
     talvovio_returnCode_t rc = TALVOVIO_OK;
     tv_target_t *gone = NULL;
@@ -767,17 +755,17 @@ static talvovio_returnCode_t endpoint_subscription(talvovio_propertyArray_pt end
     if (s == NULL)
         return TALVOVIO_FAIL;
     if (s->state != TV_SESSION_UP)
-        return unlock_rc(tv_session_not_up());
+        return tv_router_unlock_rc(tv_session_not_up());
     if (tv_prop_int(endpointProps, "ENDPOINT_ID", 0) != TALVOVIO_ENDPOINT_ENTITY_CLIENT_NAME)
-        return unlock_rc(tv_router_endpoint_subscription(s, endpointProps, flags, topic, correlation, add));
+        return tv_router_unlock_rc(tv_router_endpoint_subscription(s, endpointProps, flags, topic, correlation, add));
     const char *name = tv_prop_str(endpointProps, "ENDPOINT_NAME", "");
     tv_session_t *client = tv_router_find_client(s->vpn, name);
     if (client == NULL)
-        return unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_UNKNOWN_CLIENT_NAME, 403,
-                                 "No client '%s' is connected in VPN '%s'", name, s->vpnName));
+        return tv_router_unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_UNKNOWN_CLIENT_NAME, 403,
+                                           "No client '%s' is connected in VPN '%s'", name, s->vpnName));
     int ignoreDup = tv_session_prop_on(s, "SESSION_IGNORE_DUP_SUBSCRIPTION_ERROR");
     talvovio_returnCode_t rc = add ? sub_add(client, topic, 0, ignoreDup) : sub_remove(client, topic, ignoreDup);
-    return unlock_rc(rc == TALVOVIO_OK ? confirmed(s, flags, correlation, 0) : rc);
+    return tv_router_unlock_rc(rc == TALVOVIO_OK ? confirmed(s, flags, correlation, 0) : rc);
 }
 
 talvovio_returnCode_t SessionTopicSubscribeToEndpoint(talvovio_propertyArray_pt endpointProps, talvovio_session_pt opaqueSession,
@@ -800,26 +788,26 @@ static talvovio_returnCode_t xml_subscription(talvovio_session_pt h, const char 
     if (s == NULL)
         return TALVOVIO_FAIL;
     if (s->state != TV_SESSION_UP)
-        return unlock_rc(tv_session_not_up());
+        return tv_router_unlock_rc(tv_session_not_up());
     int ignoreDup = tv_session_prop_on(s, "SESSION_IGNORE_DUP_SUBSCRIPTION_ERROR");
     tv_xpe_t **pp = &s->xpes;
     while (*pp != NULL && !tv_xpe_same(*pp, xpe, namespaces, isFilter, consumerId))
         pp = &(*pp)->next;
     if (add && *pp == NULL) {
         *pp = tv_xpe_new(xpe, namespaces, isFilter, consumerId);
-        return unlock_rc(*pp != NULL ? TALVOVIO_OK : TALVOVIO_FAIL);
+        return tv_router_unlock_rc(*pp != NULL ? TALVOVIO_OK : TALVOVIO_FAIL);
     }
     if (!add && *pp != NULL) {
         tv_xpe_t *x = *pp;
         *pp = x->next;
         tv_xpe_free(x);
-        return unlock_rc(TALVOVIO_OK);
+        return tv_router_unlock_rc(TALVOVIO_OK);
     }
-    return unlock_rc(ignoreDup ? TALVOVIO_OK
-                     : tv_fail(TALVOVIO_FAIL, add ? TALVOVIO_SUBCODE_SUBSCRIPTION_ALREADY_PRESENT
-                                                  : TALVOVIO_SUBCODE_SUBSCRIPTION_NOT_FOUND, 400,
-                               "XPE subscription '%s' %s", xpe != NULL ? xpe : "(null)",
-                               add ? "already present" : "not found"));
+    return tv_router_unlock_rc(ignoreDup ? TALVOVIO_OK
+                               : tv_fail(TALVOVIO_FAIL, add ? TALVOVIO_SUBCODE_SUBSCRIPTION_ALREADY_PRESENT
+                                                            : TALVOVIO_SUBCODE_SUBSCRIPTION_NOT_FOUND, 400,
+                                         "XPE subscription '%s' %s", xpe != NULL ? xpe : "(null)",
+                                         add ? "already present" : "not found"));
 }
 
 talvovio_returnCode_t XmlSubscribe(talvovio_session_pt opaqueSession, const char *xpe, const char *const *namespaces,
@@ -858,7 +846,7 @@ static talvovio_returnCode_t send_copy(tv_session_t *s, talvovio_msg_pt h)
 talvovio_returnCode_t SessionSendV2(talvovio_session_pt opaqueSession, talvovio_msg_pt opaqueMsg)
 {
     tv_session_t *s = tv_session_lock_up(opaqueSession);
-    return s != NULL ? unlock_rc(send_copy(s, opaqueMsg)) : TALVOVIO_FAIL;
+    return s != NULL ? tv_router_unlock_rc(send_copy(s, opaqueMsg)) : TALVOVIO_FAIL;
 }
 
 talvovio_returnCode_t SessionSendV2Multiple(talvovio_session_pt opaqueSession, const talvovio_msg_pt *opaqueMsgs,
@@ -874,7 +862,7 @@ talvovio_returnCode_t SessionSendV2Multiple(talvovio_session_pt opaqueSession, c
     for (uint32_t i = 0; i < count && rc == TALVOVIO_OK; i++)
         if ((rc = send_copy(s, opaqueMsgs[i])) == TALVOVIO_OK)
             (*messagesSent)++;
-    return unlock_rc(rc);
+    return tv_router_unlock_rc(rc);
 }
 
 talvovio_returnCode_t SessionSendRequest(talvovio_session_pt opaqueSession, talvovio_msg_pt opaqueMsg,
@@ -889,7 +877,7 @@ talvovio_returnCode_t SessionSendRequest(talvovio_session_pt opaqueSession, talv
         return TALVOVIO_FAIL;
     tv_msg_t *m = tv_msg_dup(opaqueMsg);
     if (m == NULL)
-        return unlock_rc(TALVOVIO_FAIL);
+        return tv_router_unlock_rc(TALVOVIO_FAIL);
     if (m->replyTo == NULL) {
         char *inbox = NULL;
         if (asprintf(&inbox, "%s/#", s->inboxBase) < 0)
@@ -935,7 +923,7 @@ talvovio_returnCode_t SessionSendRequest(talvovio_session_pt opaqueSession, talv
     pthread_cond_destroy(&q->done);
     free(q->correlationId);
     free(q);
-    return unlock_rc(rc);
+    return tv_router_unlock_rc(rc);
 }
 
 talvovio_returnCode_t SessionSendReply(talvovio_session_pt opaqueSession, talvovio_msg_pt opaqueRequestMsg,
@@ -946,12 +934,12 @@ talvovio_returnCode_t SessionSendReply(talvovio_session_pt opaqueSession, talvov
         return TALVOVIO_FAIL;
     tv_msg_t *m = tv_msg_dup(opaqueReplyMsg);
     if (m == NULL)
-        return unlock_rc(TALVOVIO_FAIL);
+        return tv_router_unlock_rc(TALVOVIO_FAIL);
     if (opaqueRequestMsg != NULL) {
         tv_msg_t *req = tv_msg_lock_handle(opaqueRequestMsg);
         if (req == NULL) {
             tv_msg_free(m);
-            return unlock_rc(TALVOVIO_FAIL);
+            return tv_router_unlock_rc(TALVOVIO_FAIL);
         }
         talvovio_destinationType_t type;
         char *replyTo = tv_strdup(tv_msg_reply_to(req, &type));
@@ -960,7 +948,7 @@ talvovio_returnCode_t SessionSendReply(talvovio_session_pt opaqueSession, talvov
         if (replyTo == NULL) {
             tv_msg_free(m);
             free(correlationId);
-            return unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_MISSING_REPLY_TO, 0, "The request has no reply-to"));
+            return tv_router_unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_MISSING_REPLY_TO, 0, "The request has no reply-to"));
         }
         tv_msg_set_destination(m, type, replyTo);
         if (correlationId != NULL)
@@ -969,12 +957,12 @@ talvovio_returnCode_t SessionSendReply(talvovio_session_pt opaqueSession, talvov
         free(correlationId);
     }
     m->isReply = 1;
-    return unlock_rc(tv_router_send(s, m));
+    return tv_router_unlock_rc(tv_router_send(s, m));
 }
 
 talvovio_returnCode_t SessionStartADPublishing(talvovio_session_pt opaqueSession)
 {
-    return lock_session(opaqueSession) != NULL ? unlock_rc(TALVOVIO_OK) : TALVOVIO_FAIL;
+    return lock_session(opaqueSession) != NULL ? tv_router_unlock_rc(TALVOVIO_OK) : TALVOVIO_FAIL;
 }
 
 /* ---- statistics ---- */
@@ -988,7 +976,7 @@ static talvovio_returnCode_t get_stats(talvovio_session_pt h, int rx, uint64_t *
         return TALVOVIO_FAIL;
     uint32_t n = rx ? TALVOVIO_STATS_RX_NUM : TALVOVIO_STATS_TX_NUM;
     memcpy(stats, rx ? s->rx : s->tx, (statsCount < n ? statsCount : n) * sizeof *stats);
-    return unlock_rc(TALVOVIO_OK);
+    return tv_router_unlock_rc(TALVOVIO_OK);
 }
 
 talvovio_returnCode_t SessionGetRxStats(talvovio_session_pt opaqueSession, uint64_t *stats, uint32_t statsCount)
@@ -1009,7 +997,7 @@ talvovio_returnCode_t SessionClearStats(talvovio_session_pt opaqueSession)
     memset(s->rx, 0, sizeof s->rx);
     memset(s->tx, 0, sizeof s->tx);
     children_call(s, 1);
-    return unlock_rc(TALVOVIO_OK);
+    return tv_router_unlock_rc(TALVOVIO_OK);
 }
 
 /* ---- capabilities ---- */

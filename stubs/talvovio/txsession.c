@@ -29,18 +29,7 @@ typedef struct tv_txsession {
    set). */
 static tv_txsession_t *lock_tx(talvovio_transactedSession_pt h)
 {
-    tv_router_lock();
-    if (tv_handle_is(h, TV_KIND_TXSESSION))
-        return h;
-    tv_router_unlock();
-    tv_bad_handle("transacted session");
-    return NULL;
-}
-
-static talvovio_returnCode_t unlock_rc(talvovio_returnCode_t rc)
-{
-    tv_router_unlock();
-    return rc;
+    return tv_router_lock_handle(h, TV_KIND_TXSESSION, "transacted session");
 }
 
 /* Ends the open transaction without publishing: drops what was sent, and what its flows
@@ -114,7 +103,7 @@ talvovio_returnCode_t SessionCreateTransactedSession(talvovio_propertyArray_pt p
     tv_handle_add(tx, TV_KIND_TXSESSION);
     tv_session_add_child(s, tx, &k_childOps);
     *opaqueTransactedSession = tx;
-    return unlock_rc(TALVOVIO_OK);
+    return tv_router_unlock_rc(TALVOVIO_OK);
 }
 
 talvovio_returnCode_t TransactedSessionDestroy(talvovio_transactedSession_pt *opaqueTransactedSession)
@@ -126,7 +115,7 @@ talvovio_returnCode_t TransactedSessionDestroy(talvovio_transactedSession_pt *op
         return TALVOVIO_OK;
     tv_router_lock();
     if (!tv_handle_remove(*opaqueTransactedSession, TV_KIND_TXSESSION))
-        return unlock_rc(tv_bad_handle("transacted session"));
+        return tv_router_unlock_rc(tv_bad_handle("transacted session"));
     tx_destroy(*opaqueTransactedSession);
     *opaqueTransactedSession = NULL;
     return TALVOVIO_OK;
@@ -138,26 +127,26 @@ talvovio_returnCode_t TransactedSessionSend(talvovio_transactedSession_pt opaque
     if (tx == NULL)
         return TALVOVIO_FAIL;
     if (tx->s->state != TV_SESSION_UP)
-        return unlock_rc(tv_session_not_up());
+        return tv_router_unlock_rc(tv_session_not_up());
     if (!tv_prop_bool((talvovio_propertyArray_pt)tx->props, "TRANSACTEDSESSION_HAS_PUBLISHER", 1))
-        return unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PUBLISHER_NOT_CREATED, 0,
-                                 "The transacted session was created without a publisher"));
+        return tv_router_unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PUBLISHER_NOT_CREATED, 0,
+                                           "The transacted session was created without a publisher"));
     tv_msg_t *m = tv_msg_dup(opaqueMsg);
     if (m == NULL)
-        return unlock_rc(TALVOVIO_FAIL);
+        return tv_router_unlock_rc(TALVOVIO_FAIL);
     talvovio_returnCode_t rc = m->deliveryMode == TALVOVIO_DELIVERY_MODE_DIRECT
         ? tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_DELIVERY_MODE_UNSUPPORTED, 0, "A transacted session sends guaranteed messages only")
         : tv_router_stamp(tx->s, m);
     if (rc != TALVOVIO_OK) {
         tv_msg_free(m);
-        return unlock_rc(rc);
+        return tv_router_unlock_rc(rc);
     }
     tv_txsent_t *t = tv_calloc(1, sizeof *t), **pp = &tx->sent;
     t->msg = m;
     while (*pp != NULL)
         pp = &(*pp)->next;
     *pp = t;
-    return unlock_rc(TALVOVIO_OK);
+    return tv_router_unlock_rc(TALVOVIO_OK);
 }
 
 /* Rolls the transaction back and returns ROLLBACK with the error text prefixed by why it did. */
@@ -175,15 +164,15 @@ talvovio_returnCode_t TransactedSessionCommit(talvovio_transactedSession_pt opaq
     if (tx == NULL)
         return TALVOVIO_FAIL;
     if (tx->broken)
-        return unlock_rc(rolled_back(tx, TALVOVIO_SUBCODE_TRANSACTION_FAILURE, 0, "the session went down"));
+        return tv_router_unlock_rc(rolled_back(tx, TALVOVIO_SUBCODE_TRANSACTION_FAILURE, 0, "the session went down"));
     tv_session_t *s = tx->s;
     if (s->state != TV_SESSION_UP)
-        return unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_TRANSACTION_FAILURE, 0, "The session is not connected"));
+        return tv_router_unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_TRANSACTION_FAILURE, 0, "The session is not connected"));
     /* all or nothing: every message must be publishable before any is */
     for (tv_txsent_t *t = tx->sent; t != NULL; t = t->next) {
         if (tv_endpoint_check(s, t->msg) != TALVOVIO_OK) {
             const talvovio_errorInfo_t *err = GetLastError();
-            return unlock_rc(rolled_back(tx, err->subCode, err->responseCode, err->errorStr));
+            return tv_router_unlock_rc(rolled_back(tx, err->subCode, err->responseCode, err->errorStr));
         }
     }
     tv_endpoint_tx_end(tx, 1);
@@ -194,7 +183,7 @@ talvovio_returnCode_t TransactedSessionCommit(talvovio_transactedSession_pt opaq
         tv_endpoint_publish(s, t->msg, 0);
         free(t);
     }
-    return unlock_rc(TALVOVIO_OK);
+    return tv_router_unlock_rc(TALVOVIO_OK);
 }
 
 talvovio_returnCode_t TransactedSessionRollback(talvovio_transactedSession_pt opaqueTransactedSession)
@@ -203,7 +192,7 @@ talvovio_returnCode_t TransactedSessionRollback(talvovio_transactedSession_pt op
     if (tx == NULL)
         return TALVOVIO_FAIL;
     rollback(tx);
-    return unlock_rc(TALVOVIO_OK);
+    return tv_router_unlock_rc(TALVOVIO_OK);
 }
 
 talvovio_returnCode_t TransactedSessionCreateFlow(talvovio_propertyArray_pt props, talvovio_transactedSession_pt opaqueTransactedSession,
@@ -224,7 +213,7 @@ talvovio_returnCode_t TransactedSessionCreateFlow(talvovio_propertyArray_pt prop
         *opaqueFlow = NULL;
         return TALVOVIO_FAIL;
     }
-    return unlock_rc(rc);
+    return tv_router_unlock_rc(rc);
 }
 
 talvovio_returnCode_t TransactedSessionGetSessionName(talvovio_transactedSession_pt opaqueTransactedSession, char *buffer,
@@ -233,5 +222,5 @@ talvovio_returnCode_t TransactedSessionGetSessionName(talvovio_transactedSession
     tv_txsession_t *tx = lock_tx(opaqueTransactedSession);
     if (tx == NULL)
         return TALVOVIO_FAIL;
-    return unlock_rc(tv_copy_out(tx->name, buffer, bufferSize));
+    return tv_router_unlock_rc(tv_copy_out(tx->name, buffer, bufferSize));
 }
