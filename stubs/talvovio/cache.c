@@ -101,6 +101,17 @@ static void req_unref(req_t *q)
     pthread_mutex_unlock(&g_reqMutex);
 }
 
+/* Ends q with `state` unless it has ended, wakes its blocking sender and drops a reference. */
+static void req_end(req_t *q, req_state_t state)
+{
+    pthread_mutex_lock(&g_reqMutex);
+    if (q->state == REQ_PENDING)
+        q->state = state;
+    pthread_cond_signal(&q->done);
+    req_unref_locked(q);
+    pthread_mutex_unlock(&g_reqMutex);
+}
+
 /* Unlinks outstanding request q, which ends with `state` unless it has ended. Router lock held. */
 static void req_finish(req_t *q, req_state_t state)
 {
@@ -110,12 +121,7 @@ static void req_finish(req_t *q, req_state_t state)
     *pp = q->next;
     q->linked = 0;
     q->cs = NULL;
-    pthread_mutex_lock(&g_reqMutex);
-    if (q->state == REQ_PENDING)
-        q->state = state;
-    pthread_cond_signal(&q->done);
-    req_unref_locked(q);
-    pthread_mutex_unlock(&g_reqMutex);
+    req_end(q, state);
 }
 
 /* A cached message on its way to a callback of the session. */
@@ -214,24 +220,14 @@ static void complete_run(void *arg)
 
 /* The marker job of a blocking request (owner: the cache session): the cached messages are
    delivered. Dropped: they were not. */
-static void marker_end(req_t *q, req_state_t state)
-{
-    pthread_mutex_lock(&g_reqMutex);
-    if (q->state == REQ_PENDING)
-        q->state = state;
-    pthread_cond_signal(&q->done);
-    req_unref_locked(q);
-    pthread_mutex_unlock(&g_reqMutex);
-}
-
 static void marker_run(void *arg)
 {
-    marker_end(arg, REQ_DONE);
+    req_end(arg, REQ_DONE);
 }
 
 static void marker_drop(void *arg)
 {
-    marker_end(arg, REQ_CANCELLED);
+    req_end(arg, REQ_CANCELLED);
 }
 
 static void complete_drop(void *arg)
