@@ -153,8 +153,9 @@ static void cached_drop(void *arg)
     free(j);
 }
 
-static void post_cached(req_t *q, tv_session_t *s, const void *owner, talvovio_session_rxMsgCallback_ft callback,
-                        void *user, tv_msg_t *msg)
+/* tv_router_dispatch's post for request q. */
+static void post_cached(tv_session_t *s, const void *owner, talvovio_session_rxMsgCallback_ft callback, void *user,
+                        tv_msg_t *msg, void *q)
 {
     cached_job_t *j = tv_malloc(sizeof *j);
     j->q = q;
@@ -174,26 +175,7 @@ static void deliver_cached(req_t *q, tv_session_t *s, tv_msg_t *m)
     c->cacheStatus = TALVOVIO_CACHE_STATUS_CACHED;
     c->hasCacheRequestId = 1;
     c->cacheRequestId = (int64_t)q->id;
-    uint64_t bytes = tv_msg_payload_size(c);
-    s->rx[TALVOVIO_STATS_RX_TOTAL_DATA_MSGS]++;
-    s->rx[TALVOVIO_STATS_RX_TOTAL_DATA_BYTES] += bytes;
-    s->rx[TALVOVIO_STATS_RX_DIRECT_MSGS]++;
-    s->rx[TALVOVIO_STATS_RX_DIRECT_BYTES] += bytes;
-    size_t targets = 0;
-    for (tv_target_t *t = s->targets; t != NULL; t = t->next)
-        targets += tv_topic_match(t->topic, c->dest);
-    if (targets > 0) {
-        for (tv_target_t *t = s->targets; targets > 0; t = t->next)
-            if (tv_topic_match(t->topic, c->dest))
-                post_cached(q, s, t, t->callback, t->user, --targets > 0 ? tv_msg_dup(c) : c);
-        return;
-    }
-    if (s->fn.rxMsgCallback != NULL) {
-        post_cached(q, s, s, s->fn.rxMsgCallback, s->fn.rxMsgUser, c);
-    } else {
-        s->rx[TALVOVIO_STATS_RX_DISCARDED_MSGS]++;
-        tv_msg_free(c);
-    }
+    tv_router_dispatch(s, c, post_cached, q);
 }
 
 /* The completion job of an asynchronous request (owner: the cache session). */

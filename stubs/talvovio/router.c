@@ -186,28 +186,41 @@ static int complete_request(tv_session_t *r, tv_msg_t *m)
     return 0;
 }
 
-/* Hands r's copy of m to the dispatch targets whose topic matches, or to the rx callback. */
-static void deliver_to(tv_session_t *r, tv_msg_t *m, const char *dest, uint32_t *ids, uint32_t count)
+void tv_router_dispatch(tv_session_t *r, tv_msg_t *c, tv_router_post_ft post, void *arg)
 {
-    tv_msg_t *c = tv_router_copy_for(r, m);
-    tv_msg_set_consumer_ids(c, ids, count);
-    count_rx(r, m);
+    count_rx(r, c);
     size_t targets = 0;
     for (tv_target_t *t = r->targets; t != NULL; t = t->next)
-        targets += tv_topic_match(t->topic, dest);
+        targets += tv_topic_match(t->topic, c->dest);
     if (targets > 0) {
         /* each target gets a copy of its own, made before c is handed over (last) */
         for (tv_target_t *t = r->targets; targets > 0; t = t->next)
-            if (tv_topic_match(t->topic, dest))
-                tv_router_post_rx(r, t, t->callback, t->user, --targets > 0 ? tv_msg_dup(c) : c);
+            if (tv_topic_match(t->topic, c->dest))
+                post(r, t, t->callback, t->user, --targets > 0 ? tv_msg_dup(c) : c, arg);
         return;
     }
     if (r->fn.rxMsgCallback != NULL) {
-        tv_router_post_rx(r, r, r->fn.rxMsgCallback, r->fn.rxMsgUser, c);
+        post(r, r, r->fn.rxMsgCallback, r->fn.rxMsgUser, c, arg);
     } else {
         r->rx[TALVOVIO_STATS_RX_DISCARDED_MSGS]++;
         tv_msg_free(c);
     }
+}
+
+/* tv_router_dispatch's post for direct delivery. */
+static void post_rx(tv_session_t *s, const void *owner, talvovio_session_rxMsgCallback_ft callback, void *user,
+                    tv_msg_t *msg, void *arg)
+{
+    (void)arg;
+    tv_router_post_rx(s, owner, callback, user, msg);
+}
+
+/* Hands r's copy of m to the dispatch targets whose topic matches, or to the rx callback. */
+static void deliver_to(tv_session_t *r, tv_msg_t *m, uint32_t *ids, uint32_t count)
+{
+    tv_msg_t *c = tv_router_copy_for(r, m);
+    tv_msg_set_consumer_ids(c, ids, count);
+    tv_router_dispatch(r, c, post_rx, NULL);
 }
 
 typedef struct match {
@@ -258,7 +271,7 @@ void tv_router_deliver(tv_session_t *sender, tv_msg_t *m)
     for (size_t i = 0, other = 0; i < n; i++) {
         int give = !m->deliverToOne || found[i].receiveAll || other++ == chosen;
         if (give)
-            deliver_to(found[i].s, m, dest, found[i].ids, found[i].count);
+            deliver_to(found[i].s, m, found[i].ids, found[i].count);
         free(found[i].ids);
     }
     free(found);

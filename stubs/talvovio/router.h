@@ -196,6 +196,15 @@ tv_msg_t *tv_router_copy_for(tv_session_t *r, tv_msg_t *m);
    the job is cancelled. Router lock held (or s otherwise known alive). */
 void tv_router_post_rx(tv_session_t *s, const void *owner, talvovio_session_rxMsgCallback_ft callback,
                        void *user, tv_msg_t *msg);
+/* How tv_router_dispatch hands a message to a callback of s: tv_router_post_rx's arguments and the
+   caller's arg. */
+typedef void (*tv_router_post_ft)(tv_session_t *s, const void *owner, talvovio_session_rxMsgCallback_ft callback,
+                                  void *user, tv_msg_t *msg, void *arg);
+/* Counts c, r's copy of a direct message, as received and hands it over with post: to each dispatch
+   target of r whose topic matches (as a job of the target; each gets a copy of its own, the last
+   one c), or else to r's rx callback (as a job of r); with neither, c is counted as discarded and
+   freed. Router lock held. */
+void tv_router_dispatch(tv_session_t *r, tv_msg_t *c, tv_router_post_ft post, void *arg);
 
 /* ---- session.c ---- */
 
