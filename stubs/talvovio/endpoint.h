@@ -81,14 +81,6 @@ typedef struct tv_pulled {
     uint32_t gen;
 } tv_pulled_t;
 
-/* A flow dispatch target; its address owns its delivery jobs. */
-typedef struct tv_flow_target {
-    struct tv_flow_target *next;
-    char *topic;
-    talvovio_flow_rxMsgCallback_ft callback;
-    void *user;
-} tv_flow_target_t;
-
 /* The object behind a talvovio_flow_pt (registered as TV_KIND_FLOW, a child of its session). */
 struct tv_flow {
     tv_flow_t *next;                                     /* every flow of the process */
@@ -108,7 +100,7 @@ struct tv_flow {
     tv_pulled_t *pulled;
     pthread_cond_t arrived;                              /* FlowReceiveMsg waits on it */
     int waiters;
-    tv_flow_target_t *targets;
+    tv_target_t *targets;                                /* dispatch targets (router.h) */
     uint64_t rx[TALVOVIO_STATS_RX_NUM];
 };
 

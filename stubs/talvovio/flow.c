@@ -115,9 +115,9 @@ static void rx_run(void *arg)
     tv_endpoint_seen(f, e, j->msg);
     const char *dest = j->msg->dest;
     size_t targets = 0;
-    for (tv_flow_target_t *t = f->targets; dest != NULL && t != NULL; t = t->next)
+    for (tv_target_t *t = f->targets; dest != NULL && t != NULL; t = t->next)
         targets += tv_topic_match(t->topic, dest);
-    for (tv_flow_target_t *t = f->targets; targets > 0; t = t->next) {
+    for (tv_target_t *t = f->targets; targets > 0; t = t->next) {
         if (tv_topic_match(t->topic, dest)) {
             rx_job_t *k = tv_malloc(sizeof *k);
             *k = *j;
@@ -231,21 +231,14 @@ static void flow_destroy(tv_flow_t *f)
     pthread_cond_broadcast(&f->arrived);
     while (f->waiters > 0)
         tv_router_wait(&f->arrived, tv_now_ms() + 100);
-    tv_flow_target_t *targets = f->targets;
+    tv_target_t *targets = f->targets;
     f->targets = NULL;
     tv_router_unlock();
 
     tv_ctx_cancel(f->ctx, f);
-    for (tv_flow_target_t *t = targets; t != NULL; t = t->next)
-        tv_ctx_cancel(f->ctx, t);
+    tv_targets_free(f->ctx, targets);
     if (f->dispatchDestroy != NULL)
         f->dispatchDestroy(f);
-    while (targets != NULL) {
-        tv_flow_target_t *t = targets;
-        targets = t->next;
-        free(t->topic);
-        free(t);
-    }
     tv_props_free(f->props);
     pthread_cond_destroy(&f->arrived);
     free(f);
@@ -489,26 +482,21 @@ static talvovio_returnCode_t flow_subscription(talvovio_flow_pt h, uint32_t flag
     void *user = fi != NULL ? fi->user_p : NULL;
     int ignoreDup = tv_session_prop_on(f->s, "SESSION_IGNORE_DUP_SUBSCRIPTION_ERROR");
     talvovio_returnCode_t rc = TALVOVIO_OK;
-    tv_flow_target_t *gone = NULL;
+    tv_target_t *gone = NULL;
     if (!(flags & TALVOVIO_SUBSCRIBE_FLAGS_LOCAL_DISPATCH_ONLY) && f->ep != NULL)
         tv_endpoint_topic(f->ep, topic, add, 1);
     if (callback != NULL) {
-        tv_flow_target_t **pp = &f->targets;
-        while (*pp != NULL && (strcmp((*pp)->topic, topic) != 0 || (*pp)->callback != callback || (*pp)->user != user))
-            pp = &(*pp)->next;
+        tv_target_t **pp = tv_target_find(&f->targets, topic, callback, user);
         if (add == (*pp != NULL)) {
             rc = ignoreDup ? TALVOVIO_OK
                  : tv_fail(TALVOVIO_FAIL, add ? TALVOVIO_SUBCODE_SUBSCRIPTION_ALREADY_PRESENT : TALVOVIO_SUBCODE_SUBSCRIPTION_NOT_FOUND,
                            400, "Flow dispatch target for '%s' %s", topic, add ? "already present" : "not found");
         } else if (add) {
-            tv_flow_target_t *t = tv_calloc(1, sizeof *t);
-            t->topic = tv_strdup(topic);
-            t->callback = callback;
-            t->user = user;
-            *pp = t;
+            tv_target_add(pp, topic, callback, user);
         } else {
             gone = *pp;
             *pp = gone->next;
+            gone->next = NULL;
         }
     }
     rc = tv_endpoint_outcome(f->s, rc, (flags & TALVOVIO_SUBSCRIBE_FLAGS_WAITFORCONFIRM) != 0,
@@ -516,11 +504,7 @@ static talvovio_returnCode_t flow_subscription(talvovio_flow_pt h, uint32_t flag
                              TALVOVIO_SESSION_EVENT_SUBSCRIPTION_OK, TALVOVIO_SESSION_EVENT_SUBSCRIPTION_ERROR);
     tv_context_t *ctx = f->ctx;
     tv_router_unlock();
-    if (gone != NULL) {
-        tv_ctx_cancel(ctx, gone);   /* its callback never runs again */
-        free(gone->topic);
-        free(gone);
-    }
+    tv_targets_free(ctx, gone);
     return rc;
 }
 

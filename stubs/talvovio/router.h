@@ -64,7 +64,9 @@ typedef struct tv_sub {
 } tv_sub_t;
 
 /* A dispatch target: messages the session receives whose topic matches go to callback instead
-   of the session's rx callback. Its address is the owner of its delivery jobs. */
+   of the session's rx callback. Its address is the owner of its delivery jobs. A flow's dispatch
+   targets (endpoint.h) are of this type too, their callback a talvovio_flow_rxMsgCallback_ft (the
+   same signature). */
 typedef struct tv_target {
     struct tv_target *next;
     char *topic;
@@ -230,6 +232,15 @@ void tv_session_ack(tv_session_t *s, const tv_msg_t *m, int ok, int32_t response
 /* Registers / unregisters a child (ops must outlive it). Router lock held. */
 void tv_session_add_child(tv_session_t *s, void *child, const tv_session_child_ops_t *ops);
 void tv_session_remove_child(tv_session_t *s, void *child);
+/* Dispatch target lists (a session's or a flow's). The link of list *pp holding the target of
+   topic, callback and user, or else the list's end (*result NULL). Router lock held. */
+tv_target_t **tv_target_find(tv_target_t **pp, const char *topic, talvovio_session_rxMsgCallback_ft callback,
+                             void *user);
+/* Links a new target of topic (copied), callback and user at the end *pp. Router lock held. */
+void tv_target_add(tv_target_t **pp, const char *topic, talvovio_session_rxMsgCallback_ft callback, void *user);
+/* Cancels on ctx the delivery jobs of each target of the list, unlinked from its owner, and frees
+   it: its callback never runs again. No router lock held. */
+void tv_targets_free(tv_context_t *ctx, tv_target_t *targets);
 /* Adds router subscription `topic` to s without a confirmation (present already: no error), as a
    cache request does. Router lock held. */
 void tv_session_subscribe(tv_session_t *s, const char *topic, int receiveAll);

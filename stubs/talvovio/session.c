@@ -462,20 +462,13 @@ static void teardown(tv_session_t *s, int fromContext)
 
     /* nothing of the session or its targets runs after this */
     tv_ctx_cancel(s->ctx, s);
-    for (tv_target_t *t = targets; t != NULL; t = t->next)
-        tv_ctx_cancel(s->ctx, t);
+    tv_targets_free(s->ctx, targets);
     if (s->dispatchDestroy != NULL)
         s->dispatchDestroy(s);
     if (!fromContext)
         tv_ctx_remove_child(s->ctx, s);
     tv_log(TALVOVIO_LOG_INFO, "Session %p destroyed", (void *)s);
 
-    while (targets != NULL) {
-        tv_target_t *t = targets;
-        targets = t->next;
-        free(t->topic);
-        free(t);
-    }
     for (size_t i = 0; i < 2 * s->propCount; i++)
         free(s->props[i]);
     free(s->props);
@@ -639,12 +632,32 @@ static talvovio_returnCode_t confirmed(tv_session_t *s, uint32_t flags, void *co
                ? TALVOVIO_OK : TALVOVIO_IN_PROGRESS;
 }
 
-static tv_target_t **find_target(tv_session_t *s, const char *topic, talvovio_session_rxMsgCallback_ft callback, void *user)
+tv_target_t **tv_target_find(tv_target_t **pp, const char *topic, talvovio_session_rxMsgCallback_ft callback,
+                             void *user)
 {
-    tv_target_t **pp = &s->targets;
     while (*pp != NULL && (strcmp((*pp)->topic, topic) != 0 || (*pp)->callback != callback || (*pp)->user != user))
         pp = &(*pp)->next;
     return pp;
+}
+
+void tv_target_add(tv_target_t **pp, const char *topic, talvovio_session_rxMsgCallback_ft callback, void *user)
+{
+    tv_target_t *t = tv_calloc(1, sizeof *t);
+    t->topic = tv_strdup(topic);
+    t->callback = callback;
+    t->user = user;
+    *pp = t;
+}
+
+void tv_targets_free(tv_context_t *ctx, tv_target_t *targets)
+{
+    while (targets != NULL) {
+        tv_target_t *t = targets;
+        targets = t->next;
+        tv_ctx_cancel(ctx, t);
+        free(t->topic);
+        free(t);
+    }
 }
 
 /* Every topic subscribe/unsubscribe call: a router subscription and/or a dispatch target. */
@@ -667,16 +680,12 @@ static talvovio_returnCode_t topic_subscription(talvovio_session_pt h, uint32_t 
     talvovio_returnCode_t rc = TALVOVIO_OK;
     tv_target_t *gone = NULL;
     if (callback != NULL) {
-        tv_target_t **pp = find_target(s, topic, callback, user);
+        tv_target_t **pp = tv_target_find(&s->targets, topic, callback, user);
         if (add && *pp != NULL) {
             rc = ignoreDup ? TALVOVIO_OK : tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_SUBSCRIPTION_ALREADY_PRESENT, 400,
                                                    "Dispatch target for '%s' already present", topic);
         } else if (add) {
-            tv_target_t *t = tv_calloc(1, sizeof *t);
-            t->topic = tv_strdup(topic);
-            t->callback = callback;
-            t->user = user;
-            *pp = t;
+            tv_target_add(pp, topic, callback, user);
             if (!local)
                 sub_add(s, topic, 0, 1);
         } else if (*pp == NULL) {
@@ -685,6 +694,7 @@ static talvovio_returnCode_t topic_subscription(talvovio_session_pt h, uint32_t 
         } else {
             gone = *pp;
             *pp = gone->next;
+            gone->next = NULL;
             tv_target_t **other = &s->targets;
             while (*other != NULL && strcmp((*other)->topic, topic) != 0)
                 other = &(*other)->next;
@@ -699,11 +709,7 @@ static talvovio_returnCode_t topic_subscription(talvovio_session_pt h, uint32_t 
         rc = confirmed(s, flags, correlation, plain);
     tv_context_t *ctx = s->ctx;
     tv_router_unlock();
-    if (gone != NULL) {
-        tv_ctx_cancel(ctx, gone);   /* its callback never runs again */
-        free(gone->topic);
-        free(gone);
-    }
+    tv_targets_free(ctx, gone);
     return rc;
 }
 
