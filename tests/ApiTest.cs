@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Text;
 using BrireRen.Talvovio.Messaging;
 using Xunit;
 
@@ -20,6 +22,76 @@ namespace BrireRen.Talvovio.Tests
         public virtual void Dispose()
         {
             ContextFactory.Instance.Cleanup();
+        }
+    }
+
+    /// <summary>
+    /// Base of the tests on the in-process router: a context of the test's own, and names under a
+    /// base of the test's own (prefix and a GUID), since the router is process-wide. Helpers for
+    /// sessions, text messages and what handlers put into a BlockingCollection.
+    /// </summary>
+    public abstract class RouterTest : ApiTest
+    {
+        protected readonly IContext m_context;
+        protected readonly string m_base;
+
+        protected RouterTest(string prefix)
+        {
+            m_base = prefix + Guid.NewGuid().ToString("N");
+            m_context = ContextFactory.Instance.CreateContext(new ContextProperties(), null);
+        }
+
+        public override void Dispose()
+        {
+            m_context.Dispose();
+            base.Dispose();
+        }
+
+        /// <summary>A session of context (m_context when null) with default properties, connected.</summary>
+        protected ISession ConnectedSession(EventHandler<MessageEventArgs> onMessage, EventHandler<SessionEventArgs> onEvent,
+                                            IContext context = null)
+        {
+            ISession session = (context ?? m_context).CreateSession(new SessionProperties(), onMessage, onEvent);
+            session.Connect();
+            return session;
+        }
+
+        protected ITopic Topic(string name)
+        {
+            return ContextFactory.Instance.CreateTopic(m_base + "/" + name);
+        }
+
+        /// <summary>A message to destination with text as its binary attachment.</summary>
+        protected static IMessage TextMessage(IDestination destination, string text)
+        {
+            IMessage msg = ContextFactory.Instance.CreateMessage();
+            msg.Destination = destination;
+            msg.BinaryAttachment = Encoding.UTF8.GetBytes(text);
+            return msg;
+        }
+
+        protected static string Text(IMessage msg)
+        {
+            return msg == null ? null : Encoding.UTF8.GetString(msg.BinaryAttachment);
+        }
+
+        /// <summary>The next item, which must come within five seconds.</summary>
+        protected static T Next<T>(BlockingCollection<T> items)
+        {
+            T item;
+            Assert.True(items.TryTake(out item, 5000));
+            return item;
+        }
+
+        /// <summary>The next wanted item (the ones before it are dropped), each within five seconds.</summary>
+        protected static T Next<T>(BlockingCollection<T> items, Func<T, bool> wanted)
+        {
+            T item;
+            do
+            {
+                item = Next(items);
+            } while (!wanted(item));
+            return item;
         }
     }
 }

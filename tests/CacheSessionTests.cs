@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Text;
 using BrireRen.Talvovio.Messaging;
 using BrireRen.Talvovio.Messaging.Cache;
 using Xunit;
@@ -13,34 +12,23 @@ namespace BrireRen.Talvovio.Tests
     /// cache events, return codes of calls made on the context thread) goes into one queue, in order;
     /// a message with the text "go" runs m_onGo on the context thread instead.
     /// </summary>
-    public class CacheSessionTests : ApiTest
+    public class CacheSessionTests : RouterTest
     {
-        private readonly IContext m_context;
-        private readonly string m_base = "c" + Guid.NewGuid().ToString("N");
         private readonly ISession m_pub, m_sub;
         private readonly BlockingCollection<object> m_got = new BlockingCollection<object>();
         private Action m_onGo;
 
-        public CacheSessionTests()
+        public CacheSessionTests() : base("c")
         {
-            m_context = ContextFactory.Instance.CreateContext(new ContextProperties(), null);
-            m_pub = m_context.CreateSession(new SessionProperties(), (s, e) => { }, (s, e) => { });
-            m_sub = m_context.CreateSession(new SessionProperties(), (s, e) =>
+            m_pub = ConnectedSession((s, e) => { }, (s, e) => { });
+            m_sub = ConnectedSession((s, e) =>
             {
                 if (Text(e.Message) == "go")
                     m_onGo();
                 else
                     m_got.Add(e.Message);
             }, (s, e) => { });
-            m_pub.Connect();
-            m_sub.Connect();
             m_sub.Subscribe(Topic("go"), true);
-        }
-
-        public override void Dispose()
-        {
-            m_context.Dispose();
-            base.Dispose();
         }
 
         private ICacheSession Cache(int maxMessages)
@@ -51,32 +39,17 @@ namespace BrireRen.Talvovio.Tests
             return m_sub.CreateCacheSession(props);
         }
 
-        private ITopic Topic(string name)
-        {
-            return ContextFactory.Instance.CreateTopic(m_base + "/" + name);
-        }
-
         private void Publish(string topic, params string[] texts)
         {
             foreach (string text in texts)
             {
-                IMessage msg = ContextFactory.Instance.CreateMessage();
-                msg.Destination = Topic(topic);
-                msg.BinaryAttachment = Encoding.UTF8.GetBytes(text);
-                Assert.Equal(ReturnCode.TALVOVIO_OK, m_pub.Send(msg));
+                Assert.Equal(ReturnCode.TALVOVIO_OK, m_pub.Send(TextMessage(Topic(topic), text)));
             }
-        }
-
-        private static string Text(IMessage msg)
-        {
-            return Encoding.UTF8.GetString(msg.BinaryAttachment);
         }
 
         private object Next()
         {
-            object got;
-            Assert.True(m_got.TryTake(out got, 5000));
-            return got;
+            return Next(m_got);
         }
 
         private long? NextMessage(string text, MessageCacheStatus status, long requestId)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Text;
 using BrireRen.Talvovio.Messaging;
 using Xunit;
 
@@ -13,24 +12,14 @@ namespace BrireRen.Talvovio.Tests
     /// endpoints and topics after a base of its own. A message that must not arrive is followed by
     /// one that must: an endpoint delivers in order.
     /// </summary>
-    public class GuaranteedTests : ApiTest
+    public class GuaranteedTests : RouterTest
     {
-        private readonly IContext m_context;
-        private readonly string m_base = "g" + Guid.NewGuid().ToString("N");
         private readonly ISession m_session;
         private readonly BlockingCollection<SessionEventArgs> m_events = new BlockingCollection<SessionEventArgs>();
 
-        public GuaranteedTests()
+        public GuaranteedTests() : base("g")
         {
-            m_context = ContextFactory.Instance.CreateContext(new ContextProperties(), null);
-            m_session = m_context.CreateSession(new SessionProperties(), null, (s, e) => m_events.Add(e));
-            m_session.Connect();
-        }
-
-        public override void Dispose()
-        {
-            m_context.Dispose();
-            base.Dispose();
+            m_session = ConnectedSession(null, (s, e) => m_events.Add(e));
         }
 
         /// <summary>A flow with what its handlers received.</summary>
@@ -42,31 +31,20 @@ namespace BrireRen.Talvovio.Tests
 
             internal IMessage Take(string expected)
             {
-                IMessage msg;
-                Assert.True(Received.TryTake(out msg, 5000));
+                IMessage msg = Next(Received);
                 Assert.Equal(expected, Text(msg));
                 return msg;
             }
 
             internal FlowEventArgs Await(FlowEvent kind)
             {
-                FlowEventArgs e;
-                do
-                {
-                    Assert.True(Events.TryTake(out e, 5000));
-                } while (e.Event != kind);
-                return e;
+                return Next(Events, e => e.Event == kind);
             }
         }
 
         private SessionEventArgs Await(SessionEvent kind)
         {
-            SessionEventArgs e;
-            do
-            {
-                Assert.True(m_events.TryTake(out e, 5000));
-            } while (e.Event != kind);
-            return e;
+            return Next(m_events, e => e.Event == kind);
         }
 
         private Consumer Bind(IEndpoint endpoint, FlowProperties props = null, ISubscription subscription = null, ISession session = null)
@@ -92,27 +70,15 @@ namespace BrireRen.Talvovio.Tests
             return queue;
         }
 
-        private ITopic Topic(string name)
-        {
-            return ContextFactory.Instance.CreateTopic(m_base + "/" + name);
-        }
-
         private void Send(IDestination destination, string text, object correlationKey = null,
                           MessageDeliveryMode mode = MessageDeliveryMode.Persistent)
         {
-            using (IMessage msg = ContextFactory.Instance.CreateMessage())
+            using (IMessage msg = TextMessage(destination, text))
             {
-                msg.Destination = destination;
                 msg.DeliveryMode = mode;
                 msg.CorrelationKey = correlationKey;
-                msg.BinaryAttachment = Encoding.UTF8.GetBytes(text);
                 Assert.Equal(ReturnCode.TALVOVIO_OK, m_session.Send(msg));
             }
-        }
-
-        private static string Text(IMessage msg)
-        {
-            return Encoding.UTF8.GetString(msg.BinaryAttachment);
         }
 
         private static SDKErrorSubcode Fails(Action call)
@@ -279,8 +245,7 @@ namespace BrireRen.Talvovio.Tests
         [Fact]
         public void TemporaryEndpointsComeWithTheirFlowAndGoWithTheirSession()
         {
-            ISession owner = m_context.CreateSession(new SessionProperties(), null, null);
-            owner.Connect();
+            ISession owner = ConnectedSession(null, null);
             IQueue queue = owner.CreateTemporaryQueue();
             Consumer c = Bind(queue, null, null, owner);
             Send(queue, "q");
@@ -326,9 +291,7 @@ namespace BrireRen.Talvovio.Tests
             Send(Topic("special/x"), "special");
             Send(Topic("feed/x"), "feed");
             c.Take("feed");
-            IMessage msg;
-            Assert.True(special.TryTake(out msg, 5000));
-            Assert.Equal("special", Text(msg));
+            Assert.Equal("special", Text(Next(special)));
         }
 
         [Fact]

@@ -14,20 +14,10 @@ namespace BrireRen.Talvovio.Tests
     /// subscription manager. The router is process-wide, so every test uses topics of its own.
     /// A message that must not arrive is followed by one that must: delivery keeps the order.
     /// </summary>
-    public class SessionTests : ApiTest
+    public class SessionTests : RouterTest
     {
-        private readonly IContext m_context;
-        private readonly string m_base = "t" + Guid.NewGuid().ToString("N");
-
-        public SessionTests()
+        public SessionTests() : base("t")
         {
-            m_context = ContextFactory.Instance.CreateContext(new ContextProperties(), null);
-        }
-
-        public override void Dispose()
-        {
-            m_context.Dispose();
-            base.Dispose();
         }
 
         /// <summary>A session with what its handlers received.</summary>
@@ -39,19 +29,12 @@ namespace BrireRen.Talvovio.Tests
 
             internal string Take()
             {
-                IMessage msg;
-                Assert.True(Received.TryTake(out msg, 5000));
-                return Text(msg);
+                return Text(Next(Received));
             }
 
             internal SessionEventArgs Await(SessionEvent kind)
             {
-                SessionEventArgs e;
-                do
-                {
-                    Assert.True(Events.TryTake(out e, 5000));
-                } while (e.Event != kind);
-                return e;
+                return Next(Events, e => e.Event == kind);
             }
         }
 
@@ -70,22 +53,9 @@ namespace BrireRen.Talvovio.Tests
             return peer;
         }
 
-        private ITopic Topic(string name)
-        {
-            return ContextFactory.Instance.CreateTopic(m_base + "/" + name);
-        }
-
         private IMessage Msg(string topic, string text)
         {
-            IMessage msg = ContextFactory.Instance.CreateMessage();
-            msg.Destination = Topic(topic);
-            msg.BinaryAttachment = Encoding.UTF8.GetBytes(text);
-            return msg;
-        }
-
-        private static string Text(IMessage msg)
-        {
-            return Encoding.UTF8.GetString(msg.BinaryAttachment);
+            return TextMessage(Topic(topic), text);
         }
 
         [Fact]
@@ -108,9 +78,7 @@ namespace BrireRen.Talvovio.Tests
             Assert.Equal(ReturnCode.TALVOVIO_OK, peer.Session.Disconnect());
             peer.Session.ModifyProperty(SessionProperties.PROPERTY.ConnectBlocking, true);
             Assert.Equal(ReturnCode.TALVOVIO_OK, peer.Session.Connect());
-            SessionEventArgs next;
-            Assert.True(peer.Events.TryTake(out next, 5000));
-            Assert.Equal(SessionEvent.UpNotice, next.Event);
+            Assert.Equal(SessionEvent.UpNotice, Next(peer.Events).Event);
         }
 
         [Fact]
@@ -215,9 +183,7 @@ namespace BrireRen.Talvovio.Tests
 
             pub.Session.Send(Msg("d/special/1", "target"));
             pub.Session.Send(Msg("d/plain", "session"));
-            IMessage msg;
-            Assert.True(dispatched.TryTake(out msg, 5000));
-            Assert.Equal("target", Text(msg));
+            Assert.Equal("target", Text(Next(dispatched)));
             Assert.Equal("session", sub.Take());
 
             Assert.Equal(ReturnCode.TALVOVIO_OK, sub.Session.Unsubscribe(target, SubscribeFlag.WaitForConfirm, null));
@@ -230,13 +196,12 @@ namespace BrireRen.Talvovio.Tests
         private ISession Responder(IContext context, string topic)
         {
             ISession responder = null;
-            responder = context.CreateSession(new SessionProperties(), (s, e) =>
+            responder = ConnectedSession((s, e) =>
             {
                 IMessage reply = ContextFactory.Instance.CreateMessage();
                 reply.BinaryAttachment = Encoding.UTF8.GetBytes("re:" + Text(e.Message));
                 responder.SendReply(e.Message, reply);
-            }, null);
-            responder.Connect();
+            }, null, context);
             responder.Subscribe(Topic(topic), true);
             return responder;
         }
@@ -269,13 +234,12 @@ namespace BrireRen.Talvovio.Tests
                 Responder(other, "callback-service");
                 BlockingCollection<string> replies = new BlockingCollection<string>();
                 ISession session = null;
-                session = m_context.CreateSession(new SessionProperties(), (s, e) =>
+                session = ConnectedSession((s, e) =>
                 {
                     IMessage reply;
                     session.SendRequest(Msg("callback-service", Text(e.Message)), out reply, 5000);
                     replies.Add(reply == null ? "timeout" : Text(reply));
                 }, null);
-                session.Connect();
                 session.Subscribe(Topic("trigger"), true);
 
                 session.Send(Msg("trigger", "hello"));
@@ -319,8 +283,7 @@ namespace BrireRen.Talvovio.Tests
             pub.Session.Send(order("region='us' amount='500'", "no"));
             pub.Session.Send(order("region='eu' amount='50'", "no"));
             pub.Session.Send(order("region='eu' amount='500'", "yes"));
-            IMessage received;
-            Assert.True(sub.Received.TryTake(out received, 5000));
+            IMessage received = Next(sub.Received);
             Assert.Equal("yes", Text(received));
             Assert.Equal(new long[] { 7 }, received.ConsumerIdList.ToArray());
 

@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using BrireRen.Talvovio.Messaging;
 using Xunit;
 
@@ -11,30 +10,20 @@ namespace BrireRen.Talvovio.Tests
     /// The flows here have no message handler: the router hands messages to such a flow within the
     /// call that spools or releases them, so ReceiveMsg(0) tells at once whether one is there.
     /// </summary>
-    public class TransactedSessionTests : ApiTest
+    public class TransactedSessionTests : RouterTest
     {
-        private readonly IContext m_context;
-        private readonly string m_base = "t" + Guid.NewGuid().ToString("N");
         private readonly ISession m_session;
         private readonly IQueue m_in, m_out;
         private readonly IFlow m_outFlow;
         private readonly ITransactedSession m_tx;
 
-        public TransactedSessionTests()
+        public TransactedSessionTests() : base("t")
         {
-            m_context = ContextFactory.Instance.CreateContext(new ContextProperties(), null);
-            m_session = m_context.CreateSession(new SessionProperties(), null, null);
-            m_session.Connect();
+            m_session = ConnectedSession(null, null);
             m_in = Provisioned("in");
             m_out = Provisioned("out");
             m_outFlow = m_session.CreateFlow(new FlowProperties(), m_out, null, null, null);
             m_tx = m_session.CreateTransactedSession(new TransactedSessionProperties());
-        }
-
-        public override void Dispose()
-        {
-            m_context.Dispose();
-            base.Dispose();
         }
 
         private IQueue Provisioned(string name)
@@ -46,16 +35,9 @@ namespace BrireRen.Talvovio.Tests
 
         private static IMessage Message(IDestination destination, string text, MessageDeliveryMode mode = MessageDeliveryMode.Persistent)
         {
-            IMessage msg = ContextFactory.Instance.CreateMessage();
-            msg.Destination = destination;
+            IMessage msg = TextMessage(destination, text);
             msg.DeliveryMode = mode;
-            msg.BinaryAttachment = Encoding.UTF8.GetBytes(text);
             return msg;
-        }
-
-        private static string Text(IMessage msg)
-        {
-            return msg == null ? null : Encoding.UTF8.GetString(msg.BinaryAttachment);
         }
 
         /// <summary>Sends "in" to the in queue outside the transaction, receives it in the
