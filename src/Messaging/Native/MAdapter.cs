@@ -496,7 +496,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         /// <summary>
         /// Call NativeAPI.FlowSettleMsg to Settle a message
         /// </summary>
-        /// <param name="opaqueFlow">Pointer to Solace Native Flow</param>
+        /// <param name="opaqueFlow">Pointer to the native flow</param>
         /// <param name="msgId">Id of the message to settle</param>
         /// <param name="outcome">MessageOutcome to Settle the Message to</param>
         /// <returns>returns the return code from the NativeAPI.FlowSettleMsg()</returns>
@@ -1358,7 +1358,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         }
 
         //---------------------------------------------------------
-        // Solace Client APIs
+        // Client APIs
         //---------------------------------------------------------
 
         internal static ReturnCode MTalvoVioInit(SolLogLevel initialSDKLogLevel, IntPtr[] properties)
