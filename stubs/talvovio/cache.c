@@ -35,7 +35,6 @@
 
 #include <stdlib.h>
 #include <string.h>
-#include <time.h>
 
 typedef struct tv_cache_session tv_cache_session_t;
 
@@ -217,16 +216,6 @@ static void complete_drop(void *arg)
     req_unref(arg);
 }
 
-/* 0 once deadlineMs (tv_now_ms time) has passed; else waits on q->done. g_reqMutex held. */
-static int req_wait(req_t *q, int64_t deadlineMs)
-{
-    if (tv_now_ms() >= deadlineMs)
-        return 0;
-    struct timespec ts = { deadlineMs / 1000, (deadlineMs % 1000) * 1000000 };
-    pthread_cond_timedwait(&q->done, &g_reqMutex, &ts);
-    return 1;
-}
-
 static talvovio_returnCode_t send_request(talvovio_cacheSession_pt h, const char *topic, uint64_t id,
                                           talvovio_cacheEventCallback_ft callback, void *user, uint32_t flags,
                                           uint32_t flags2, int ranged, int64_t first, int64_t last)
@@ -264,7 +253,7 @@ static talvovio_returnCode_t send_request(talvovio_cacheSession_pt h, const char
     q->subCode = n > 0 ? TALVOVIO_SUBCODE_OK : TALVOVIO_SUBCODE_CACHE_NO_DATA;
     q->state = callback == NULL && onThread ? REQ_DONE : REQ_PENDING;
     q->refs = 1;
-    tv_router_cond_init(&q->done);
+    tv_cond_init(&q->done);
     for (size_t i = 0; i < n; i++)
         deliver_cached(q, s, found[i]);
     free(found);
@@ -287,7 +276,7 @@ static talvovio_returnCode_t send_request(talvovio_cacheSession_pt h, const char
     }
 
     pthread_mutex_lock(&g_reqMutex);
-    while (q->state == REQ_PENDING && req_wait(q, deadline))
+    while (q->state == REQ_PENDING && tv_cond_wait_until(&q->done, &g_reqMutex, deadline))
         ;
     if (q->state == REQ_PENDING)
         q->state = REQ_TIMEDOUT;
@@ -324,12 +313,12 @@ talvovio_returnCode_t SolcacheSendCacheRequestSequence(talvovio_cacheSession_pt 
 
 talvovio_returnCode_t SolcacheCancelCacheRequests(talvovio_cacheSession_pt opaqueCacheSession)
 {
-    tv_router_lock();
-    tv_cache_session_t *cs = tv_handle_is(opaqueCacheSession, TV_KIND_CACHESESSION) ? opaqueCacheSession : NULL;
-    while (cs != NULL && cs->outstanding != NULL)
+    tv_cache_session_t *cs = tv_router_lock_handle(opaqueCacheSession, TV_KIND_CACHESESSION, "cache session");
+    if (cs == NULL)
+        return TALVOVIO_FAIL;
+    while (cs->outstanding != NULL)
         req_finish(cs->outstanding, REQ_CANCELLED);
-    tv_router_unlock();
-    return cs != NULL ? TALVOVIO_OK : tv_bad_handle("cache session");
+    return tv_router_unlock_rc(TALVOVIO_OK);
 }
 
 void tv_cache_live(tv_session_t *sender, const tv_msg_t *m)
@@ -337,7 +326,7 @@ void tv_cache_live(tv_session_t *sender, const tv_msg_t *m)
     int noLocal = tv_session_prop_on(sender, "SESSION_NO_LOCAL");
     for (tv_cache_session_t *cs = g_sessions; cs != NULL; cs = cs->next) {
         tv_session_t *r = cs->s;
-        if (r->state != TV_SESSION_UP || r->vpn != sender->vpn || (r == sender && noLocal))
+        if (cs->outstanding == NULL || r->state != TV_SESSION_UP || r->vpn != sender->vpn || (r == sender && noLocal))
             continue;
         int reaches = 0;
         for (tv_sub_t *sub = r->subs; sub != NULL && !reaches; sub = sub->next)

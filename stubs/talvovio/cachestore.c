@@ -75,8 +75,6 @@ void tv_cachestore_put(tv_session_t *s, tv_msg_t *m)
     m->topicSeq = ++t->lastSeq;
     entry_t *e = tv_calloc(1, sizeof *e);
     e->msg = tv_msg_dup(m);
-    tv_bytes_clear(&e->msg->correlationTag);
-    tv_msg_set_consumer_ids(e->msg, NULL, 0);
     e->at = tv_now_ms();
     e->order = ++g_order;
     if (t->tail != NULL)

@@ -7,7 +7,6 @@
 
 #include <pthread.h>
 #include <stdlib.h>
-#include <time.h>
 
 typedef struct tv_job {
     struct tv_job *next;
@@ -279,8 +278,7 @@ static void *tv_ctx_thread(void *arg)
             ctx->runningOwner = NULL;
             pthread_cond_broadcast(&ctx->idle);
         } else if (next >= 0) {
-            struct timespec ts = { next / 1000, (next % 1000) * 1000000 };   /* CLOCK_MONOTONIC */
-            pthread_cond_timedwait(&ctx->wake, &ctx->mutex, &ts);
+            tv_cond_wait_until(&ctx->wake, &ctx->mutex, next);
         } else {
             pthread_cond_wait(&ctx->wake, &ctx->mutex);
         }
@@ -312,12 +310,8 @@ talvovio_returnCode_t ContextCreate(talvovio_propertyArray_pt props, talvovio_co
 
     tv_context_t *ctx = tv_calloc(1, sizeof *ctx);
     pthread_mutex_init(&ctx->mutex, NULL);
-    pthread_condattr_t ca;
-    pthread_condattr_init(&ca);
-    pthread_condattr_setclock(&ca, CLOCK_MONOTONIC);
-    pthread_cond_init(&ctx->wake, &ca);
-    pthread_cond_init(&ctx->idle, &ca);
-    pthread_condattr_destroy(&ca);
+    tv_cond_init(&ctx->wake);
+    tv_cond_init(&ctx->idle);
     ctx->nextTimerId = 1;
     ctx->timerRes = res;
 
@@ -404,8 +398,9 @@ talvovio_returnCode_t ContextStartTimer(talvovio_context_pt opaqueContext, talvo
     t->user = user;
     pthread_mutex_lock(&ctx->mutex);
     /* durations are rounded up to the context's timer resolution */
-    t->period = ((int64_t)durationInMsecs + ctx->timerRes - 1) / ctx->timerRes * ctx->timerRes;
-    t->due = tv_now_ms() + t->period;
+    int64_t period = ((int64_t)durationInMsecs + ctx->timerRes - 1) / ctx->timerRes * ctx->timerRes;
+    t->period = period;
+    t->due = tv_now_ms() + period;
     t->id = ctx->nextTimerId++;
     if (ctx->nextTimerId == 0)
         ctx->nextTimerId = 1;
@@ -414,8 +409,9 @@ talvovio_returnCode_t ContextStartTimer(talvovio_context_pt opaqueContext, talvo
     *timerId = t->id;
     pthread_cond_signal(&ctx->wake);
     pthread_mutex_unlock(&ctx->mutex);
+    /* t may have fired and been freed by now: the local period is logged */
     tv_log(TALVOVIO_LOG_DEBUG, "Context %p: %s timer %u started, %lld ms", (void *)ctx,
-           timerMode == TALVOVIO_TIMER_ONE_SHOT ? "one-shot" : "repeating", *timerId, (long long)t->period);
+           timerMode == TALVOVIO_TIMER_ONE_SHOT ? "one-shot" : "repeating", *timerId, (long long)period);
     return TALVOVIO_OK;
 }
 

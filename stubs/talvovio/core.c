@@ -409,6 +409,24 @@ int64_t tv_wallclock_ms(void)
     return (int64_t)ts.tv_sec * 1000 + ts.tv_nsec / 1000000;
 }
 
+void tv_cond_init(pthread_cond_t *cond)
+{
+    pthread_condattr_t ca;
+    pthread_condattr_init(&ca);
+    pthread_condattr_setclock(&ca, CLOCK_MONOTONIC);
+    pthread_cond_init(cond, &ca);
+    pthread_condattr_destroy(&ca);
+}
+
+int tv_cond_wait_until(pthread_cond_t *cond, pthread_mutex_t *mutex, int64_t deadlineMs)
+{
+    if (tv_now_ms() >= deadlineMs)
+        return 0;
+    struct timespec ts = { deadlineMs / 1000, (deadlineMs % 1000) * 1000000 };
+    pthread_cond_timedwait(cond, mutex, &ts);
+    return 1;
+}
+
 /* ---- version ---- */
 
 static pthread_mutex_t g_versionMutex = PTHREAD_MUTEX_INITIALIZER;

@@ -4,6 +4,7 @@
 #define TV_CORE_H
 
 #include "talvovio.h"
+#include <pthread.h>
 #include <stddef.h>
 
 /* Records the calling thread's last error (sub code, router response code, printf-style text)
@@ -67,5 +68,11 @@ const talvovio_version_t *tv_version_builtin(void);
 /* Milliseconds of CLOCK_MONOTONIC, and of the wall clock since 1970. */
 int64_t tv_now_ms(void);
 int64_t tv_wallclock_ms(void);
+
+/* A condition variable on CLOCK_MONOTONIC, for tv_cond_wait_until. */
+void tv_cond_init(pthread_cond_t *cond);
+/* Waits on cond with mutex (held) until signalled or until deadlineMs (tv_now_ms time); 0 once
+   the deadline has passed. */
+int tv_cond_wait_until(pthread_cond_t *cond, pthread_mutex_t *mutex, int64_t deadlineMs);
 
 #endif

@@ -98,6 +98,17 @@ static void target_run(void *arg)
     free(j);
 }
 
+/* tv_targets_post's post for rx_run's job j: a job of target t like j, with msg. */
+static void post_to_target(tv_target_t *t, tv_msg_t *msg, void *arg)
+{
+    rx_job_t *k = tv_malloc(sizeof *k);
+    *k = *(rx_job_t *)arg;
+    k->callback = t->callback;
+    k->user = t->user;
+    k->msg = msg;
+    tv_ctx_post(k->f->ctx, t, target_run, rx_drop, k);
+}
+
 /* The job of a message handed to a flow: dropped when the message was taken back or settled
    meanwhile; else seen, and passed to the dispatch targets whose topic matches (each as a job
    of the target) or to the rx callback. */
@@ -113,22 +124,8 @@ static void rx_run(void *arg)
         return;
     }
     tv_endpoint_seen(f, e, j->msg);
-    const char *dest = j->msg->dest;
-    size_t targets = 0;
-    for (tv_target_t *t = f->targets; dest != NULL && t != NULL; t = t->next)
-        targets += tv_topic_match(t->topic, dest);
-    for (tv_target_t *t = f->targets; targets > 0; t = t->next) {
-        if (tv_topic_match(t->topic, dest)) {
-            rx_job_t *k = tv_malloc(sizeof *k);
-            *k = *j;
-            k->callback = t->callback;
-            k->user = t->user;
-            k->msg = --targets > 0 ? tv_msg_dup(j->msg) : j->msg;
-            if (targets == 0)
-                j->msg = NULL;
-            tv_ctx_post(f->ctx, t, target_run, rx_drop, k);
-        }
-    }
+    if (tv_targets_post(f->targets, j->msg, post_to_target, j))
+        j->msg = NULL;
     talvovio_flow_rxMsgCallback_ft callback = f->fn.rxMsgCallback;
     void *user = f->fn.rxMsgUser;
     tv_router_unlock();
@@ -301,7 +298,7 @@ talvovio_returnCode_t tv_flow_create(talvovio_propertyArray_pt props, talvovio_s
     if (window <= 0 || (unacked > 0 && unacked < window))
         window = unacked > 0 ? unacked : 0;
     f->window = (uint32_t)window;
-    tv_router_cond_init(&f->arrived);
+    tv_cond_init(&f->arrived);
     tv_handle_add(f, TV_KIND_FLOW);
     tv_session_add_child(s, f, &k_childOps);
     f->next = g_flows;

@@ -5,7 +5,6 @@
 
 #include <stdlib.h>
 #include <string.h>
-#include <time.h>
 
 static pthread_mutex_t g_routerMutex = PTHREAD_MUTEX_INITIALIZER;
 static tv_vpn_t *g_vpns;
@@ -30,22 +29,9 @@ void *tv_router_lock_handle(void *h, tv_kind_t kind, const char *what)
     return NULL;
 }
 
-void tv_router_cond_init(pthread_cond_t *cond)
-{
-    pthread_condattr_t ca;
-    pthread_condattr_init(&ca);
-    pthread_condattr_setclock(&ca, CLOCK_MONOTONIC);
-    pthread_cond_init(cond, &ca);
-    pthread_condattr_destroy(&ca);
-}
-
 int tv_router_wait(pthread_cond_t *cond, int64_t deadlineMs)
 {
-    if (tv_now_ms() >= deadlineMs)
-        return 0;
-    struct timespec ts = { deadlineMs / 1000, (deadlineMs % 1000) * 1000000 };
-    pthread_cond_timedwait(cond, &g_routerMutex, &ts);
-    return 1;
+    return tv_cond_wait_until(cond, &g_routerMutex, deadlineMs);
 }
 
 /* ---- topics ---- */
@@ -186,19 +172,25 @@ static int complete_request(tv_session_t *r, tv_msg_t *m)
     return 0;
 }
 
+/* tv_router_dispatch's post, its arguments, and the receiving session, for tv_targets_post. */
+typedef struct dispatch {
+    tv_session_t *r;
+    tv_router_post_ft post;
+    void *arg;
+} dispatch_t;
+
+static void post_to_target(tv_target_t *t, tv_msg_t *msg, void *arg)
+{
+    dispatch_t *d = arg;
+    d->post(d->r, t, t->callback, t->user, msg, d->arg);
+}
+
 void tv_router_dispatch(tv_session_t *r, tv_msg_t *c, tv_router_post_ft post, void *arg)
 {
     count_rx(r, c);
-    size_t targets = 0;
-    for (tv_target_t *t = r->targets; t != NULL; t = t->next)
-        targets += tv_topic_match(t->topic, c->dest);
-    if (targets > 0) {
-        /* each target gets a copy of its own, made before c is handed over (last) */
-        for (tv_target_t *t = r->targets; targets > 0; t = t->next)
-            if (tv_topic_match(t->topic, c->dest))
-                post(r, t, t->callback, t->user, --targets > 0 ? tv_msg_dup(c) : c, arg);
+    dispatch_t d = { r, post, arg };
+    if (tv_targets_post(r->targets, c, post_to_target, &d))
         return;
-    }
     if (r->fn.rxMsgCallback != NULL) {
         post(r, r, r->fn.rxMsgCallback, r->fn.rxMsgUser, c, arg);
     } else {

@@ -155,10 +155,8 @@ static inline talvovio_returnCode_t tv_router_unlock_rc(talvovio_returnCode_t rc
     tv_router_unlock();
     return rc;
 }
-/* Waits on cond with the router lock (held) until signalled or until deadlineMs (tv_now_ms
-   time); 0 once the deadline has passed. cond must use CLOCK_MONOTONIC (tv_router_cond_init). */
+/* tv_cond_wait_until with the router lock (held); cond made with tv_cond_init. */
 int tv_router_wait(pthread_cond_t *cond, int64_t deadlineMs);
-void tv_router_cond_init(pthread_cond_t *cond);
 
 /* OK, or FAIL with the last error set (INVALID_TOPIC_SYNTAX, TOPIC_TOO_LARGE) by TopicUtil's
    rules: 1..250 characters, no empty level, '*' only at the end of a level. */
@@ -238,6 +236,11 @@ tv_target_t **tv_target_find(tv_target_t **pp, const char *topic, talvovio_sessi
                              void *user);
 /* Links a new target of topic (copied), callback and user at the end *pp. Router lock held. */
 void tv_target_add(tv_target_t **pp, const char *topic, talvovio_session_rxMsgCallback_ft callback, void *user);
+/* Hands c to each target of the list whose topic matches with post(target, message, arg): each
+   gets a copy of its own, made before c is handed over (last). 1 when c was handed over. Router
+   lock held. */
+typedef void (*tv_target_post_ft)(tv_target_t *t, tv_msg_t *msg, void *arg);
+int tv_targets_post(tv_target_t *targets, tv_msg_t *c, tv_target_post_ft post, void *arg);
 /* Cancels on ctx the delivery jobs of each target of the list, unlinked from its owner, and frees
    it: its callback never runs again. No router lock held. */
 void tv_targets_free(tv_context_t *ctx, tv_target_t *targets);

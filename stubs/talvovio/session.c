@@ -144,6 +144,12 @@ static tv_session_t *lock_session(talvovio_session_pt h)
     return tv_router_lock_handle(h, TV_KIND_SESSION, "session");
 }
 
+/* OK for a live session handle, else tv_bad_handle's FAIL; no lock is kept. */
+static talvovio_returnCode_t check_session(talvovio_session_pt h)
+{
+    return tv_handle_is(h, TV_KIND_SESSION) ? TALVOVIO_OK : tv_bad_handle("session");
+}
+
 talvovio_returnCode_t tv_session_not_up(void)
 {
     return tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_SESSION_NOT_ESTABLISHED, 0, "The session is not connected");
@@ -649,6 +655,21 @@ void tv_target_add(tv_target_t **pp, const char *topic, talvovio_session_rxMsgCa
     *pp = t;
 }
 
+int tv_targets_post(tv_target_t *targets, tv_msg_t *c, tv_target_post_ft post, void *arg)
+{
+    tv_target_t *last = NULL;
+    for (tv_target_t *t = targets; c->dest != NULL && t != NULL; t = t->next) {
+        if (tv_topic_match(t->topic, c->dest)) {
+            if (last != NULL)
+                post(last, tv_msg_dup(c), arg);
+            last = t;
+        }
+    }
+    if (last != NULL)
+        post(last, c, arg);
+    return last != NULL;
+}
+
 void tv_targets_free(tv_context_t *ctx, tv_target_t *targets)
 {
     while (targets != NULL) {
@@ -757,11 +778,9 @@ static talvovio_returnCode_t endpoint_subscription(talvovio_propertyArray_pt end
 {
     if (tv_topic_check(topic) != TALVOVIO_OK)
         return TALVOVIO_FAIL;
-    tv_session_t *s = lock_session(h);
+    tv_session_t *s = tv_session_lock_up(h);
     if (s == NULL)
         return TALVOVIO_FAIL;
-    if (s->state != TV_SESSION_UP)
-        return tv_router_unlock_rc(tv_session_not_up());
     if (tv_prop_int(endpointProps, "ENDPOINT_ID", 0) != TALVOVIO_ENDPOINT_ENTITY_CLIENT_NAME)
         return tv_router_unlock_rc(tv_router_endpoint_subscription(s, endpointProps, flags, topic, correlation, add));
     const char *name = tv_prop_str(endpointProps, "ENDPOINT_NAME", "");
@@ -790,11 +809,9 @@ talvovio_returnCode_t SessionTopicUnsubscribeFromEndpoint(talvovio_propertyArray
 static talvovio_returnCode_t xml_subscription(talvovio_session_pt h, const char *xpe, const char *const *namespaces,
                                               int32_t isFilter, uint32_t consumerId, int add)
 {
-    tv_session_t *s = lock_session(h);
+    tv_session_t *s = tv_session_lock_up(h);
     if (s == NULL)
         return TALVOVIO_FAIL;
-    if (s->state != TV_SESSION_UP)
-        return tv_router_unlock_rc(tv_session_not_up());
     int ignoreDup = tv_session_prop_on(s, "SESSION_IGNORE_DUP_SUBSCRIPTION_ERROR");
     tv_xpe_t **pp = &s->xpes;
     while (*pp != NULL && !tv_xpe_same(*pp, xpe, namespaces, isFilter, consumerId))
@@ -900,7 +917,7 @@ talvovio_returnCode_t SessionSendRequest(talvovio_session_pt opaqueSession, talv
        (from another thread) finds it */
     tv_request_t *q = tv_calloc(1, sizeof *q);
     q->correlationId = tv_strdup(m->correlationId);
-    tv_router_cond_init(&q->done);
+    tv_cond_init(&q->done);
     q->linked = 1;
     q->next = s->requests;
     s->requests = q;
@@ -968,7 +985,7 @@ talvovio_returnCode_t SessionSendReply(talvovio_session_pt opaqueSession, talvov
 
 talvovio_returnCode_t SessionStartADPublishing(talvovio_session_pt opaqueSession)
 {
-    return lock_session(opaqueSession) != NULL ? tv_router_unlock_rc(TALVOVIO_OK) : TALVOVIO_FAIL;
+    return check_session(opaqueSession);
 }
 
 /* ---- statistics ---- */
@@ -1045,9 +1062,8 @@ static const struct capability *capability(const char *name)
 
 talvovio_bool_t SessionIsCapable(talvovio_session_pt opaqueSession, const char *capabilityName)
 {
-    if (lock_session(opaqueSession) == NULL)
+    if (check_session(opaqueSession) != TALVOVIO_OK)
         return 0;
-    tv_router_unlock();
     const struct capability *c = capability(capabilityName);
     return c != NULL && c->kind == 'b' && c->value;
 }
@@ -1057,9 +1073,8 @@ talvovio_returnCode_t SessionGetCapability(talvovio_session_pt opaqueSession, co
 {
     if (field == NULL || fieldSize < sizeof *field)
         return tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PARAM_NULL_REFERENCE, 0, "SessionGetCapability: bad field");
-    if (lock_session(opaqueSession) == NULL)
+    if (check_session(opaqueSession) != TALVOVIO_OK)
         return TALVOVIO_FAIL;
-    tv_router_unlock();
     const struct capability *c = capability(capabilityName);
     if (c == NULL)
         return tv_fail(TALVOVIO_NOT_FOUND, TALVOVIO_SUBCODE_PARAM_OUT_OF_RANGE, 0, "Unknown capability '%s'",
@@ -1092,9 +1107,8 @@ static uint64_t unique_number(void)
 
 static talvovio_returnCode_t temporary_name(talvovio_session_pt h, const char *kind, char *buffer, uint32_t bufferSize)
 {
-    if (lock_session(h) == NULL)
+    if (check_session(h) != TALVOVIO_OK)
         return TALVOVIO_FAIL;
-    tv_router_unlock();
     char name[128];
     snprintf(name, sizeof name, "#P2P/%s/%s/%d-%llu", kind, TV_ROUTER_NAME, (int)getpid(),
              (unsigned long long)unique_number());
@@ -1132,8 +1146,7 @@ talvovio_returnCode_t CreateQueueNetworkName(const char *name, const char *virtu
 
 talvovio_returnCode_t SessionValidateTopic(talvovio_session_pt opaqueSession, const char *topic)
 {
-    if (lock_session(opaqueSession) == NULL)
+    if (check_session(opaqueSession) != TALVOVIO_OK)
         return TALVOVIO_FAIL;
-    tv_router_unlock();
     return tv_topic_check(topic);
 }
