@@ -363,11 +363,8 @@ static void teardown(tv_cache_session_t *cs)
 /* SessionDestroy's destroy of a child (unless SolcacheDestroySession got it first). */
 static void destroy_child(void *p)
 {
-    tv_router_lock();
-    if (tv_handle_remove(p, TV_KIND_CACHESESSION))
+    if (tv_router_lock_remove(p, TV_KIND_CACHESESSION))
         teardown(p);
-    else
-        tv_router_unlock();
 }
 
 static const tv_session_child_ops_t k_childOps = { destroy_child, NULL, NULL };
@@ -401,11 +398,8 @@ talvovio_returnCode_t SolcacheDestroySession(talvovio_cacheSession_pt *opaqueCac
         return tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PARAM_NULL_REFERENCE, 0, "SolcacheDestroySession: NULL cache session pointer");
     if (*opaqueCacheSession == NULL)
         return TALVOVIO_OK;
-    tv_router_lock();
-    if (!tv_handle_remove(*opaqueCacheSession, TV_KIND_CACHESESSION)) {
-        tv_router_unlock();
+    if (!tv_router_lock_remove(*opaqueCacheSession, TV_KIND_CACHESESSION))
         return tv_bad_handle("cache session");
-    }
     teardown(*opaqueCacheSession);
     *opaqueCacheSession = NULL;
     return TALVOVIO_OK;

@@ -52,8 +52,7 @@ const char *tv_endpoint_attr(const tv_endpoint_t *ep, talvovio_propertyArray_pt 
     const char *dflt = tv_prop(k_attrs, name);
     if (dflt == NULL)
         return NULL;
-    const char *v = tv_prop(ep != NULL ? (talvovio_propertyArray_pt)ep->props : props, name);
-    return v != NULL ? v : dflt;
+    return tv_prop_str(ep != NULL ? (talvovio_propertyArray_pt)ep->props : props, name, dflt);
 }
 
 static int exclusive(const tv_endpoint_t *ep)
@@ -117,15 +116,13 @@ static void entry_release(tv_spooled_t *e)
     e->seen = 0;
 }
 
-/* Appends a message made from m (kept): fields of earlier deliveries left out. */
+/* Appends a message made from m (kept; stamped by the router, so without fields of earlier
+   deliveries), its correlation tag left out. */
 static tv_spooled_t *entry_add(tv_endpoint_t *ep, const tv_msg_t *m)
 {
     tv_spooled_t *e = tv_calloc(1, sizeof *e);
     tv_msg_t *c = e->msg = tv_msg_dup(m);
     tv_bytes_clear(&c->correlationTag);
-    c->hasAdMsgId = c->redelivered = c->hasDeliveryCount = c->hasRxTs = c->hasTopicSeq = 0;
-    c->hasCacheRequestId = c->discardIndication = 0;
-    c->cacheStatus = TALVOVIO_CACHE_STATUS_LIVE;
     e->id = ++g_adIds;
     e->seq = ++ep->nextSeq;
     if (strcmp(tv_endpoint_attr(ep, NULL, "ENDPOINT_RESPECTS_MSG_TTL"), "1") == 0)
@@ -398,6 +395,23 @@ static talvovio_returnCode_t replay_from(const tv_endpoint_t *ep, const char *lo
 
 /* ---- binding ---- */
 
+/* Removes the messages of ep that no flow holds. */
+static void drop_available(tv_endpoint_t *ep)
+{
+    for (tv_spooled_t *e = ep->head, *next; e != NULL; e = next) {
+        next = e->next;
+        if (e->flow == NULL)
+            entry_remove(ep, e);
+    }
+}
+
+static talvovio_returnCode_t unknown(int kind, const char *name)
+{
+    return tv_fail(TALVOVIO_FAIL, kind == TALVOVIO_FLOW_BIND_ENTITY_QUEUE ? TALVOVIO_SUBCODE_UNKNOWN_QUEUE_NAME
+                                                                         : TALVOVIO_SUBCODE_UNKNOWN_TE_NAME,
+                   503, "Unknown %s '%s'", kind_text(kind), name);
+}
+
 talvovio_returnCode_t tv_endpoint_bind(tv_flow_t *f)
 {
     static uint64_t temporaries;
@@ -418,9 +432,7 @@ talvovio_returnCode_t tv_endpoint_bind(tv_flow_t *f)
     tv_endpoint_t *ep = kind != TALVOVIO_FLOW_BIND_ENTITY_SUB ? find(f->s->vpn, kind, name) : NULL;
     int created = ep == NULL;
     if (created && kind != TALVOVIO_FLOW_BIND_ENTITY_SUB && tv_prop_bool(props, "FLOW_BIND_ENTITY_DURABLE", 1))
-        return tv_fail(TALVOVIO_FAIL, kind == TALVOVIO_FLOW_BIND_ENTITY_QUEUE ? TALVOVIO_SUBCODE_UNKNOWN_QUEUE_NAME
-                                                                             : TALVOVIO_SUBCODE_UNKNOWN_TE_NAME,
-                       503, "Unknown %s '%s'", kind_text(kind), name);
+        return unknown(kind, name);
     if (created) {
         char *generated = NULL;
         if (*name == '\0' && asprintf(&generated, TV_TEMP_QUEUE_PREFIX "%s/flow-%llu", TV_ROUTER_NAME,
@@ -448,19 +460,11 @@ talvovio_returnCode_t tv_endpoint_bind(tv_flow_t *f)
         while (ep->topics[0] != NULL)
             tv_endpoint_topic(ep, ep->topics[0], 0, 1);
         tv_endpoint_topic(ep, topic, 1, 1);
-        for (tv_spooled_t *e = ep->head, *next; e != NULL; e = next) {
-            next = e->next;
-            if (e->flow == NULL)
-                entry_remove(ep, e);
-        }
+        drop_available(ep);
     }
     /* a replay replaces the available messages by those of the log */
     if (*replay != '\0') {
-        for (tv_spooled_t *e = ep->head, *next; e != NULL; e = next) {
-            next = e->next;
-            if (e->flow == NULL)
-                entry_remove(ep, e);
-        }
+        drop_available(ep);
         for (; from != NULL; from = from->next)
             entry_add(ep, from->msg);
     }
@@ -498,10 +502,8 @@ void tv_endpoint_unbind(tv_flow_t *f)
 
 talvovio_returnCode_t tv_endpoint_check(tv_session_t *s, const tv_msg_t *m)
 {
-    talvovio_destinationType_t type;
-    const char *dest = tv_msg_destination(m, &type);
-    if ((type == TALVOVIO_QUEUE_DESTINATION || type == TALVOVIO_QUEUE_TEMP_DESTINATION)
-        && find(s->vpn, TALVOVIO_FLOW_BIND_ENTITY_QUEUE, dest) == NULL)
+    const char *dest = tv_msg_destination(m, NULL);
+    if (tv_msg_to_queue(m) && find(s->vpn, TALVOVIO_FLOW_BIND_ENTITY_QUEUE, dest) == NULL)
         return tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_UNKNOWN_QUEUE_NAME, 503, "Unknown queue '%s'", dest);
     return TALVOVIO_OK;
 }
@@ -530,14 +532,13 @@ talvovio_returnCode_t tv_endpoint_publish(tv_session_t *s, tv_msg_t *m, int noti
 {
     talvovio_returnCode_t rc = TALVOVIO_OK;
     if (m->deliveryMode != TALVOVIO_DELIVERY_MODE_DIRECT) {
-        talvovio_destinationType_t type;
-        const char *dest = tv_msg_destination(m, &type);
+        const char *dest = tv_msg_destination(m, NULL);
         rc = tv_endpoint_check(s, m);
         if (rc == TALVOVIO_OK) {
             m->hasRmid = 1;
             m->rmid.suid = TV_RMID_SUID;
             m->rmid.messageId = ++g_rmids;
-            if (type == TALVOVIO_QUEUE_DESTINATION || type == TALVOVIO_QUEUE_TEMP_DESTINATION) {
+            if (tv_msg_to_queue(m)) {
                 spool(find(s->vpn, TALVOVIO_FLOW_BIND_ENTITY_QUEUE, dest), m);
             } else {
                 for (tv_endpoint_t *ep = g_endpoints; ep != NULL; ep = ep->next)
@@ -584,13 +585,6 @@ static int endpoint_kind(talvovio_propertyArray_pt props)
                ? TALVOVIO_FLOW_BIND_ENTITY_QUEUE : TALVOVIO_FLOW_BIND_ENTITY_TE;
 }
 
-static talvovio_returnCode_t unknown(int kind, const char *name)
-{
-    return tv_fail(TALVOVIO_FAIL, kind == TALVOVIO_FLOW_BIND_ENTITY_QUEUE ? TALVOVIO_SUBCODE_UNKNOWN_QUEUE_NAME
-                                                                         : TALVOVIO_SUBCODE_UNKNOWN_TE_NAME,
-                   503, "Unknown %s '%s'", kind_text(kind), name);
-}
-
 static talvovio_returnCode_t provision(talvovio_propertyArray_pt props, talvovio_session_pt h, uint32_t flags,
                                        void *correlation, int add, char *networkName, uint32_t networkNameSize)
 {
@@ -616,8 +610,7 @@ static talvovio_returnCode_t provision(talvovio_propertyArray_pt props, talvovio
         tv_copy_out(name, networkName, networkNameSize);
     rc = tv_endpoint_outcome(s, rc, wait, correlation != NULL || !wait, correlation, TALVOVIO_SESSION_EVENT_PROVISION_OK,
                              TALVOVIO_SESSION_EVENT_PROVISION_ERROR);
-    tv_router_unlock();
-    return rc;
+    return tv_router_unlock_rc(rc);
 }
 
 talvovio_returnCode_t SessionProvision(talvovio_propertyArray_pt endpointProps, talvovio_session_pt opaqueSession,
@@ -645,8 +638,7 @@ talvovio_returnCode_t SessionDTEUnsubscribe(talvovio_session_pt opaqueSession, c
         ep_delete(ep, 1);
     rc = tv_endpoint_outcome(s, rc, correlationTag == 0, correlationTag != 0, (void *)(uintptr_t)correlationTag,
                              TALVOVIO_SESSION_EVENT_TE_UNSUBSCRIBE_OK, TALVOVIO_SESSION_EVENT_TE_UNSUBSCRIBE_ERROR);
-    tv_router_unlock();
-    return rc;
+    return tv_router_unlock_rc(rc);
 }
 
 talvovio_returnCode_t tv_router_endpoint_subscription(tv_session_t *s, talvovio_propertyArray_pt endpointProps,

@@ -22,8 +22,7 @@ static const char *const k_flowProps[] = {
 
 static const char *flow_prop(const tv_flow_t *f, const char *name)
 {
-    const char *v = tv_prop((talvovio_propertyArray_pt)f->props, name);
-    return v != NULL ? v : tv_prop(k_flowProps, name);
+    return tv_prop_str((talvovio_propertyArray_pt)f->props, name, tv_prop(k_flowProps, name));
 }
 
 static int flow_on(const tv_flow_t *f, const char *name)
@@ -244,11 +243,8 @@ static void flow_destroy(tv_flow_t *f)
 /* What the session does to its flows (no lock held). */
 static void child_destroy(void *p)
 {
-    tv_router_lock();
-    if (tv_handle_remove(p, TV_KIND_FLOW))
+    if (tv_router_lock_remove(p, TV_KIND_FLOW))
         flow_destroy(p);
-    else
-        tv_router_unlock();
 }
 
 static void child_disconnected(void *p)
@@ -331,9 +327,8 @@ talvovio_returnCode_t FlowDestroy(talvovio_flow_pt *opaqueFlow)
         return tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PARAM_NULL_REFERENCE, 0, "FlowDestroy: NULL flow pointer");
     if (*opaqueFlow == NULL)
         return TALVOVIO_OK;
-    tv_router_lock();
-    if (!tv_handle_remove(*opaqueFlow, TV_KIND_FLOW))
-        return tv_router_unlock_rc(tv_bad_handle("flow"));
+    if (!tv_router_lock_remove(*opaqueFlow, TV_KIND_FLOW))
+        return tv_bad_handle("flow");
     flow_destroy(*opaqueFlow);
     *opaqueFlow = NULL;
     return TALVOVIO_OK;

@@ -30,11 +30,6 @@ tv_msg_t *tv_msg_get(talvovio_msg_pt h)
     return tv_handle_is(h, TV_KIND_MSG) ? h : NULL;
 }
 
-int tv_msg_is(talvovio_msg_pt h)
-{
-    return tv_handle_is(h, TV_KIND_MSG);
-}
-
 tv_msg_t *tv_msg_lock_handle(talvovio_msg_pt h)
 {
     tv_msg_lock();
@@ -129,12 +124,16 @@ static void msg_init(tv_msg_t *m)
     m->att.type = TALVOVIO_SDT_NULL;
 }
 
+/* The string fields of message m, which msg_clear frees and tv_msg_dup copies. */
+#define MSG_STRINGS(m)                                                                                     \
+    { &(m)->dest, &(m)->replyTo, &(m)->correlationId, &(m)->appMsgId, &(m)->appMsgType, &(m)->senderId,   \
+      &(m)->httpContentType, &(m)->httpContentEncoding, &(m)->baggage,                                    \
+      &(m)->trace[0].traceState, &(m)->trace[1].traceState }
+
 /* Frees everything the message holds and leaves it as msg_init did. */
 static void msg_clear(tv_msg_t *m)
 {
-    char **strings[] = { &m->dest, &m->replyTo, &m->correlationId, &m->appMsgId, &m->appMsgType, &m->senderId,
-                         &m->httpContentType, &m->httpContentEncoding, &m->baggage,
-                         &m->trace[0].traceState, &m->trace[1].traceState };
+    char **strings[] = MSG_STRINGS(m);
     for (size_t i = 0; i < sizeof strings / sizeof strings[0]; i++)
         free(*strings[i]);
     tv_bytes_clear(&m->correlationTag);
@@ -190,9 +189,7 @@ tv_msg_t *tv_msg_dup(const tv_msg_t *src)
         return NULL;
     tv_msg_t *d = msg_new(TALVOVIO_STAT_NUM_OF_MESSAGE_DUP_PERFORMED);
     *d = *s;
-    char **strings[] = { &d->dest, &d->replyTo, &d->correlationId, &d->appMsgId, &d->appMsgType, &d->senderId,
-                         &d->httpContentType, &d->httpContentEncoding, &d->baggage,
-                         &d->trace[0].traceState, &d->trace[1].traceState };
+    char **strings[] = MSG_STRINGS(d);
     for (size_t i = 0; i < sizeof strings / sizeof strings[0]; i++)
         *strings[i] = tv_strdup(*strings[i]);
     bytes_copy(&d->correlationTag, &s->correlationTag);
@@ -708,15 +705,6 @@ talvovio_returnCode_t MessageDeleteReplyToDestination(talvovio_msg_pt h)
         return TALVOVIO_FAIL;
     tv_msg_set_reply_to(m, TALVOVIO_NULL_DESTINATION, NULL);
     return tv_msg_unlock_rc(TALVOVIO_OK);
-}
-
-/* The session code overrides this (see msg.h). */
-__attribute__((weak)) int tv_session_p2p_inbox(talvovio_session_pt session, char *buf, size_t size)
-{
-    (void)session;
-    (void)buf;
-    (void)size;
-    return -1;
 }
 
 /* The session's inbox topic into buf (asked before the message lock is taken). */

@@ -88,8 +88,6 @@ tv_msg_t *tv_msg_alloc(void);
 tv_msg_t *tv_msg_dup(const tv_msg_t *m);
 /* Unregisters and frees a message (no-op for NULL or an already freed one). Takes the lock. */
 void tv_msg_free(tv_msg_t *m);
-/* 1 when h is a live message handle. */
-int tv_msg_is(talvovio_msg_pt h);
 
 /* Small accessors for the router (on a copy it holds). */
 static inline const char *tv_msg_destination(const tv_msg_t *m, talvovio_destinationType_t *type)
@@ -104,9 +102,10 @@ static inline const char *tv_msg_reply_to(const tv_msg_t *m, talvovio_destinatio
         *type = m->replyTo != NULL ? m->replyToType : TALVOVIO_NULL_DESTINATION;
     return m->replyTo;
 }
-static inline uint32_t tv_msg_delivery_mode(const tv_msg_t *m)
+/* 1 when the destination is a queue (durable or temporary). */
+static inline int tv_msg_to_queue(const tv_msg_t *m)
 {
-    return m->deliveryMode;
+    return m->dest != NULL && (m->destType == TALVOVIO_QUEUE_DESTINATION || m->destType == TALVOVIO_QUEUE_TEMP_DESTINATION);
 }
 /* Replaces a string field of the message (value copied; NULL clears it). */
 void tv_msg_set_str(char **field, const char *value);
@@ -120,7 +119,7 @@ uint64_t tv_msg_payload_size(const tv_msg_t *m);
 
 /* Implemented by the session code: writes the session's P2P inbox topic (reply-to base + "/#",
    see SessionConnect) into buf and returns its length, or -1 when `session` is not a live,
-   connected session. msg.c holds a weak fallback returning -1 until the session code exists. */
+   connected session. */
 int tv_session_p2p_inbox(talvovio_session_pt session, char *buf, size_t size);
 
 /* ---- shared by msg.c, sdt.c, tracing.c (lock held) ---- */

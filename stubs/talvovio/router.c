@@ -19,6 +19,15 @@ void tv_router_unlock(void)
     pthread_mutex_unlock(&g_routerMutex);
 }
 
+int tv_router_lock_remove(void *h, tv_kind_t kind)
+{
+    tv_router_lock();
+    if (tv_handle_remove(h, kind))
+        return 1;
+    tv_router_unlock();
+    return 0;
+}
+
 void *tv_router_lock_handle(void *h, tv_kind_t kind, const char *what)
 {
     tv_router_lock();
@@ -288,9 +297,8 @@ static void clear_router_fields(tv_msg_t *m)
 
 talvovio_returnCode_t tv_router_stamp(tv_session_t *s, tv_msg_t *m)
 {
-    talvovio_destinationType_t type;
-    const char *dest = tv_msg_destination(m, &type);
-    int toQueue = type == TALVOVIO_QUEUE_DESTINATION || type == TALVOVIO_QUEUE_TEMP_DESTINATION;
+    const char *dest = tv_msg_destination(m, NULL);
+    int toQueue = tv_msg_to_queue(m);
     talvovio_returnCode_t rc = TALVOVIO_OK;
     if (dest == NULL)
         rc = tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_TOPIC_MISSING, 0, "The message has no destination");
@@ -317,9 +325,7 @@ talvovio_returnCode_t tv_router_stamp(tv_session_t *s, tv_msg_t *m)
 
 int tv_router_count_tx(tv_session_t *s, const tv_msg_t *m)
 {
-    talvovio_destinationType_t type;
-    tv_msg_destination(m, &type);
-    int toQueue = type == TALVOVIO_QUEUE_DESTINATION || type == TALVOVIO_QUEUE_TEMP_DESTINATION;
+    int toQueue = tv_msg_to_queue(m);
     uint64_t bytes = tv_msg_payload_size(m);
     int mode = m->deliveryMode == TALVOVIO_DELIVERY_MODE_PERSISTENT ? TALVOVIO_STATS_TX_PERSISTENT_MSGS
              : m->deliveryMode == TALVOVIO_DELIVERY_MODE_NON_PERSISTENT ? TALVOVIO_STATS_TX_NONPERSISTENT_MSGS

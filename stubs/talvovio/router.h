@@ -149,6 +149,9 @@ void tv_router_unlock(void);
 /* Takes the router lock and returns h when it is a live handle of that kind; else NULL, the lock
    released and tv_bad_handle(what) recorded. */
 void *tv_router_lock_handle(void *h, tv_kind_t kind, const char *what);
+/* Takes the router lock and unregisters h: 1 (lock held) when it was registered under kind, else
+   0 (lock released). */
+int tv_router_lock_remove(void *h, tv_kind_t kind);
 /* Releases the router lock and returns rc. */
 static inline talvovio_returnCode_t tv_router_unlock_rc(talvovio_returnCode_t rc)
 {

@@ -62,11 +62,8 @@ static void tx_destroy(tv_txsession_t *tx)
 /* What the session does to its transacted sessions (no lock held). */
 static void child_destroy(void *p)
 {
-    tv_router_lock();
-    if (tv_handle_remove(p, TV_KIND_TXSESSION))
+    if (tv_router_lock_remove(p, TV_KIND_TXSESSION))
         tx_destroy(p);
-    else
-        tv_router_unlock();
 }
 
 /* The session went down: the open transaction is lost (its flows are unbound), so its next
@@ -113,9 +110,8 @@ talvovio_returnCode_t TransactedSessionDestroy(talvovio_transactedSession_pt *op
                        "TransactedSessionDestroy: NULL transacted session pointer");
     if (*opaqueTransactedSession == NULL)
         return TALVOVIO_OK;
-    tv_router_lock();
-    if (!tv_handle_remove(*opaqueTransactedSession, TV_KIND_TXSESSION))
-        return tv_router_unlock_rc(tv_bad_handle("transacted session"));
+    if (!tv_router_lock_remove(*opaqueTransactedSession, TV_KIND_TXSESSION))
+        return tv_bad_handle("transacted session");
     tx_destroy(*opaqueTransactedSession);
     *opaqueTransactedSession = NULL;
     return TALVOVIO_OK;
