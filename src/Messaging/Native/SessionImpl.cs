@@ -742,31 +742,22 @@ namespace BrireRen.Talvovio.Messaging.Native
             else if (subscription is IXpe)
             {
                 IXpe xpe = (IXpe)subscription;
-                List<IntPtr> strings = new List<IntPtr>();
-                try
+                // Prefix and URI pairs, closed by a null pointer.
+                List<string> pairs = new List<string>();
+                if (xpe.Namespaces != null)
                 {
-                    // Prefix and URI pairs, closed by a null pointer.
-                    if (xpe.Namespaces != null)
+                    foreach (KeyValuePair<string, string> ns in xpe.Namespaces)
                     {
-                        foreach (KeyValuePair<string, string> ns in xpe.Namespaces)
-                        {
-                            strings.Add(Utilities.StringToHGlobalUTF8(ns.Key));
-                            strings.Add(Utilities.StringToHGlobalUTF8(ns.Value));
-                        }
+                        pairs.Add(ns.Key);
+                        pairs.Add(ns.Value);
                     }
-                    IntPtr[] namespaces = new IntPtr[strings.Count + 1];
-                    strings.CopyTo(namespaces);
+                }
+                using (UnManagedStrings namespaces = new UnManagedStrings(pairs))
+                {
                     int isFilter = xpe.Filter ? 1 : 0;
                     rc = WithUtf8(xpe.Expression, expression => add
-                        ? MAdapter.MSessionXpeSubscribe(m_opaque, expression, namespaces, isFilter, (uint)xpe.ConsumerId)
-                        : MAdapter.MSessionXpeUnSubscribe(m_opaque, expression, namespaces, isFilter, (uint)xpe.ConsumerId));
-                }
-                finally
-                {
-                    foreach (IntPtr s in strings)
-                    {
-                        Marshal.FreeHGlobal(s);
-                    }
+                        ? MAdapter.MSessionXpeSubscribe(m_opaque, expression, namespaces.MarshalledData, isFilter, (uint)xpe.ConsumerId)
+                        : MAdapter.MSessionXpeUnSubscribe(m_opaque, expression, namespaces.MarshalledData, isFilter, (uint)xpe.ConsumerId));
                 }
             }
             else
