@@ -22,8 +22,6 @@ namespace BrireRen.Talvovio.Messaging.Native
         private readonly EventHandler<FlowEventArgs> m_flowEventHandler;
 
         // Native calls these for as long as the flow exists, so they are kept in fields.
-        private readonly FlowRxMsgCallback m_rxMsgCallback;
-        private readonly FlowEventCallback m_eventCallback;
         private FlowTopicDispatchDestroyCallback m_dispatchDestroyCallback;
         private Flow_CreateFuncInfoV2 m_funcInfo;
 
@@ -99,11 +97,9 @@ namespace BrireRen.Talvovio.Messaging.Native
                 m_props.MaxMsgRedelivery = endpointProperties.MaxMsgRedelivery;
             }
 
-            m_rxMsgCallback = RxMsgCallbackFunc;
-            m_eventCallback = EventCallbackFunc;
             m_dispatchDestroyCallback = DispatchDestroyCallbackFunc;
-            m_funcInfo.rxMsgCallback = (messageEventHandler != null) ? m_rxMsgCallback : null;
-            m_funcInfo.eventCallback = m_eventCallback;
+            m_funcInfo.rxMsgCallback = (messageEventHandler != null) ? RxMsgCallbackFunc : null;
+            m_funcInfo.eventCallback = EventCallbackFunc;
 
             using (UnManagedStrings strings = CustomMarshaller.DoMarshal(m_props))
             {

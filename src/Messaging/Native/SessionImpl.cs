@@ -42,8 +42,6 @@ namespace BrireRen.Talvovio.Messaging.Native
         private readonly Action m_topicDispatchDestroyHook;
 
         // Native calls these for as long as the session exists, so they are kept in fields.
-        private readonly SessionRxMsgCallback m_rxMsgCallback;
-        private readonly SessionEventCallback m_eventCallback;
         private SessionTopicDispatchDestroyCallback m_dispatchDestroyCallback;
         private Session_CreateFuncInfoV2 m_funcInfo;
 
@@ -85,13 +83,11 @@ namespace BrireRen.Talvovio.Messaging.Native
             // Tag 0 reads as "no tag" in acknowledgement events, so it is never handed out.
             m_messageManager.NextId();
 
-            m_rxMsgCallback = RxMsgCallbackFunc;
-            m_eventCallback = EventCallbackFunc;
             m_dispatchDestroyCallback = DispatchDestroyCallbackFunc;
             // Without a message handler no receive callback is given, and native drops the
             // session's messages.
-            m_funcInfo.rxMsgCallback = (messageEventHandler != null) ? m_rxMsgCallback : null;
-            m_funcInfo.eventCallback = m_eventCallback;
+            m_funcInfo.rxMsgCallback = (messageEventHandler != null) ? RxMsgCallbackFunc : null;
+            m_funcInfo.eventCallback = EventCallbackFunc;
 
             List<IntPtr> tlsBuffers = new List<IntPtr>();
             try
