@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System;
+using System.Text;
 using BrireRen.Talvovio.Utils.Types;
 using BrireRen.Talvovio.Messaging;
 
@@ -76,7 +77,16 @@ namespace BrireRen.Talvovio.Messaging.Impl
     protected int m_trmDestOffset;
     protected int m_trmDestLength;
 
-    internal abstract byte[] GetTrmTopicRepresentation();
+    /// <summary>
+    /// The name as UTF-8 bytes, all of which are the destination.
+    /// </summary>
+    internal byte[] GetTrmTopicRepresentation()
+    {
+      m_trmTopicBytes = Encoding.UTF8.GetBytes(Name);
+      m_trmDestOffset = 0;
+      m_trmDestLength = m_trmTopicBytes.Length;
+      return m_trmTopicBytes;
+    }
 
     protected AbstractDestination(string name, bool allocateUnmanaged)
         : base(name, allocateUnmanaged)

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using System.Text;
 
 namespace BrireRen.Talvovio.Messaging.Impl
 {
@@ -20,17 +19,6 @@ namespace BrireRen.Talvovio.Messaging.Impl
     public bool Durable
     {
       get { return m_durable; }
-    }
-
-    /// <summary>
-    /// The name as UTF-8 bytes, all of which are the destination.
-    /// </summary>
-    internal override byte[] GetTrmTopicRepresentation()
-    {
-      m_trmTopicBytes = Encoding.UTF8.GetBytes(Name);
-      m_trmDestOffset = 0;
-      m_trmDestLength = m_trmTopicBytes.Length;
-      return m_trmTopicBytes;
     }
   }
 }
