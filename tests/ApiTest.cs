@@ -23,6 +23,12 @@ namespace BrireRen.Talvovio.Tests
         {
             ContextFactory.Instance.Cleanup();
         }
+
+        /// <summary>The subcode of the OperationErrorException that call must throw.</summary>
+        protected static SDKErrorSubcode Fails(Action call)
+        {
+            return Assert.Throws<OperationErrorException>(call).ErrorInfo.SubCode;
+        }
     }
 
     /// <summary>

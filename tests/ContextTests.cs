@@ -46,10 +46,8 @@ namespace BrireRen.Talvovio.Tests
         [Fact]
         public void ATimerOfZeroMillisecondsIsRefused()
         {
-            OperationErrorException e = Assert.Throws<OperationErrorException>(
-                () => TimerTask.Start(m_context, s => { }, TimerMode.OneShot, 0, null));
-
-            Assert.Equal(SDKErrorSubcode.ParamOutOfRange, e.ErrorInfo.SubCode);
+            Assert.Equal(SDKErrorSubcode.ParamOutOfRange,
+                Fails(() => TimerTask.Start(m_context, s => { }, TimerMode.OneShot, 0, null)));
         }
 
         [Fact]

@@ -81,11 +81,6 @@ namespace BrireRen.Talvovio.Tests
             }
         }
 
-        private static SDKErrorSubcode Fails(Action call)
-        {
-            return Assert.Throws<OperationErrorException>(call).ErrorInfo.SubCode;
-        }
-
         [Fact]
         public void AProvisionedQueueIsBoundToAndDeprovisionUnbindsItsFlows()
         {

@@ -190,9 +190,8 @@ namespace BrireRen.Talvovio.Tests
             Assert.Equal(id, ContextFactory.Instance.CreateReplicationGroupMessageId(text.ToUpperInvariant().Replace("RMID1", "rmid1")));
             Assert.True(id.Compare(ContextFactory.Instance.CreateReplicationGroupMessageId("rmid1:0d77c-b0b2e66aece-00000001-00000000")) < 0);
 
-            var e = Assert.Throws<OperationErrorException>(
-                () => id.Compare(ContextFactory.Instance.CreateReplicationGroupMessageId("rmid1:00001-00000000000-00000000-00000005")));
-            Assert.Equal(SDKErrorSubcode.MessageIdNotComparable, e.ErrorInfo.SubCode);
+            Assert.Equal(SDKErrorSubcode.MessageIdNotComparable,
+                Fails(() => id.Compare(ContextFactory.Instance.CreateReplicationGroupMessageId("rmid1:00001-00000000000-00000000-00000005"))));
         }
 
         [Fact]

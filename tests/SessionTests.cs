@@ -291,9 +291,8 @@ namespace BrireRen.Talvovio.Tests
             pub.Session.Send(order("region='eu' amount='500'", "no"));
             pub.Session.Send(Msg("xml/end", "end"));
             Assert.Equal("end", sub.Take());
-            OperationErrorException e = Assert.Throws<OperationErrorException>(() =>
-                sub.Session.Subscribe(ContextFactory.Instance.CreateXpe(new XpeProperties { Expression = "/order[" }), true));
-            Assert.Equal(SDKErrorSubcode.XmlParseError, e.ErrorInfo.SubCode);
+            Assert.Equal(SDKErrorSubcode.XmlParseError, Fails(() =>
+                sub.Session.Subscribe(ContextFactory.Instance.CreateXpe(new XpeProperties { Expression = "/order[" }), true)));
         }
 
         [Fact]
@@ -313,9 +312,8 @@ namespace BrireRen.Talvovio.Tests
             manager.Session.Send(Msg("end", "end"));
             Assert.Equal("end", client.Take());
 
-            OperationErrorException e = Assert.Throws<OperationErrorException>(() =>
-                manager.Session.Subscribe(ContextFactory.Instance.CreateClientName("nobody-" + m_base), Topic("managed"), 0, null));
-            Assert.Equal(SDKErrorSubcode.UnknownClientName, e.ErrorInfo.SubCode);
+            Assert.Equal(SDKErrorSubcode.UnknownClientName, Fails(() =>
+                manager.Session.Subscribe(ContextFactory.Instance.CreateClientName("nobody-" + m_base), Topic("managed"), 0, null)));
         }
 
         [Fact]
@@ -323,8 +321,7 @@ namespace BrireRen.Talvovio.Tests
         {
             Peer peer = Open();
 
-            OperationErrorException e = Assert.Throws<OperationErrorException>(() => peer.Session.Send(Msg("early", "x")));
-            Assert.Equal(SDKErrorSubcode.SessionNotEstablished, e.ErrorInfo.SubCode);
+            Assert.Equal(SDKErrorSubcode.SessionNotEstablished, Fails(() => peer.Session.Send(Msg("early", "x"))));
         }
 
         [Fact]
@@ -332,8 +329,7 @@ namespace BrireRen.Talvovio.Tests
         {
             Peer peer = Connected();
 
-            OperationErrorException e = Assert.Throws<OperationErrorException>(() => peer.Session.Subscribe(Topic("a//b"), true));
-            Assert.Equal(SDKErrorSubcode.InvalidTopicSyntax, e.ErrorInfo.SubCode);
+            Assert.Equal(SDKErrorSubcode.InvalidTopicSyntax, Fails(() => peer.Session.Subscribe(Topic("a//b"), true)));
             Assert.Equal(ReturnCode.TALVOVIO_FAIL, peer.Session.ValidateTopic("a/*b"));
             Assert.Equal(ReturnCode.TALVOVIO_OK, peer.Session.ValidateTopic("a/b*/>"));
         }

@@ -203,8 +203,7 @@ namespace BrireRen.Talvovio.Tests
         {
             IMapContainer map = SDTUtils.CreateMap(256);
             map.AddString("s", "x");
-            var e = Assert.Throws<OperationErrorException>(() => map.GetInt32("s"));
-            Assert.Equal(SDKErrorSubcode.InvalidStructuredDataConversion, e.ErrorInfo.SubCode);
+            Assert.Equal(SDKErrorSubcode.InvalidStructuredDataConversion, Fails(() => map.GetInt32("s")));
             map.Close();
 
             IStreamContainer stream = SDTUtils.CreateStream(256);
@@ -228,8 +227,7 @@ namespace BrireRen.Talvovio.Tests
             {
                 props = msg.CreateUserPropertyMap();
             }
-            var e = Assert.Throws<OperationErrorException>(() => props.AddInt32("a", 1));
-            Assert.Equal(SDKErrorSubcode.ParamNullReference, e.ErrorInfo.SubCode);
+            Assert.Equal(SDKErrorSubcode.ParamNullReference, Fails(() => props.AddInt32("a", 1)));
         }
     }
 }

@@ -121,10 +121,8 @@ namespace BrireRen.Talvovio.Tests
             ITransactedSession receiver = m_session.CreateTransactedSession(props);
             using (IMessage direct = Message(m_out, "direct", MessageDeliveryMode.Direct), msg = Message(m_out, "out"))
             {
-                Assert.Equal(SDKErrorSubcode.DeliveryModeUnsupported,
-                    Assert.Throws<OperationErrorException>(() => m_tx.Send(direct)).ErrorInfo.SubCode);
-                Assert.Equal(SDKErrorSubcode.PublisherNotCreated,
-                    Assert.Throws<OperationErrorException>(() => receiver.Send(msg)).ErrorInfo.SubCode);
+                Assert.Equal(SDKErrorSubcode.DeliveryModeUnsupported, Fails(() => m_tx.Send(direct)));
+                Assert.Equal(SDKErrorSubcode.PublisherNotCreated, Fails(() => receiver.Send(msg)));
             }
         }
 
