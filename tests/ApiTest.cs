@@ -67,6 +67,19 @@ namespace BrireRen.Talvovio.Tests
             return ContextFactory.Instance.CreateTopic(m_base + "/" + name);
         }
 
+        protected IQueue Queue(string name)
+        {
+            return ContextFactory.Instance.CreateQueue(m_base + "/" + name);
+        }
+
+        /// <summary>The queue of name, provisioned by session with props (default properties when null).</summary>
+        protected IQueue Provisioned(ISession session, string name, EndpointProperties props = null)
+        {
+            IQueue queue = Queue(name);
+            Assert.Equal(ReturnCode.TALVOVIO_OK, session.Provision(queue, props ?? new EndpointProperties(), ProvisionFlag.WaitForConfirm, null));
+            return queue;
+        }
+
         /// <summary>A message to destination with text as its binary attachment.</summary>
         protected static IMessage TextMessage(IDestination destination, string text)
         {

@@ -63,13 +63,6 @@ namespace BrireRen.Talvovio.Tests
             return props;
         }
 
-        private IQueue Provisioned(string name, EndpointProperties props = null)
-        {
-            IQueue queue = ContextFactory.Instance.CreateQueue(m_base + "/" + name);
-            Assert.Equal(ReturnCode.TALVOVIO_OK, m_session.Provision(queue, props ?? new EndpointProperties(), ProvisionFlag.WaitForConfirm, null));
-            return queue;
-        }
-
         private void Send(IDestination destination, string text, object correlationKey = null,
                           MessageDeliveryMode mode = MessageDeliveryMode.Persistent)
         {
@@ -84,7 +77,7 @@ namespace BrireRen.Talvovio.Tests
         [Fact]
         public void AProvisionedQueueIsBoundToAndDeprovisionUnbindsItsFlows()
         {
-            IQueue queue = ContextFactory.Instance.CreateQueue(m_base + "/q");
+            IQueue queue = Queue("q");
             Assert.Equal(ReturnCode.TALVOVIO_OK, m_session.Provision(queue, new EndpointProperties(), ProvisionFlag.WaitForConfirm, "p"));
             Assert.Equal("p", Await(SessionEvent.ProvisionOk).CorrelationKey);
 
@@ -101,7 +94,7 @@ namespace BrireRen.Talvovio.Tests
         [Fact]
         public void ProvisioningAnExistingQueueFailsUnlessToldToIgnoreIt()
         {
-            IQueue queue = Provisioned("q");
+            IQueue queue = Provisioned(m_session, "q");
 
             Assert.Equal(SDKErrorSubcode.EndpointAlreadyExists,
                 Fails(() => m_session.Provision(queue, new EndpointProperties(), ProvisionFlag.WaitForConfirm, null)));
@@ -116,13 +109,13 @@ namespace BrireRen.Talvovio.Tests
         [Fact]
         public void GuaranteedMessagesAreAcknowledgedOrRejectedWithTheirCorrelationKey()
         {
-            IQueue queue = Provisioned("q");
+            IQueue queue = Provisioned(m_session, "q");
 
             Send(queue, "persistent", "k1");
             Assert.Equal("k1", Await(SessionEvent.Acknowledgement).CorrelationKey);
             Send(Topic("nobody"), "non-persistent", "k2", MessageDeliveryMode.NonPersistent);
             Assert.Equal("k2", Await(SessionEvent.Acknowledgement).CorrelationKey);
-            Send(ContextFactory.Instance.CreateQueue(m_base + "/missing"), "lost", "k3");
+            Send(Queue("missing"), "lost", "k3");
             Assert.Equal("k3", Await(SessionEvent.RejectedMessageError).CorrelationKey);
             Assert.Equal(2, m_session.GetTxStats()[Stats_Tx.GuaranteedMsgsAcked]);
         }
@@ -130,7 +123,7 @@ namespace BrireRen.Talvovio.Tests
         [Fact]
         public void ClientAckRemovesAMessageAndWhatWasNotAckedComesBackRedelivered()
         {
-            IQueue queue = Provisioned("q");
+            IQueue queue = Provisioned(m_session, "q");
             Send(queue, "one");
             Send(queue, "two");
             Consumer c = Bind(queue, ClientAck());
@@ -157,7 +150,7 @@ namespace BrireRen.Talvovio.Tests
         [Fact]
         public void SettledAsFailedAMessageComesBackAndSettledAsRejectedItGoes()
         {
-            IQueue queue = Provisioned("q");
+            IQueue queue = Provisioned(m_session, "q");
             Consumer c = Bind(queue, ClientAck(p => { p.RequiredOutcomeFailed = true; p.RequiredOutcomeRejected = true; }));
             Send(queue, "a");
 
@@ -173,7 +166,7 @@ namespace BrireRen.Talvovio.Tests
         [Fact]
         public void ASettleOutcomeTheFlowDidNotEnableFails()
         {
-            IQueue queue = Provisioned("q");
+            IQueue queue = Provisioned(m_session, "q");
             Consumer c = Bind(queue, ClientAck());
             Send(queue, "a");
             long id = c.Take("a").ADMessageId;
@@ -185,7 +178,7 @@ namespace BrireRen.Talvovio.Tests
         [Fact]
         public void AFlowOnAMissingEndpointOrWithASelectorDoesNotBind()
         {
-            IQueue missing = ContextFactory.Instance.CreateQueue(m_base + "/missing");
+            IQueue missing = Queue("missing");
             Assert.Equal(SDKErrorSubcode.UnknownQueueName, Fails(() => Bind(missing)));
 
             FlowProperties props = new FlowProperties();
@@ -194,7 +187,7 @@ namespace BrireRen.Talvovio.Tests
 
             props = new FlowProperties();
             props.Selector = "color = 'red'";
-            Assert.Equal(SDKErrorSubcode.InvalidSelector, Fails(() => Bind(Provisioned("q"), props)));
+            Assert.Equal(SDKErrorSubcode.InvalidSelector, Fails(() => Bind(Provisioned(m_session, "q"), props)));
         }
 
         [Fact]
@@ -221,7 +214,7 @@ namespace BrireRen.Talvovio.Tests
         {
             EndpointProperties exclusive = new EndpointProperties();
             exclusive.AccessType = EndpointProperties.EndpointAccessType.Exclusive;
-            IQueue queue = Provisioned("q", exclusive);
+            IQueue queue = Provisioned(m_session, "q", exclusive);
             FlowProperties props = new FlowProperties();
             props.ActiveFlowInd = true;
             Consumer first = Bind(queue, props), second = Bind(queue, props);
@@ -259,7 +252,7 @@ namespace BrireRen.Talvovio.Tests
         [Fact]
         public void TopicsSubscribedToAQueueAreSpooledOnIt()
         {
-            IQueue queue = Provisioned("q");
+            IQueue queue = Provisioned(m_session, "q");
             Consumer c = Bind(queue);
 
             Assert.Equal(ReturnCode.TALVOVIO_OK, m_session.Subscribe(queue, Topic("orders/>"), SubscribeFlag.WaitForConfirm, "s"));
@@ -271,7 +264,7 @@ namespace BrireRen.Talvovio.Tests
             Send(Topic("orders/2"), "unseen");
             Send(queue, "direct");
             c.Take("direct");
-            Assert.Equal(ReturnCode.TALVOVIO_IN_PROGRESS, m_session.Subscribe(Provisioned("other"), Topic("orders/>"), 0, "t"));
+            Assert.Equal(ReturnCode.TALVOVIO_IN_PROGRESS, m_session.Subscribe(Provisioned(m_session, "other"), Topic("orders/>"), 0, "t"));
             Assert.Equal("t", Await(SessionEvent.SubscriptionOk).CorrelationKey);
         }
 
@@ -292,7 +285,7 @@ namespace BrireRen.Talvovio.Tests
         [Fact]
         public void ABrowserShowsTheMessagesOfAQueueAndRemovesOnlyWhatItIsTold()
         {
-            IQueue queue = Provisioned("q");
+            IQueue queue = Provisioned(m_session, "q");
             Send(queue, "1");
             Send(queue, "2");
             Send(queue, "3");
@@ -315,7 +308,7 @@ namespace BrireRen.Talvovio.Tests
         [Fact]
         public void AFlowReplaysTheSpooledMessagesFromTheBeginningOrAfterAnRmid()
         {
-            IQueue queue = Provisioned("q");
+            IQueue queue = Provisioned(m_session, "q");
             Consumer c = Bind(queue);
             Send(queue, "r1");
             Send(queue, "r2");

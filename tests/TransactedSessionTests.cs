@@ -20,17 +20,10 @@ namespace BrireRen.Talvovio.Tests
         public TransactedSessionTests() : base("t")
         {
             m_session = ConnectedSession(null, null);
-            m_in = Provisioned("in");
-            m_out = Provisioned("out");
+            m_in = Provisioned(m_session, "in");
+            m_out = Provisioned(m_session, "out");
             m_outFlow = m_session.CreateFlow(new FlowProperties(), m_out, null, null, null);
             m_tx = m_session.CreateTransactedSession(new TransactedSessionProperties());
-        }
-
-        private IQueue Provisioned(string name)
-        {
-            IQueue queue = ContextFactory.Instance.CreateQueue(m_base + "/" + name);
-            Assert.Equal(ReturnCode.TALVOVIO_OK, m_session.Provision(queue, new EndpointProperties(), ProvisionFlag.WaitForConfirm, null));
-            return queue;
         }
 
         private static IMessage Message(IDestination destination, string text, MessageDeliveryMode mode = MessageDeliveryMode.Persistent)
@@ -102,7 +95,7 @@ namespace BrireRen.Talvovio.Tests
             {
                 m_tx.Send(msg);
             }
-            using (IMessage msg = Message(ContextFactory.Instance.CreateQueue(m_base + "/missing"), "lost"))
+            using (IMessage msg = Message(Queue("missing"), "lost"))
             {
                 m_tx.Send(msg);
             }
