@@ -89,6 +89,14 @@ namespace BrireRen.Talvovio.Tests
             return msg;
         }
 
+        /// <summary>A TextMessage with the given delivery mode (persistent by default).</summary>
+        protected static IMessage Message(IDestination destination, string text, MessageDeliveryMode mode = MessageDeliveryMode.Persistent)
+        {
+            IMessage msg = TextMessage(destination, text);
+            msg.DeliveryMode = mode;
+            return msg;
+        }
+
         protected static string Text(IMessage msg)
         {
             return msg == null ? null : Encoding.UTF8.GetString(msg.BinaryAttachment);

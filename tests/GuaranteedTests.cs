@@ -66,9 +66,8 @@ namespace BrireRen.Talvovio.Tests
         private void Send(IDestination destination, string text, object correlationKey = null,
                           MessageDeliveryMode mode = MessageDeliveryMode.Persistent)
         {
-            using (IMessage msg = TextMessage(destination, text))
+            using (IMessage msg = Message(destination, text, mode))
             {
-                msg.DeliveryMode = mode;
                 msg.CorrelationKey = correlationKey;
                 Assert.Equal(ReturnCode.TALVOVIO_OK, m_session.Send(msg));
             }

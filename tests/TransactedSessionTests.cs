@@ -26,13 +26,6 @@ namespace BrireRen.Talvovio.Tests
             m_tx = m_session.CreateTransactedSession(new TransactedSessionProperties());
         }
 
-        private static IMessage Message(IDestination destination, string text, MessageDeliveryMode mode = MessageDeliveryMode.Persistent)
-        {
-            IMessage msg = TextMessage(destination, text);
-            msg.DeliveryMode = mode;
-            return msg;
-        }
-
         /// <summary>Sends "in" to the in queue outside the transaction, receives it in the
         /// transaction and sends "out" to the out queue in it.</summary>
         private IFlow ReceiveAndSend()
