@@ -113,6 +113,8 @@ namespace BrireRen.Talvovio.Tests
         {
             Init();
             IContextFactory f = ContextFactory.Instance;
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             long allocated = f.GetMessageLevelStat(MessageLevelStatistic.CurrentNumOfMessagesAllocated);
             long allocations = f.GetMessageLevelStat(MessageLevelStatistic.NumOfMessageAllocationPerformed);
             long frees = f.GetMessageLevelStat(MessageLevelStatistic.NumOfMessageFreePerformed);
