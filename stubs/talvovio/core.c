@@ -80,9 +80,14 @@ static void tv_log_emit(talvovio_logCategory_t category, talvovio_logLevel_t lev
     pthread_mutex_unlock(&g_logMutex);
 }
 
+static int tv_valid_level(int level)
+{
+    return level >= TALVOVIO_LOG_EMERGENCY && level <= TALVOVIO_LOG_DEBUG;
+}
+
 void tv_log(talvovio_logLevel_t level, const char *fmt, ...)
 {
-    if (level < TALVOVIO_LOG_EMERGENCY || level > TALVOVIO_LOG_DEBUG)
+    if (!tv_valid_level(level))
         return;
     pthread_mutex_lock(&g_logMutex);
     int wanted = g_logCallback != NULL && (int)level <= g_logFilter[TALVOVIO_LOG_CATEGORY_SDK];
@@ -118,11 +123,6 @@ talvovio_returnCode_t LogSetCallback(talvovio_logCallback_ft callback, void *use
         pthread_cond_wait(&g_logIdle, &g_logMutex);
     pthread_mutex_unlock(&g_logMutex);
     return TALVOVIO_OK;
-}
-
-static int tv_valid_level(int level)
-{
-    return level >= TALVOVIO_LOG_EMERGENCY && level <= TALVOVIO_LOG_DEBUG;
 }
 
 talvovio_returnCode_t LogSetFilterLevel(talvovio_logCategory_t category, talvovio_logLevel_t level)

@@ -69,16 +69,22 @@ static void mem_add(int64_t bytes)
     tv_stat_add(TALVOVIO_STAT_CURRENT_TOTAL_MEMORY_IN_USE, bytes);
 }
 
+void *tv_block_copy(const void *data, uint32_t len)
+{
+    uint8_t *block = tv_malloc((size_t)len + 1);
+    if (len > 0)
+        memcpy(block, data, len);
+    block[len] = 0;
+    tv_block_alloc(len);
+    return block;
+}
+
 void tv_bytes_set(tv_bytes_t *b, const void *data, uint32_t len)
 {
     tv_bytes_clear(b);
-    b->data = tv_malloc((size_t)len + 1);
-    if (len > 0)
-        memcpy(b->data, data, len);
-    b->data[len] = 0;
+    b->data = tv_block_copy(data, len);
     b->len = len;
     b->set = 1;
-    tv_block_alloc(len);
 }
 
 void tv_bytes_clear(tv_bytes_t *b)

@@ -138,6 +138,8 @@ talvovio_returnCode_t tv_null_arg(const char *what);
 /* The RMIDToString text of an id (buf of at least 42 bytes). */
 void tv_rmid_format(const talvovio_rmid_t *rmid, char *buf);
 /* Byte field helpers (data counted as a data block). */
+/* A new data block: len bytes copied, with a NUL after them, counted by tv_block_alloc. */
+void *tv_block_copy(const void *data, uint32_t len);
 void tv_bytes_set(tv_bytes_t *b, const void *data, uint32_t len);
 void tv_bytes_clear(tv_bytes_t *b);
 /* Drops the binary attachment (a container attachment is freed with its handles). */

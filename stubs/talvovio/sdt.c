@@ -43,12 +43,8 @@ void tv_sdt_field_clear(tv_sdt_field_t *f)
 /* Copies len bytes into f->data with a NUL after them (never NULL). */
 static void field_set_data(tv_sdt_field_t *f, const void *data, uint32_t len)
 {
-    f->data = tv_malloc((size_t)len + 1);
-    if (len > 0)
-        memcpy(f->data, data, len);
-    ((uint8_t *)f->data)[len] = 0;
+    f->data = tv_block_copy(data, len);
     f->len = len;
-    tv_block_alloc(len);
 }
 
 tv_sdt_t *tv_sdt_dup(const tv_sdt_t *c)
@@ -252,6 +248,15 @@ static tv_sdt_t *lock_container(talvovio_container_pt h)
     return c;
 }
 
+/* The field of map c named name, or NULL. */
+static tv_sdt_field_t *field_named(tv_sdt_t *c, const char *name)
+{
+    for (uint32_t i = 0; i < c->count; i++)
+        if (strcmp(c->fields[i].name, name) == 0)
+            return &c->fields[i];
+    return NULL;
+}
+
 /* The field a read addresses: by name in a map, at the cursor in a stream. With want >= 0 the
    field must be of that type (the cursor then stays on a mismatch). A stream read advances the
    cursor. */
@@ -261,9 +266,7 @@ static talvovio_returnCode_t find_field(tv_sdt_t *c, const char *name, int want,
     if (c->isMap) {
         if (name == NULL)
             return tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PARAM_NULL_REFERENCE, 0, "No field name given for a map");
-        for (uint32_t i = 0; i < c->count && f == NULL; i++)
-            if (strcmp(c->fields[i].name, name) == 0)
-                f = &c->fields[i];
+        f = field_named(c, name);
         if (f == NULL)
             return tv_fail(TALVOVIO_NOT_FOUND, TALVOVIO_SUBCODE_OK, 0, "No field '%s' in the map", name);
     } else {
@@ -305,12 +308,12 @@ static talvovio_returnCode_t put_field(tv_sdt_t *c, const char *name, tv_sdt_fie
             return tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PARAM_NULL_REFERENCE, 0, "No field name given for a map");
         }
         f->name = tv_strdup(name);
-        for (uint32_t i = 0; i < c->count; i++)
-            if (strcmp(c->fields[i].name, name) == 0) {
-                tv_sdt_field_clear(&c->fields[i]);
-                c->fields[i] = *f;
-                return TALVOVIO_OK;
-            }
+        tv_sdt_field_t *old = field_named(c, name);
+        if (old != NULL) {
+            tv_sdt_field_clear(old);
+            *old = *f;
+            return TALVOVIO_OK;
+        }
     }
     if (c->count == c->cap) {
         c->cap = c->cap ? c->cap * 2 : 8;
@@ -649,15 +652,15 @@ talvovio_returnCode_t SDTDeleteField(talvovio_container_pt h, const char *name)
     if (!c->isMap || name == NULL)
         return tv_msg_unlock_rc(tv_fail(TALVOVIO_FAIL, TALVOVIO_SUBCODE_PARAM_CONFLICT, 0,
                                  "Fields are deleted by name from maps only"));
-    for (uint32_t i = 0; i < c->count; i++)
-        if (strcmp(c->fields[i].name, name) == 0) {
-            tv_sdt_field_clear(&c->fields[i]);
-            memmove(&c->fields[i], &c->fields[i + 1], (c->count - i - 1) * sizeof *c->fields);
-            c->count--;
-            if (c->cursor > i)
-                c->cursor--;
-            break;
-        }
+    tv_sdt_field_t *f = field_named(c, name);
+    if (f != NULL) {
+        uint32_t i = (uint32_t)(f - c->fields);
+        tv_sdt_field_clear(f);
+        memmove(f, f + 1, (c->count - i - 1) * sizeof *c->fields);
+        c->count--;
+        if (c->cursor > i)
+            c->cursor--;
+    }
     return tv_msg_unlock_rc(TALVOVIO_OK);
 }
 
