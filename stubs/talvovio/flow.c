@@ -75,11 +75,9 @@ void tv_flow_event(tv_flow_t *f, talvovio_flowEvent_t event, int32_t responseCod
 
 typedef struct rx_job {
     tv_flow_t *f;
-    talvovio_flow_rxMsgCallback_ft callback;   /* a dispatch target's */
-    void *user;
     tv_msg_t *msg;
     uint64_t id;
-    uint32_t gen;                              /* 0: shown by a browser */
+    uint32_t gen;                /* 0: shown by a browser */
 } rx_job_t;
 
 static void rx_drop(void *arg)
@@ -89,23 +87,10 @@ static void rx_drop(void *arg)
     free(j);
 }
 
-static void target_run(void *arg)
+/* tv_targets_post's post for flow f: msg to target t, as a job of t. */
+static void post_to_target(tv_target_t *t, tv_msg_t *msg, void *f)
 {
-    rx_job_t *j = arg;
-    if (j->callback(j->f, j->msg, j->user) != TALVOVIO_CALLBACK_TAKE_MSG)
-        tv_msg_free(j->msg);
-    free(j);
-}
-
-/* tv_targets_post's post for rx_run's job j: a job of target t like j, with msg. */
-static void post_to_target(tv_target_t *t, tv_msg_t *msg, void *arg)
-{
-    rx_job_t *k = tv_malloc(sizeof *k);
-    *k = *(rx_job_t *)arg;
-    k->callback = t->callback;
-    k->user = t->user;
-    k->msg = msg;
-    tv_ctx_post(k->f->ctx, t, target_run, rx_drop, k);
+    tv_router_post_rx(((tv_flow_t *)f)->ctx, f, t, t->callback, t->user, msg);
 }
 
 /* The job of a message handed to a flow: dropped when the message was taken back or settled
@@ -123,7 +108,7 @@ static void rx_run(void *arg)
         return;
     }
     tv_endpoint_seen(f, e, j->msg);
-    if (tv_targets_post(f->targets, j->msg, post_to_target, j))
+    if (tv_targets_post(f->targets, j->msg, post_to_target, f))
         j->msg = NULL;
     talvovio_flow_rxMsgCallback_ft callback = f->fn.rxMsgCallback;
     void *user = f->fn.rxMsgUser;

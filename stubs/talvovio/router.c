@@ -110,7 +110,7 @@ tv_session_t *tv_router_find_client(tv_vpn_t *vpn, const char *clientName)
 /* ---- delivery ---- */
 
 typedef struct rx_job {
-    tv_session_t *s;
+    void *handle;                /* the session or flow the callback is called with */
     talvovio_session_rxMsgCallback_ft callback;
     void *user;
     tv_msg_t *msg;
@@ -119,7 +119,7 @@ typedef struct rx_job {
 static void rx_run(void *arg)
 {
     rx_job_t *j = arg;
-    if (j->callback(j->s, j->msg, j->user) != TALVOVIO_CALLBACK_TAKE_MSG)
+    if (j->callback(j->handle, j->msg, j->user) != TALVOVIO_CALLBACK_TAKE_MSG)
         tv_msg_free(j->msg);
     free(j);
 }
@@ -131,15 +131,15 @@ static void rx_drop(void *arg)
     free(j);
 }
 
-void tv_router_post_rx(tv_session_t *s, const void *owner, talvovio_session_rxMsgCallback_ft callback,
-                       void *user, tv_msg_t *msg)
+void tv_router_post_rx(tv_context_t *ctx, void *handle, const void *owner,
+                       talvovio_session_rxMsgCallback_ft callback, void *user, tv_msg_t *msg)
 {
     rx_job_t *j = tv_malloc(sizeof *j);
-    j->s = s;
+    j->handle = handle;
     j->callback = callback;
     j->user = user;
     j->msg = msg;
-    tv_ctx_post(s->ctx, owner, rx_run, rx_drop, j);
+    tv_ctx_post(ctx, owner, rx_run, rx_drop, j);
 }
 
 tv_msg_t *tv_router_copy_for(tv_session_t *r, tv_msg_t *m)
@@ -213,7 +213,7 @@ static void post_rx(tv_session_t *s, const void *owner, talvovio_session_rxMsgCa
                     tv_msg_t *msg, void *arg)
 {
     (void)arg;
-    tv_router_post_rx(s, owner, callback, user, msg);
+    tv_router_post_rx(s->ctx, s, owner, callback, user, msg);
 }
 
 /* Hands r's copy of m to the dispatch targets whose topic matches, or to the rx callback. */

@@ -28,7 +28,8 @@
    - Delivery to a flow: the endpoint code posts the flow's message jobs on the session's context
      with the flow as owner (tv_ctx_post(s->ctx, flow, ...); the received copy made with
      tv_router_copy_for) and cancels them in FlowDestroy (tv_ctx_cancel(s->ctx, flow), router lock
-     not held). Flow dispatch targets match topics with tv_topic_match. Events go through
+     not held). Flow dispatch targets get theirs as sessions' do (tv_targets_post,
+     tv_router_post_rx). Events go through
      tv_session_post_event (session events, e.g. ProvisionOk) or the flow's own event jobs. */
 #ifndef TV_ROUTER_H
 #define TV_ROUTER_H
@@ -194,11 +195,12 @@ void tv_router_deliver(tv_session_t *sender, tv_msg_t *m);
 /* The copy of m that receiver r gets: registered, no correlation tag, no consumer ids, the
    receive timestamp when r's SESSION_RCV_TIMESTAMP is "1". Router lock held. */
 tv_msg_t *tv_router_copy_for(tv_session_t *r, tv_msg_t *m);
-/* Posts a job that passes msg to callback(s, msg, user) on s's context thread as a job of
-   `owner` (the session or a target); the message is freed unless the callback takes it, or when
-   the job is cancelled. Router lock held (or s otherwise known alive). */
-void tv_router_post_rx(tv_session_t *s, const void *owner, talvovio_session_rxMsgCallback_ft callback,
-                       void *user, tv_msg_t *msg);
+/* Posts a job that passes msg to callback(handle, msg, user) on ctx, the context thread of the
+   session or flow `handle`, as a job of `owner` (it, or a target); the message is freed unless the
+   callback takes it, or when the job is cancelled. Router lock held (or handle otherwise known
+   alive). */
+void tv_router_post_rx(tv_context_t *ctx, void *handle, const void *owner,
+                       talvovio_session_rxMsgCallback_ft callback, void *user, tv_msg_t *msg);
 /* How tv_router_dispatch hands a message to a callback of s: tv_router_post_rx's arguments and the
    caller's arg. */
 typedef void (*tv_router_post_ft)(tv_session_t *s, const void *owner, talvovio_session_rxMsgCallback_ft callback,
