@@ -33,25 +33,30 @@ namespace BrireRen.Talvovio.Utils.Logger
         public ISolLogger GetSolLogger(string name)
         {
             ISolLogger logger;
-            try {
-                if (SOL_LOGGERS_BYNAME.ContainsKey(name))
-                {
-                    logger = SOL_LOGGERS_BYNAME[name];
+            // Loggers are asked for from several threads at once, so the cache is used under its
+            // own lock.
+            lock (SOL_LOGGERS_BYNAME)
+            {
+                try {
+                    if (SOL_LOGGERS_BYNAME.ContainsKey(name))
+                    {
+                        logger = SOL_LOGGERS_BYNAME[name];
+                    }
+                    else
+                    {
+                        var l = new DefaultSolLogger(name, _delegate);
+                        SOL_LOGGERS_BYNAME[name] = l;
+                        logger = l;
+                    }
                 }
-                else
+                catch (Exception)
                 {
+                    // If the lookup throws, a fresh logger is built and stored under the name,
+                    // replacing any earlier entry.
                     var l = new DefaultSolLogger(name, _delegate);
                     SOL_LOGGERS_BYNAME[name] = l;
                     logger = l;
                 }
-            }
-            catch (Exception)
-            {
-                // If the lookup throws, a fresh logger is built and stored under the name,
-                // replacing any earlier entry.
-                var l = new DefaultSolLogger(name, _delegate);
-                SOL_LOGGERS_BYNAME[name] = l;
-                logger = l;
             }
             return logger;
         }

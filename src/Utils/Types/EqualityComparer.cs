@@ -47,9 +47,9 @@ namespace BrireRen.Talvovio.Utils.Types
     /// <inheritdoc />
     public int GetHashCode(T obj)
     {
-      // Hashing always uses obj's own GetHashCode, not the delegate, so a delegate that loosens
-      // equality can break hash-based lookups. A null obj throws.
-      return obj.GetHashCode();
+      // A delegate gives no hash, so with one every object hashes alike and the delegate decides
+      // in Equals. Without one, obj's own GetHashCode is used, and a null obj throws.
+      return this.instEqual != null ? 0 : obj.GetHashCode();
     }
   }
 }

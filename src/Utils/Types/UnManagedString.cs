@@ -25,6 +25,7 @@ namespace BrireRen.Talvovio.Utils.Types
             {
                 int unmanagedLength = 0;
                 m_unmanaged = Utilities.StringToHGlobalUTF8(m_name, out unmanagedLength);
+                m_unmanagedLength = (uint)unmanagedLength;
             }
         }
 

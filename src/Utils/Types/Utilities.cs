@@ -317,14 +317,16 @@ namespace BrireRen.Talvovio.Utils.Types
                 return (T)new object();
             }
 
-            // A new array of the same runtime type and length is created, and each element goes
-            // through the same copy rules. This means element types must themselves be copyable.
+            // A new array of the same runtime type and length is created, and each non-null element
+            // goes through the same copy rules. This means element types must themselves be
+            // copyable. A null element stays null.
             if (sourceType.IsArray) {
                 int size = ((Array)((object)source)).Length;
                 Array copy = (Array)Activator.CreateInstance(sourceType, new object[] { size });
                 for (int i = 0; i < size; ++i) {
+                    object element = ((Array)(object)source).GetValue(i);
                     // we will validated we can clone the type in the Adaptive Deep Copy method
-                    copy.SetValue(AdaptiveDeepCopy<object>(((Array)(object)source).GetValue(i)), i);
+                    copy.SetValue(element == null ? null : AdaptiveDeepCopy<object>(element), i);
                 }
                 return (T)(object)copy;
             }

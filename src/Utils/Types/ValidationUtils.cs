@@ -81,9 +81,9 @@ namespace BrireRen.Talvovio.Utils.Types
 
     public static void ValidateIsType(object value, Type t, string property)
     {
-      // The test asks whether t can be assigned to the runtime type of value. A null value throws
+      // The test asks whether the runtime type of value can be assigned to t. A null value throws
       // NullReferenceException here.
-      if (!value.GetType().IsAssignableFrom(t))
+      if (!t.IsAssignableFrom(value.GetType()))
       {
         throw new ArgumentException(string.Format("Value for {0} must be of type {1}", property, t));
       }
