@@ -144,6 +144,8 @@ namespace BrireRen.Talvovio.Tests
             Assert.Equal(0, two.ReplicationGroupMessageId.Compare(again.ReplicationGroupMessageId));
             Assert.Null(pull.ReceiveMsg(100));
             Assert.Equal(1, pull.GetRxStats()[Stats_Rx.RedeliveredMsgs]);
+            again.Reset();
+            Assert.Equal(SDKErrorSubcode.DeliveryCountNotSupported, Fails(() => _ = again.DeliveryCount));
         }
 
         [Fact]
@@ -298,6 +300,11 @@ namespace BrireRen.Talvovio.Tests
                 Assert.False(browser.HasMore());
                 Assert.Null(browser.GetNextNoWait());
                 browser.Remove(two);
+
+                m_session.Disconnect();
+                Assert.Equal(SDKErrorSubcode.SessionNotEstablished, Fails(() => browser.GetNext(5000)));
+                Assert.Equal(SDKErrorSubcode.SessionNotEstablished, Fails(() => browser.Remove(two)));
+                m_session.Connect();
             }
             Consumer c = Bind(queue);
             c.Take("1");

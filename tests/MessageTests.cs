@@ -188,6 +188,7 @@ namespace BrireRen.Talvovio.Tests
             IReplicationGroupMessageId id = ContextFactory.Instance.CreateReplicationGroupMessageId(text);
             Assert.Equal(text, id.ToString());
             Assert.Equal(id, ContextFactory.Instance.CreateReplicationGroupMessageId(text.ToUpperInvariant().Replace("RMID1", "rmid1")));
+            Assert.Contains(ContextFactory.Instance.CreateReplicationGroupMessageId(text), new HashSet<IReplicationGroupMessageId> { id });
             Assert.True(id.Compare(ContextFactory.Instance.CreateReplicationGroupMessageId("rmid1:0d77c-b0b2e66aece-00000001-00000000")) < 0);
 
             Assert.Equal(SDKErrorSubcode.MessageIdNotComparable,

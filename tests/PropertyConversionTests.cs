@@ -25,6 +25,11 @@ namespace BrireRen.Talvovio.Tests
             Assert.False(props.BindBlocking);
             Assert.Equal(MessageAckMode.ClientAck, props.AckMode);
             Assert.Same(ReplayStartLocation.Beginning, props.ReplayStartLocationEx);
+            Assert.Equal(-1, props.MaxUnackedMessages);
+
+            ContextProperties context = ContextProperties.FromDictionary(new Dictionary<string, string> { { "MaxFlows", "7" } });
+            Assert.Equal(new Dictionary<string, string> { { "MaxSessions", "1" }, { "MaxFlows", "7" }, { "TimerResolutionInMsecs", "50" } },
+                         context.ToDictionary());
         }
 
         [Fact]

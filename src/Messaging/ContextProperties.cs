@@ -12,8 +12,8 @@ namespace BrireRen.Talvovio.Messaging
   public class ContextProperties : BaseProperties
   {
     /// <summary>
-    /// These defaults are not written into the map by the constructor. Reading MaxSessions or
-    /// MaxFlows before they are set casts null to int and throws.
+    /// The constructor writes these defaults into the map, so MaxSessions and MaxFlows can be read
+    /// before they are set.
     /// </summary>
     private const int TalvovioContexDefaultMaxSessions = 1;
     private const int TalvovioContextDefaultMaxFlows = 100;
@@ -34,8 +34,9 @@ namespace BrireRen.Talvovio.Messaging
     ///<summary>The ContextProperties constructor, these properties can be passed to ContextFactory.CreateContext to create a context.</summary>
     public ContextProperties()
     {
-      // These three values are set here so their getters can cast without running into a missing
-      // key.
+      // These values are set here so their getters can cast without running into a missing key.
+      this.MaxSessions = TalvovioContexDefaultMaxSessions;
+      this.MaxFlows = TalvovioContextDefaultMaxFlows;
       this.TimerResolutionInMsecs = 50;
       this.CreateThread = true;
       this.InterThreadProtocol = "TCP";

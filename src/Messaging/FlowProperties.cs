@@ -29,6 +29,7 @@ namespace BrireRen.Talvovio.Messaging
         private const int TalvovioFlowPropDefaultMaxBindTries = 3;
         private const int TalvovioFlowPropDefaultAckTimer = 1000;    // 1 second.
         private const int TalvovioFlowPropAckThreshold = 60;   // 60%
+        private const int TalvovioFlowPropDefaultMaxUnackedMessages = -1;
         /// <summary>
         /// -1 is kept as the default maximum for reconnect attempts; the shown code never reads
         /// this value, so any meaning it has comes from the bind logic that consumes it.
@@ -56,8 +57,7 @@ namespace BrireRen.Talvovio.Messaging
             BindEntity = TalvovioFlowPropDefaultBindEntityId;
             AckTimerInMsecs = TalvovioFlowPropDefaultAckTimer;
             AckThreshold = TalvovioFlowPropAckThreshold;
-            // FLOW_MAX_UNACKED_MESSAGES is never seeded here, so reading MaxUnackedMessages before
-            // assigning it casts a missing value to Int32 and fails.
+            MaxUnackedMessages = TalvovioFlowPropDefaultMaxUnackedMessages;
             FlowStartState = true;
             Selector = "";
             ActiveFlowInd = false;

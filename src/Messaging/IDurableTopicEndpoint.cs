@@ -2,7 +2,7 @@ namespace BrireRen.Talvovio.Messaging
 {
     /// <summary>
     /// The type the obsolete IContextFactory.CreateDurableTopicEndpoint returns; the library's
-    /// topic endpoints all implement it.
+    /// durable topic endpoints implement it.
     /// </summary>
     public interface IDurableTopicEndpoint : ITopicEndpoint
     {

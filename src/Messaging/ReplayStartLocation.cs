@@ -43,10 +43,10 @@ namespace BrireRen.Talvovio.Messaging
 
         public override string ToString() => "BEGINNING";
         /// <summary>
-        /// This uses the base hash, which is per instance. Equals treats any two instances of this
-        /// type as equal, so the hash does not follow equality.
+        /// The hash of the type. Equals treats any two instances of this type as equal, so they all
+        /// hash alike.
         /// </summary>
-        public override int GetHashCode() => base.GetHashCode();
+        public override int GetHashCode() => GetType().GetHashCode();
         /// <summary>
         /// Any ReplayStartLocationBeginning equals any other, whichever instance it is.
         /// </summary>
@@ -87,7 +87,7 @@ namespace BrireRen.Talvovio.Messaging
 
         public override string ToString() =>
             $"DATE:{_date.ToString("o", CultureInfo.CreateSpecificCulture("en-US"))}";
-        public override int GetHashCode() => base.GetHashCode();
+        public override int GetHashCode() => _date.Ticks.GetHashCode();
         /// <summary>
         /// Two locations are equal when their UTC ticks match. The Kind bits are ignored because
         /// only Ticks is compared.

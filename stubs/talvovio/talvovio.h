@@ -1135,8 +1135,8 @@ TALVOVIO_API talvovio_returnCode_t FlowRegisterForTopicDispatchDestroy(talvovio_
 
 /* ==== Message ====
    Message getters of optional fields return NOT_FOUND when the field is absent (C# maps that to
-   null). Delete* calls return OK whether or not the field was present (BasicMessageImpl turns a
-   NOT_FOUND from deleting ApplicationMessageId/ApplicationMessageType into an exception).
+   null). Delete* calls return OK whether or not the field was present (BasicMessageImpl takes a
+   NOT_FOUND from deleting ApplicationMessageId/ApplicationMessageType as a harmless clear).
    Set* calls copy what they get. A message received or returned by SessionSendRequest is owned
    by C# once handed over (TAKE_MSG, FlowReceiveMsg, reply) and freed with MessageFree. */
 

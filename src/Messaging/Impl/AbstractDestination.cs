@@ -173,7 +173,7 @@ namespace BrireRen.Talvovio.Messaging.Impl
   }
 
   [ExcludeFromCodeCoverage]
-  internal sealed class NonDurableTopicEndPointImpl : TopicEndPointImpl, IDurableTopicEndpoint
+  internal sealed class NonDurableTopicEndPointImpl : TopicEndPointImpl
   {
     public NonDurableTopicEndPointImpl(string name, bool allocate)
         : base(name, allocate, false)

@@ -64,11 +64,9 @@ namespace BrireRen.Talvovio.Messaging.Native
 
     internal BasicMessageImpl()
     {
-      // On success the constructor returns at once with every cached field unset. Each getter's
-      // first read therefore comes from the new native message.
+      // Every cached field but the delivery mode starts unset, so each other getter's first read
+      // comes from the new native message.
       var rc = MAdapter.MMessageAllocate(out m_opaqueMessagePtr);
-      if (rc == ReturnCode.TALVOVIO_OK)
-        return;
       Types.Utilities.GuardAgainstNotOk(rc, "Unable to create a new message");
       DeliveryMode = MessageDeliveryMode.Direct;
     }
@@ -199,7 +197,6 @@ namespace BrireRen.Talvovio.Messaging.Native
       set
       {
         Utilities.GuardAgainstAlreadyDisposed(_IsDisposed(), MESSAGE_DISPOSED_ERRMSG);
-        m_internalMessageId = value;
         // Actually set the correlation tag (adapter handles serialization internally, so we just need the array)...
         // This tag will be sent with message, so as reply message is received it will have
         // the same tag. We can then properly match asynchornous reply messages.   
@@ -985,7 +982,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
           m_applicationMessageId = value;
         }
-        else if (rc == ReturnCode.TALVOVIO_NOT_FOUND && value == null)
+        else if (rc == ReturnCode.TALVOVIO_NOT_FOUND && value != null)
         {
           throw new OperationErrorException(rc, "Not found, failed to set ApplicationMessageId to " + value);
         }
@@ -1028,7 +1025,7 @@ namespace BrireRen.Talvovio.Messaging.Native
           m_applicationMessageType = value;
         }
 
-        else if (rc == ReturnCode.TALVOVIO_NOT_FOUND && value == null)
+        else if (rc == ReturnCode.TALVOVIO_NOT_FOUND && value != null)
         {
           throw new OperationErrorException(rc, "Not found, failed to set ApplicationMessageType to " + value);
         }
@@ -1299,7 +1296,7 @@ namespace BrireRen.Talvovio.Messaging.Native
       m_receiveTimeStamp = null;
       m_sendTimeStamp = null;
       m_cacheRequestId = null;
-      m_internalMessageId = 0;
+      m_internalMessageId = INTERNAL_MSGID_NOT_SET;
       m_redelivered = null;
       m_discardIndication = null;
       m_deliverToOne = null;
@@ -1308,6 +1305,8 @@ namespace BrireRen.Talvovio.Messaging.Native
       m_httpContentType = null;
       m_httpContentEncoding = null;
       m_priority = null;
+      m_deliveryCount = null;
+      m_topicSequenceNumber = null;
       _creationContext = null;
       _transportContext = null;
       _baggage = null;

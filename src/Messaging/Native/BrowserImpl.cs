@@ -39,7 +39,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
             else
             {
-                throw new ArgumentNullException("Parameter ctxProps cannot be null", "parentSession");
+                throw new ArgumentNullException("parentSession", "Parameter ctxProps cannot be null");
             }
             Validate(endpointToBrowse, browserProperties);
             // The properties are cloned, so later changes by the caller do not affect this
@@ -141,6 +141,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     }
                 case FlowEvent.DownError:
                 case FlowEvent.BindFailedError:
+                case FlowEvent.ParentSessionDown:
                     {
                         // The exception is stored before m_closed is set, so a reader that sees
                         // the flag finds the exception already in place.

@@ -154,7 +154,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 }
                 else
                 {
-                    throw new System.ArgumentNullException("Parameter ctxProps cannot be null", "props");
+                    throw new System.ArgumentNullException("props", "Parameter ctxProps cannot be null");
                 }
 
                 // Logger setup and callback registration happen only on the first Init. Later
@@ -246,7 +246,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 m_version = new Version();
             }
-            else if (m_version.NatvieTalvoVioVersion.Equals("-") || m_version.NatvieTalvoVioVersion.Equals("n/a"))
+            else if ("-".Equals(m_version.NatvieTalvoVioVersion) || "n/a".Equals(m_version.NatvieTalvoVioVersion))
             {
                 m_version = new Version();
             }
@@ -318,16 +318,19 @@ namespace BrireRen.Talvovio.Messaging.Native
                     throw new OperationErrorException(retCode, "Failed to Cleanup ContextFactory", null, true);
                 }
 
-                // Clearing the field and passing null unregisters the native log callback. After
-                // that the delegate can be collected.
-                m_logCallbackHandler = null;
-
-                ReturnCode logRc = MAdapter.MTalvoVioSetLogCallback(m_logCallbackHandler, IntPtr.Zero);
-                if (logRc != ReturnCode.TALVOVIO_OK)
+                // Only the last Cleanup unregisters the native log callback, as only the first
+                // Init registers it. After that the delegate can be collected.
+                if (m_initCalled == 0)
                 {
-                    if (AppLogger.IsErrorEnabled)
+                    m_logCallbackHandler = null;
+
+                    ReturnCode logRc = MAdapter.MTalvoVioSetLogCallback(m_logCallbackHandler, IntPtr.Zero);
+                    if (logRc != ReturnCode.TALVOVIO_OK)
                     {
-                        AppLogger.Error("Failed to reset Log callback ");
+                        if (AppLogger.IsErrorEnabled)
+                        {
+                            AppLogger.Error("Failed to reset Log callback ");
+                        }
                     }
                 }
             }

@@ -31,7 +31,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
             else
             {
-                throw new ArgumentNullException("Parameter ctxProps cannot be null", "ctxProps");
+                throw new ArgumentNullException("ctxProps", "Parameter ctxProps cannot be null");
             }
 
             m_funcInfo = new ContextCreateFuncInfo();

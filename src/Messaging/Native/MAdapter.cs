@@ -1136,14 +1136,16 @@ namespace BrireRen.Talvovio.Messaging.Native
             try
             {
                 // A null name skips the allocation, and the finally block's zero check then skips
-                // the free as well.
+                // the free as well; native then makes up a unique name.
                 if (name != null)
                 {
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
                 return GetStringPropertyWithRetry(
-                    (bufferPtr, bufferSize) => NativeAPI.SessionCreateTemporaryQueueName(opaqueSession, bufferPtr, bufferSize),
+                    (bufferPtr, bufferSize) => (name == null)
+                        ? NativeAPI.SessionCreateTemporaryQueueName(opaqueSession, bufferPtr, bufferSize)
+                        : NativeAPI.CreateQueueNetworkName(namePtr, IntPtr.Zero, opaqueSession, false, bufferPtr, bufferSize),
                     out tempQueueName);
             }
             catch (Exception ex)

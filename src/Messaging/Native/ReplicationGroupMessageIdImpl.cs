@@ -49,7 +49,7 @@ namespace BrireRen.Talvovio.Messaging.Native
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return nativeId.GetHashCode();
         }
 
         public override bool Equals(Object obj)

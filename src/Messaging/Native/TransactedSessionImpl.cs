@@ -16,11 +16,11 @@ namespace BrireRen.Talvovio.Messaging.Native
       {
          if (properties == null)
          {
-            throw new ArgumentNullException("Parameter ctxProps cannot be null", "properties");
+            throw new ArgumentNullException("properties", "Parameter ctxProps cannot be null");
          }
          if (parentSession == null)
          {
-            throw new ArgumentNullException("Parameter ctxProps cannot be null", "parentSession");
+            throw new ArgumentNullException("parentSession", "Parameter ctxProps cannot be null");
          }
 
          m_Properties = (TransactedSessionProperties)properties.Clone();
@@ -144,7 +144,6 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
             m_Flows.Clear();
          }
-         m_Flows.Clear();
       }
 
       private ReturnCode FreeUnmanaged()
