@@ -452,7 +452,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             // End of stream is tested before the general non-OK check, so running past the last
             // entry goes through its own guard first. Reversing the two calls would send that case
             // down the generic failure path.
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get bool field in IStreamContainer", true);
 
             // This line is reached only when neither guard throws. The value is then whatever the
@@ -474,7 +474,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return value;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get uint8 field in IStreamContainer", true);
 
             return value;
@@ -498,7 +498,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return value;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get int8 field in IStreamContainer", true);
 
             return value;            
@@ -518,7 +518,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return value;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get uint16 field in IStreamContainer", true);
 
             return value;            
@@ -538,7 +538,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return value;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get int16 field in IStreamContainer", true);
 
             return value;
@@ -558,7 +558,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return value;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get uint32 field in IStreamContainer", true);
 
             return value;
@@ -578,7 +578,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return value;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get int32 field in IStreamContainer", true);
 
             return value;            
@@ -598,7 +598,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return value;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get int64 field in IStreamContainer", true);
 
             return value;
@@ -621,7 +621,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return value;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get uint64 field in IStreamContainer", true);
 
             return value;
@@ -641,7 +641,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return value;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get char field in IStreamContainer", true);
 
             return value;
@@ -661,7 +661,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return value;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get float field in IStreamContainer", true);
 
             return value;      
@@ -681,7 +681,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return value;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get double field in IStreamContainer", true);
 
             return value;            
@@ -701,7 +701,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return value;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get string field in IStreamContainer", true);
 
             return value;
@@ -721,7 +721,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return value;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get string field in IStreamContainer", true);
 
             return value;
@@ -741,7 +741,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return value;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get byte array field in IStreamContainer", true);
 
             return value;
@@ -764,7 +764,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get(skip over) null field in IStreamContainer", true);
         }
 
@@ -783,7 +783,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 return message;
             }
 
-            Utilities.GuardAgainsEndOfStream(rc, null, null);
+            Utilities.GuardAgainstEndOfStream(rc, null, null);
             Utilities.GuardAgainstNotOk(rc, "Failed to get SmfMsg field in IStreamContainer", true);
 
             return message;

@@ -16,7 +16,7 @@ namespace BrireRen.Talvovio.Utils.Logger
         /// This is the threshold read on every DefaultSolLogger check, so changing it also affects
         /// loggers already handed out.
         /// </summary>
-        private static SolLogLevel logLevel_m = SolLogLevel.Emergency;
+        private static SolLogLevel m_logLevel = SolLogLevel.Emergency;
 
         internal static void Init(ISolLoggerFactory factory)
         {
@@ -27,9 +27,9 @@ namespace BrireRen.Talvovio.Utils.Logger
         /// Sets the threshold before swapping the factory. A null callback yields loggers that stay
         /// disabled.
         /// </summary>
-        internal static void Init(OnSolLogInfo _delegate, SolLogLevel logLevelTheshold)
+        internal static void Init(OnSolLogInfo _delegate, SolLogLevel logLevelThreshold)
         {
-            SolLogManager.logLevel_m = logLevelTheshold;
+            SolLogManager.m_logLevel = logLevelThreshold;
             SOL_LOGGER_FACTORY = new DefaultSolLoggerFactory(_delegate);
         }
 
@@ -49,7 +49,7 @@ namespace BrireRen.Talvovio.Utils.Logger
 
         internal static SolLogLevel GetLogLevel()
         {
-            return logLevel_m;
+            return m_logLevel;
         }
 
         internal void EnableLogging()
@@ -69,7 +69,7 @@ namespace BrireRen.Talvovio.Utils.Logger
 
         internal static void SetLogLevel(SolLogLevel logLevel)
         {
-            logLevel_m = logLevel;
+            m_logLevel = logLevel;
         }
     }
 }

@@ -25,18 +25,15 @@ namespace BrireRen.Talvovio.Utils.Types
         /// <param name="typeName">Type name. Must exist in executing assembly</param>
         public override Type BindToType(string assemblyName, string typeName)
         {
-            Type typeToDeserialize = null;
             // The incoming assembly name is never used; the executing assembly's full name,
             // including its version, always replaces it.
             String currentAssembly = Assembly.GetExecutingAssembly().FullName;
 
             // In this case we are always using the current assembly
-            typeToDeserialize = Type.GetType(String.Format("{0}, {1}",
-                typeName, currentAssembly));
-
             // Type.GetType returns null when no type of that name exists in the executing
             // assembly, and that null is handed back to the formatter.
-            return typeToDeserialize;
+            return Type.GetType(String.Format("{0}, {1}",
+                typeName, currentAssembly));
         }
     }
 }

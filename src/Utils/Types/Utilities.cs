@@ -333,7 +333,7 @@ namespace BrireRen.Talvovio.Utils.Types
 
             //check the type is a subclass of an index type
             if (HasCloneHandler(sourceType) == null) {
-                ICloneable cloneableObject = (object)source as ICloneable;
+                ICloneable cloneableObject = source as ICloneable;
                 if (cloneableObject != null) {
                     return (T)cloneableObject.Clone();
                 }
@@ -346,7 +346,7 @@ namespace BrireRen.Talvovio.Utils.Types
             // A handler returns null for an instance it cannot rebuild, for example a
             // ReplayStartLocation that is neither the beginning nor a date. That null becomes an
             // ArgumentException rather than a null copy.
-            var clone = f.CloneInstance((object)source);
+            var clone = f.CloneInstance(source);
             if (clone == null) {
                 throw new ArgumentException(
                     string.Format("Failed to Copy object {0} with Type {1}", source, sourceType?.Name));
@@ -421,15 +421,15 @@ namespace BrireRen.Talvovio.Utils.Types
             if (offset + 4 > value.Length)
                 throw new System.ArgumentOutOfRangeException("array overflow");
 
-            uint my_u1 = 0;
-            uint my_u2 = 0;
-            uint my_u3 = 0;
+            uint byte1 = 0;
+            uint byte2 = 0;
+            uint byte3 = 0;
 
-            int s0 = 0x000000FF & value[offset];
-            my_u1 = 0x000000FF & ((uint)value[offset + 1]);
-            my_u2 = 0x000000FF & ((uint)value[offset + 2]);
-            my_u3 = 0x000000FF & ((uint)value[offset + 3]);
-            return (long)s0 << 24 | ((long)my_u1) << 16 | ((long)my_u2) << 8 | my_u3;
+            int byte0 = 0x000000FF & value[offset];
+            byte1 = 0x000000FF & ((uint)value[offset + 1]);
+            byte2 = 0x000000FF & ((uint)value[offset + 2]);
+            byte3 = 0x000000FF & ((uint)value[offset + 3]);
+            return (long)byte0 << 24 | ((long)byte1) << 16 | ((long)byte2) << 8 | byte3;
         }
 
         #endregion
@@ -493,8 +493,7 @@ namespace BrireRen.Talvovio.Utils.Types
             // IntPtr.Zero yields null.
             byte[] buffer = new byte[lengthWithoutNullTerminator];
             Marshal.Copy(stringPtr, buffer, 0, lengthWithoutNullTerminator);
-            string convertedString = Encoding.UTF8.GetString(buffer);
-            return convertedString;
+            return Encoding.UTF8.GetString(buffer);
         }
 
 
@@ -520,8 +519,7 @@ namespace BrireRen.Talvovio.Utils.Types
             } else if (paramType.IsEnum) {
                 // Parsing is case-insensitive and accepts either a member name or its numeric
                 // value.
-                Object result = Enum.Parse(paramType, value, true);
-                return result;
+                return Enum.Parse(paramType, value, true);
             } else if (paramType.Equals(REPLAY_START_TYPE)) {
                 if (String.Compare(value, "BEGINNING", true) == 0) {
                     return ReplayStartLocation.Beginning;
@@ -654,7 +652,7 @@ namespace BrireRen.Talvovio.Utils.Types
             }
         }
 
-        internal static void GuardAgainsEndOfStream(ReturnCode rc, string message, ISolLogger logger) {
+        internal static void GuardAgainstEndOfStream(ReturnCode rc, string message, ISolLogger logger) {
             if (rc == ReturnCode.TALVOVIO_EOS) {
                 // The message is appended directly with no separator, so callers should start it
                 // with a space.
@@ -697,8 +695,8 @@ namespace BrireRen.Talvovio.Utils.Types
 
         internal static void CheckUInt32Range(long number) {
             // The accepted range is 0 to 4294967295 inclusive.
-            if (number <0 || number > 0xFFFFFFFF) {
-                throw new ArgumentOutOfRangeException(number.ToString() + " is not within [" + 0x00 + " , " + UInt32.MaxValue.ToString() + "]");
+            if (number <0 || number > UInt32.MaxValue) {
+                throw new ArgumentOutOfRangeException(number.ToString() + " is not within [" + UInt32.MinValue + " , " + UInt32.MaxValue.ToString() + "]");
             }
         }
         #region Properties
