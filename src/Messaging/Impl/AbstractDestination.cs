@@ -36,8 +36,7 @@ namespace BrireRen.Talvovio.Messaging.Impl
       {
          // The new string is built before the field is replaced, so if its construction throws,
          // the entity keeps its previous name.
-         var tmpName = new BrireRen.Talvovio.Utils.Types.UnManagedString(name, allocateUnmanaged);
-         m_physicalName = tmpName;
+         m_physicalName = new BrireRen.Talvovio.Utils.Types.UnManagedString(name, allocateUnmanaged);
       }
 
     public void Dispose()

@@ -99,7 +99,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         /// DownError maps to UnexpectedUnbind and ParentSessionDown to SessionNotEstablished.
         /// Anything else, BindFailedError included, becomes InternalError.
         /// </summary>
-        private Exception CreateExcetpion(Object source, FlowEventArgs args)
+        private Exception CreateException(Object source, FlowEventArgs args)
         {
             SDKErrorSubcode subcode;
             if (args.Event == FlowEvent.DownError)
@@ -145,7 +145,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     {
                         // The exception is stored before m_closed is set, so a reader that sees
                         // the flag finds the exception already in place.
-                        m_closedException = CreateExcetpion(sender, args);
+                        m_closedException = CreateException(sender, args);
                         m_closed = true;
                         // Closing the queue with the same exception ends the browse for readers of
                         // the queue too.

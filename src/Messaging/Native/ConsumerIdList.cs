@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BrireRen.Talvovio.Utils.Runtime;
 using BrireRen.Talvovio.Utils.Types;
 
 namespace BrireRen.Talvovio.Messaging.Native

@@ -5,7 +5,6 @@ using BrireRen.Talvovio.Utils.Logger;
 using BrireRen.Talvovio.Utils.Types;
 using BrireRen.Talvovio.Messaging.Native.Interop;
 using System.Threading;
-using BrireRen.Talvovio.Utils.Runtime;
 using BrireRen.Talvovio.Messaging.SDT;
 
 namespace BrireRen.Talvovio.Messaging.Native {

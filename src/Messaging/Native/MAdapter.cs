@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using BrireRen.Talvovio;
 using BrireRen.Talvovio.Messaging.Native.Interop;
 using BrireRen.Talvovio.Messaging.SDT;
-using BrireRen.Talvovio.Diagnostics;
 using BrireRen.Talvovio.Messaging;
 using BrireRen.Talvovio.Messaging.Impl;
 using BrireRen.Talvovio.Messaging.Cache;
@@ -4537,7 +4536,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageGetTraceId(IntPtr msgPtr, out byte[] traceIdByteArray, talvoVio_msg_tracing_context_type ctxtype)
+        internal static ReturnCode MMessageGetTraceId(IntPtr msgPtr, out byte[] traceIdByteArray, talvovio_msg_tracing_context_type ctxtype)
         {
             IntPtr unmanagedBufferPtr = IntPtr.Zero;
             try
@@ -4574,7 +4573,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageGetSpanId(IntPtr msgPtr, out byte[] spanIdByteArray, talvoVio_msg_tracing_context_type ctxtype)
+        internal static ReturnCode MMessageGetSpanId(IntPtr msgPtr, out byte[] spanIdByteArray, talvovio_msg_tracing_context_type ctxtype)
         {
             IntPtr unmanagedBufferPtr = IntPtr.Zero;
             try
@@ -4632,7 +4631,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             return false;
         }
 
-        internal static ReturnCode MMessageGetSampled(IntPtr msgPtr, out bool value, talvoVio_msg_tracing_context_type ctxtype)
+        internal static ReturnCode MMessageGetSampled(IntPtr msgPtr, out bool value, talvovio_msg_tracing_context_type ctxtype)
         {
             try
             {
@@ -4654,7 +4653,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageGetTraceState(IntPtr msgPtr, out String str, talvoVio_msg_tracing_context_type ctxtype, out UInt64 traceStateSize)
+        internal static ReturnCode MMessageGetTraceState(IntPtr msgPtr, out String str, talvovio_msg_tracing_context_type ctxtype, out UInt64 traceStateSize)
         {
             try
             {
@@ -4715,7 +4714,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageSetTraceState(IntPtr msgPtr, string str, talvoVio_msg_tracing_context_type ctxtype)
+        internal static ReturnCode MMessageSetTraceState(IntPtr msgPtr, string str, talvovio_msg_tracing_context_type ctxtype)
         {
             IntPtr strPtr = IntPtr.Zero;
 
@@ -4741,7 +4740,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageSetSampled(IntPtr msgPtr, bool value, talvoVio_msg_tracing_context_type ctxtype)
+        internal static ReturnCode MMessageSetSampled(IntPtr msgPtr, bool value, talvovio_msg_tracing_context_type ctxtype)
         {
             try
             {
@@ -4754,7 +4753,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageSetSpanId(IntPtr msgPtr, byte[] spanIdByteArray, talvoVio_msg_tracing_context_type ctxtype)
+        internal static ReturnCode MMessageSetSpanId(IntPtr msgPtr, byte[] spanIdByteArray, talvovio_msg_tracing_context_type ctxtype)
         {
             IntPtr byteArr_p = IntPtr.Zero;
 
@@ -4781,7 +4780,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageSetTraceId(IntPtr msgPtr, byte[] traceIdByteArray, talvoVio_msg_tracing_context_type ctxtype)
+        internal static ReturnCode MMessageSetTraceId(IntPtr msgPtr, byte[] traceIdByteArray, talvovio_msg_tracing_context_type ctxtype)
         {
             IntPtr byteArr_p = IntPtr.Zero;
 

@@ -1,7 +1,6 @@
 using System;
 using BrireRen.Talvovio.Messaging.Native.Interop;
 using BrireRen.Talvovio.Utils.Logger;
-using BrireRen.Talvovio.Utils.Runtime;
 using BrireRen.Talvovio.Utils.Types;
 
 namespace BrireRen.Talvovio.Messaging.Native

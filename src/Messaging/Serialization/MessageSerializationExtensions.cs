@@ -51,21 +51,20 @@ namespace BrireRen.Talvovio.Messaging.Serialization
                 // Only messages backed by BasicMessageImpl can be serialized. Any other
                 // implementation is logged and rejected before the serializer runs, so its payload
                 // and headers stay unchanged.
-                string msgType = string.Format("Caller requested message of type {0} be serialized, but the provided message type did not have the required backing.", msg.GetType().FullName);
+                string errorMessage = string.Format("Caller requested message of type {0} be serialized, but the provided message type did not have the required backing.", msg.GetType().FullName);
                 if (logger.IsWarnEnabled)
                 {
-                    logger.Warn(msgType);
+                    logger.Warn(errorMessage);
                 }
-                throw new SerializationException(msgType);
+                throw new SerializationException(errorMessage);
             }
 
             // When neither the argument nor the message has a destination, the serializer receives
             // an empty string as the name rather than null.
             string payloadDestination = destination?.Name ?? string.Empty;
-            byte[] serializedPayload = serializer.Serialize(payloadDestination, data, headers);
             // The payload is written before any header is converted. If a later header fails, the
             // message keeps the new payload and any headers already added.
-            msg.BinaryAttachment = serializedPayload;
+            msg.BinaryAttachment = serializer.Serialize(payloadDestination, data, headers);
 
             // With no headers, the user property map is neither created nor rewound.
             if (headers.Count > 0)
@@ -151,12 +150,12 @@ namespace BrireRen.Talvovio.Messaging.Serialization
                     }
                     else
                     {
-                        string msgType = string.Format("Caller requested header value {0} be assigned to header key {1}, but the value's type {2} is not supported", header.Value, header.Key, header.Value.GetType().FullName);
+                        string errorMessage = string.Format("Caller requested header value {0} be assigned to header key {1}, but the value's type {2} is not supported", header.Value, header.Key, header.Value.GetType().FullName);
                         if (logger.IsWarnEnabled)
                         {
-                            logger.Warn(msgType);
+                            logger.Warn(errorMessage);
                         }
-                        throw new SerializationException(msgType);
+                        throw new SerializationException(errorMessage);
                     }
                 }
                 // Rewinds the map's cursor so a later HasNext/GetNext pass, such as the one in
@@ -186,28 +185,28 @@ namespace BrireRen.Talvovio.Messaging.Serialization
             if (msgExt == null)
             {
                 // Same backing requirement as Serialize, checked before any payload is read.
-                string msgType = string.Format("Caller requested message of type {0} be deserialized, but the provided message type did not have the required backing.", msg.GetType().FullName);
+                string errorMessage = string.Format("Caller requested message of type {0} be deserialized, but the provided message type did not have the required backing.", msg.GetType().FullName);
                 if (logger.IsWarnEnabled)
                 {
-                    logger.Warn(msgType);
+                    logger.Warn(errorMessage);
                 }
-                throw new SerializationException(msgType);
+                throw new SerializationException(errorMessage);
             }
 
             // Container payloads are not supported. 'ISDTContainer' is the root class type.
-            ISDTContainer iSDTContainer = SDTUtils.GetContainer(msg);
+            ISDTContainer container = SDTUtils.GetContainer(msg);
             // This check must come before GetText, which would otherwise import a container
             // payload as an XML string and pass it to the deserializer. The container is closed
             // before throwing, and this path throws ArgumentException, not SerializationException.
-            if (iSDTContainer != null)
+            if (container != null)
             {
-                iSDTContainer.Close();
-                string msgType = "Caller requested message with container payload be deserialized. This payload is not supported for deserialization.";
+                container.Close();
+                string errorMessage = "Caller requested message with container payload be deserialized. This payload is not supported for deserialization.";
                 if (logger.IsWarnEnabled)
                 {
-                    logger.Warn(msgType);
+                    logger.Warn(errorMessage);
                 }
-                throw new ArgumentException(msgType);
+                throw new ArgumentException(errorMessage);
             }
 
             // Prefer the text content; otherwise use the binary attachment.

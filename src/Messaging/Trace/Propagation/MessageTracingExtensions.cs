@@ -28,8 +28,7 @@ namespace BrireRen.Talvovio.Messaging.Trace.Propagation
                 throw new ArgumentNullException("message");
             }
 
-            BasicMessageImpl msgExt = message as BasicMessageImpl;
-            return msgExt?.GetTransportContext();
+            return (message as BasicMessageImpl)?.GetTransportContext();
         }
 
         /// <summary>
@@ -45,8 +44,7 @@ namespace BrireRen.Talvovio.Messaging.Trace.Propagation
             {
                 throw new ArgumentNullException("message");
             }
-            BasicMessageImpl msgExt = message as BasicMessageImpl;
-            return msgExt?.GetCreationContext();
+            return (message as BasicMessageImpl)?.GetCreationContext();
         }
 
         /// <summary>
