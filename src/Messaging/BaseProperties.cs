@@ -138,7 +138,7 @@ namespace BrireRen.Talvovio.Messaging
           var rcnt = this.m_referenceMap?.Count;
           // The sum of both map counts. If the reference map were null, the nullable sum would be
           // null and the result would be 0.
-          return (int?)(ret + rcnt) ?? 0;
+          return (ret + rcnt) ?? 0;
         }
       }
     }

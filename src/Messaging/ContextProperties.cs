@@ -15,7 +15,7 @@ namespace BrireRen.Talvovio.Messaging
     /// The constructor writes these defaults into the map, so MaxSessions and MaxFlows can be read
     /// before they are set.
     /// </summary>
-    private const int TalvovioContexDefaultMaxSessions = 1;
+    private const int TalvovioContextDefaultMaxSessions = 1;
     private const int TalvovioContextDefaultMaxFlows = 100;
 
     /// <summary>
@@ -35,7 +35,7 @@ namespace BrireRen.Talvovio.Messaging
     public ContextProperties()
     {
       // These values are set here so their getters can cast without running into a missing key.
-      this.MaxSessions = TalvovioContexDefaultMaxSessions;
+      this.MaxSessions = TalvovioContextDefaultMaxSessions;
       this.MaxFlows = TalvovioContextDefaultMaxFlows;
       this.TimerResolutionInMsecs = 50;
       this.CreateThread = true;

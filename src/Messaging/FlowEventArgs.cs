@@ -11,7 +11,7 @@ namespace BrireRen.Talvovio.Messaging
     public sealed class FlowEventArgs : System.EventArgs
     {
         private readonly string m_info;
-        private readonly int m_resonseCode;
+        private readonly int m_responseCode;
         private readonly FlowEvent m_eventEnum;
         private readonly IProperties m_eventProperties;
 
@@ -24,7 +24,7 @@ namespace BrireRen.Talvovio.Messaging
         /// <param name="eventProperties">Additional event information.</param>
         internal FlowEventArgs(int responseCode, string info, FlowEvent eventEnum, IProperties eventProperties)
         {
-            m_resonseCode = responseCode;
+            m_responseCode = responseCode;
             m_info = info;
             m_eventEnum = eventEnum;
             m_eventProperties = eventProperties;
@@ -37,7 +37,7 @@ namespace BrireRen.Talvovio.Messaging
         {
             get
             {
-                return m_resonseCode;
+                return m_responseCode;
             }
         }
 
@@ -83,7 +83,7 @@ namespace BrireRen.Talvovio.Messaging
             // A plain StringBuilder is used here, so a null Info is appended as an empty string.
             StringBuilder strBuilder = new StringBuilder();
             strBuilder.Append("FlowEventArgs=[");
-            strBuilder.Append("Response Code: ").Append(m_resonseCode);
+            strBuilder.Append("Response Code: ").Append(m_responseCode);
             strBuilder.Append(" , Info: ").Append(Info);
             strBuilder.Append(" , Event: ").Append(Event.ToString());
             strBuilder.Append("]");

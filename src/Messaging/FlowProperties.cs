@@ -31,7 +31,7 @@ namespace BrireRen.Talvovio.Messaging
         private const int TalvovioFlowPropAckThreshold = 60;   // 60%
         private const int TalvovioFlowPropDefaultMaxUnackedMessages = -1;
         /// <summary>
-        /// -1 is kept as the default maximum for reconnect attempts; the shown code never reads
+        /// -1 is kept as the default maximum for reconnect attempts; nothing in this class reads
         /// this value, so any meaning it has comes from the bind logic that consumes it.
         /// </summary>
         private const int TalvovioFlowPropDefaultMaxReconnectTries = -1;

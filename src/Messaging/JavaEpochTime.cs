@@ -10,7 +10,7 @@ namespace BrireRen.Talvovio.Messaging
         /// <summary>
         /// The Unix epoch, 1 January 1970 UTC.
         /// </summary>
-        private static DateTime epoch_base = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        private static DateTime epoch_base = DateTime.UnixEpoch;
 
         /// <summary>
         /// A method to get us current time in milliseconds. The precision
@@ -40,7 +40,7 @@ namespace BrireRen.Talvovio.Messaging
         {
             // There are 10000 ticks per millisecond, and integer division drops the rest. For
             // example 1970-01-01 00:00:01.0009 UTC gives 1000.
-            return (ts.ToUniversalTime().Ticks - epoch_base.Ticks) / 10000;
+            return (ts.ToUniversalTime().Ticks - epoch_base.Ticks) / TimeSpan.TicksPerMillisecond;
         }
 
 

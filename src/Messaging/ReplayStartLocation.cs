@@ -68,7 +68,7 @@ namespace BrireRen.Talvovio.Messaging
         internal ReplayStartLocationDate()
         {
             // Seed date is standard "Epoch": 1 January 1970
-            _date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            _date = DateTime.UnixEpoch;
         }
 
         internal ReplayStartLocationDate(DateTime date) => SetDate(date);
@@ -96,8 +96,7 @@ namespace BrireRen.Talvovio.Messaging
         {
             if (obj != null && obj is ReplayStartLocationDate)
             {
-                long itest = ((ReplayStartLocationDate)obj)._date.Ticks;
-                return _date.Ticks == itest;
+                return _date.Ticks == ((ReplayStartLocationDate)obj)._date.Ticks;
             }
             return false;
         }

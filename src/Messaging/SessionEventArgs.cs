@@ -12,10 +12,7 @@ namespace BrireRen.Talvovio.Messaging
     public sealed class SessionEventArgs : System.EventArgs
     {
         private readonly string m_info;
-        /// <summary>
-        /// The field name keeps its spelling as it stands; ResponseCode reads from it.
-        /// </summary>
-        private readonly int m_resonseCode;
+        private readonly int m_responseCode;
         private readonly SessionEvent m_eventEnum;
         private readonly IProperties m_eventProperties;
         /// <summary>
@@ -35,7 +32,7 @@ namespace BrireRen.Talvovio.Messaging
         /// null will be passed in.</param>
         internal SessionEventArgs(int responseCode, string info, SessionEvent eventEnum, object correlationKey, IProperties eventProperties)
         {
-            m_resonseCode = responseCode;
+            m_responseCode = responseCode;
             m_info = info;
             m_eventEnum = eventEnum;
             m_eventProperties = eventProperties;
@@ -51,7 +48,7 @@ namespace BrireRen.Talvovio.Messaging
         {
             get
             {
-                return m_resonseCode;
+                return m_responseCode;
             }
         }
 

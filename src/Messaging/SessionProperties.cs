@@ -74,7 +74,7 @@ namespace BrireRen.Talvovio.Messaging
         private const bool TalvovioSessionPropDefaultConnectBlocking = true;
         private const bool TalvovioSessionPropDefaultSendBlocking = true;
         private const bool TalvovioSessionPropDefaultSubscribeBlocking = true;
-        private const bool TalvovioSessionPropDefaultIgnoreDupSubscrptionError = true;
+        private const bool TalvovioSessionPropDefaultIgnoreDupSubscriptionError = true;
         private const bool TalvovioSessionPropDefaultTcpNoDelay = true;
         private const bool TalvovioSessionPropDefaultClientMode = false;  /* Off for the API initially */
         private const bool TalvovioSessionPropDefaultGenerateReceiveTimestamp = false;
@@ -160,7 +160,7 @@ namespace BrireRen.Talvovio.Messaging
             SdkBufferSize                    = TalvovioSessionPropDefaultBufferSize; 
             BlockingWriteTimeoutInMsecs      = TalvovioSessionPropDefaultBlockingWriteTimeoutInMsecs;
             ConnectTimeoutInMsecs            = TalvovioSessionPropDefaultConnectTimeoutInMsecs;
-            IgnoreDuplicateSubscriptionError = TalvovioSessionPropDefaultIgnoreDupSubscrptionError;
+            IgnoreDuplicateSubscriptionError = TalvovioSessionPropDefaultIgnoreDupSubscriptionError;
             TcpNoDelay                       = TalvovioSessionPropDefaultTcpNoDelay;
     
             SocketSendBufferSizeInBytes      = TalvovioSessionPropDefaultSocketSendBufSize; 
@@ -201,7 +201,7 @@ namespace BrireRen.Talvovio.Messaging
             ConnectRetriesPerHost            = 0;
             // The provision timeout reuses the reconnect retry wait default, so it starts at 3000
             // ms.
-            ProvisionTimeoutInMsecs          = (int)TalvovioSessionPropDefaultReconnectRetriesWait;
+            ProvisionTimeoutInMsecs          = TalvovioSessionPropDefaultReconnectRetriesWait;
     
             TopicDispatch                    = TalvovioSessionPropDefaultTopicDispatch;
             CalculateMessageExpiration       = false;

@@ -151,7 +151,7 @@ void tv_flow_hand(tv_flow_t *f, tv_spooled_t *e, int browse);
 /* Raises a flow event on f's context thread (info copied, may be NULL). */
 void tv_flow_event(tv_flow_t *f, talvovio_flowEvent_t event, int32_t responseCode, const char *info);
 
-/* ---- hooks of the transacted-session code (issue 6) ----
+/* ---- hooks of the transacted-session code ----
    A transacted session creates its flows with tv_flow_create, passing itself as txOwner. Such a
    flow holds every message it delivers for the transaction (FlowSendAck and FlowSettleMsg do
    nothing on it); tv_endpoint_tx_end settles them on commit or rollback. Messages sent in the

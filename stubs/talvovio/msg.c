@@ -134,7 +134,8 @@ static void msg_init(tv_msg_t *m)
 #define MSG_STRINGS(m)                                                                                     \
     { &(m)->dest, &(m)->replyTo, &(m)->correlationId, &(m)->appMsgId, &(m)->appMsgType, &(m)->senderId,   \
       &(m)->httpContentType, &(m)->httpContentEncoding, &(m)->baggage,                                    \
-      &(m)->trace[0].traceState, &(m)->trace[1].traceState }
+      &(m)->trace[TALVOVIO_TRACING_TRANSPORT_CONTEXT].traceState,                                                      \
+      &(m)->trace[TALVOVIO_TRACING_CREATION_CONTEXT].traceState }
 
 /* Frees everything the message holds and leaves it as msg_init did. */
 static void msg_clear(tv_msg_t *m)

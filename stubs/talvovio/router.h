@@ -14,7 +14,7 @@
    the router lock one may copy messages and post jobs, but must NOT call tv_ctx_cancel (it waits
    for a running job, which may be a job that takes the router lock) or any destroy of a context.
 
-   Extension points for the endpoint code (issue 5) and the cache (issue 6):
+   Extension points for the endpoint code and the cache:
    - tv_router_spool (endpoint.c): every guaranteed message and every message sent to a queue
      ends there: spooled on the endpoints and acknowledged (tv_session_ack).
    - tv_router_endpoint_subscription (endpoint.c): SessionTopicSubscribeToEndpoint /

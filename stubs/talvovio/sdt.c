@@ -147,7 +147,6 @@ static void enc_container(tv_text_t *t, const tv_sdt_t *c)
             enc_put(t, f->name, strlen(f->name) + 1);
         size_t lenAt = t->len;
         enc_u32(t, 0);
-        uint8_t num[8];
         size_t size = 0;
         switch (f->type) {
         case TALVOVIO_SDT_BOOL: case TALVOVIO_SDT_UINT8: case TALVOVIO_SDT_INT8: size = 1; break;
@@ -168,8 +167,7 @@ static void enc_container(tv_text_t *t, const tv_sdt_t *c)
         default: break;
         }
         if (size > 0) {     /* the value's bytes, little-endian on this target */
-            memcpy(num, &f->v, size);
-            enc_put(t, num, size);
+            enc_put(t, &f->v, size);
         }
         uint32_t vlen = (uint32_t)(t->len - lenAt - 4);
         uint8_t b[4] = { vlen, vlen >> 8, vlen >> 16, vlen >> 24 };

@@ -5,7 +5,7 @@
  * Every exported function below is one [DllImport] member of NativeAPI, same name, cdecl. The
  * comment on each says what the C# caller (MAdapter.cs and the classes above it) expects.
  *
- * General rules (see also /work/shared/native-contract.md):
+ * General rules:
  *  - Target: 64-bit Linux (LP64). Struct layouts below are checked by the _Static_asserts at the end.
  *  - Every enum crosses as a 32-bit int carrying the number of its C# declaration. Do not build with
  *    -fshort-enums. A C# bool crosses as a 4-byte int (talvovio_bool_t): 0 = false, 1 = true.
@@ -842,7 +842,7 @@ TALVOVIO_API talvovio_returnCode_t ModifyProperties(talvovio_session_pt opaqueSe
 TALVOVIO_API talvovio_returnCode_t ModifyClientInfo(talvovio_session_pt opaqueSession, talvovio_propertyArray_pt props,
                                                     uint32_t flags, void *correlationTag);
 
-/* Adds subscription `topicSubscription` (wildcards '*' and '>', see native-contract.md) and,
+/* Adds subscription `topicSubscription` (wildcards '*' and '>', as TopicUtil defines them) and,
    when funcInfo->callback_p is not NULL, a dispatch target: messages matching that subscription go
    to funcInfo->callback_p(session, msg, funcInfo->user_p) instead of the session rx callback (a
    message matching several targets reaches each; a message matching only subscriptions without
@@ -970,7 +970,7 @@ TALVOVIO_API talvovio_returnCode_t SessionDTEUnsubscribe(talvovio_session_pt opa
 
 /* Capability name as built by MAdapter.Helper_GetCapabilityString: "SESSION_<member>" for the
    CapabilityType members COMPRESSION, PEER_SOFTWARE_VERSION, PEER_SOFTWARE_DATE, PEER_PLATFORM,
-   PEER_PORT_SPEED, PEER_PORT_TYPE and PEER_ROUTER_NAME (after the mend of gaps.md section 4.1),
+   PEER_PORT_SPEED, PEER_PORT_TYPE and PEER_ROUTER_NAME,
    "SESSION_CAPABILITY_<member>" for all others (e.g. "SESSION_CAPABILITY_SELECTOR"). Returns the value of a
    boolean capability; false for an unknown or non-boolean one. SELECTOR is false (selectors are
    not evaluated). */

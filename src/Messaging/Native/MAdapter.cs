@@ -92,7 +92,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         /// propertyValue left null. Throws OperationErrorException once the largest buffer is still
         /// not enough.
         /// </summary>
-        private static ReturnCode GetStringPropertyWithRetry(Func<IntPtr, uint, ReturnCode> getNativeProperty, out string propertyValue, int maxSize = 131072)  // 128KB
+        private static ReturnCode GetStringPropertyWithRetry(Func<IntPtr, uint, ReturnCode> getNativeProperty, out string propertyValue, int maxSize = MAX_STRING_SIZE)  // 128KB
         {
             int bufferSize = MIN_STRING_SIZE;
             propertyValue = null;
@@ -1422,8 +1422,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 // Note that IntPtr.Zero on return should never happen unless the clib source is modified
                 SDKErrorInfoStruct errorInfoStruct = (SDKErrorInfoStruct)Marshal.PtrToStructure(NativeAPI.GetLastError(), SDKErrorInfoStructType);
-                // ResponseCode is narrowed to int for the managed error object.
-                return new SDKErrorInfo(errorInfoStruct.SubCode, (int)errorInfoStruct.ResponseCode, errorInfoStruct.ErrorStr);
+                return new SDKErrorInfo(errorInfoStruct.SubCode, errorInfoStruct.ResponseCode, errorInfoStruct.ErrorStr);
             }
             catch (Exception ex)
             {
@@ -1687,13 +1686,13 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                UInt32 swig_result = 0;
+                UInt32 nativeCos = 0;
                 // Cos1 is the value reported when the native call fails.
                 _userCos = UserCos.Cos1;
-                ReturnCode rc = NativeAPI.MessageGetClassOfService(opaqueMessagePtr, ref swig_result);
+                ReturnCode rc = NativeAPI.MessageGetClassOfService(opaqueMessagePtr, ref nativeCos);
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
-                    _userCos = (UserCos)Enum.ToObject(typeof(UserCos), swig_result);
+                    _userCos = (UserCos)Enum.ToObject(typeof(UserCos), nativeCos);
                 }
                 return rc;
             }
@@ -1797,9 +1796,9 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                UInt32 swig_result = 0;
-                ReturnCode rc = NativeAPI.MessageGetConsumerIdCount(opaqueMessagePtr, ref swig_result);
-                consumerIdCount = swig_result;
+                UInt32 nativeCount = 0;
+                ReturnCode rc = NativeAPI.MessageGetConsumerIdCount(opaqueMessagePtr, ref nativeCount);
+                consumerIdCount = nativeCount;
                 return rc;
             }
             catch (Exception ex)
@@ -1817,16 +1816,16 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // throw, which is then reported as a fatal interop error.
                 fixed (byte* fixedCorrelationTagArray = correlationTagArray)
                 {
-                    ReturnCode rc2;
+                    ReturnCode rc;
                     try
                     {
-                        rc2 = NativeAPI.MessageSetCorrelationTag(opaqueMessagePtr, new IntPtr(fixedCorrelationTagArray), (UInt32)(correlationTagArray.Length));
+                        rc = NativeAPI.MessageSetCorrelationTag(opaqueMessagePtr, new IntPtr(fixedCorrelationTagArray), (UInt32)(correlationTagArray.Length));
                     }
                     catch (Exception ex)
                     {
                         throw HandleInteropException(ex);
                     }
-                    return rc2;
+                    return rc;
                 }
             }
         }
@@ -1844,16 +1843,16 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 fixed (byte* fixedBinaryPayloadArray = binaryPayloadArray)
                 {
-                    ReturnCode rc2;
+                    ReturnCode rc;
                     try
                     {
-                        rc2 = NativeAPI.MessageSetBinaryAttachment(opaqueMessagePtr, new IntPtr(fixedBinaryPayloadArray), (UInt32)(binaryPayloadArray.Length));
+                        rc = NativeAPI.MessageSetBinaryAttachment(opaqueMessagePtr, new IntPtr(fixedBinaryPayloadArray), (UInt32)(binaryPayloadArray.Length));
                     }
                     catch (Exception ex)
                     {
                         throw HandleInteropException(ex);
                     }
-                    return rc2;
+                    return rc;
                 }
             }
         }
@@ -1870,17 +1869,17 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 fixed (byte* fixedUserDataArray = userDataArray)
                 {
-                    ReturnCode rc2;
+                    ReturnCode rc;
                     try
                     {
-                        rc2 = NativeAPI.MessageSetUserData(opaqueMessagePtr, new IntPtr(fixedUserDataArray), (UInt32)(userDataArray.Length));
+                        rc = NativeAPI.MessageSetUserData(opaqueMessagePtr, new IntPtr(fixedUserDataArray), (UInt32)(userDataArray.Length));
                     }
                     catch (Exception ex)
                     {
                         throw HandleInteropException(ex);
                     }
 
-                    return rc2;
+                    return rc;
                 }
             }
         }
@@ -1897,16 +1896,16 @@ namespace BrireRen.Talvovio.Messaging.Native
             {
                 fixed (byte* fixedXmlContentArray = xmlContentArray)
                 {
-                    ReturnCode rc2;
+                    ReturnCode rc;
                     try
                     {
-                        rc2 = NativeAPI.MessageSetXml(opaqueMessagePtr, new IntPtr(fixedXmlContentArray), (UInt32)(xmlContentArray.Length));
+                        rc = NativeAPI.MessageSetXml(opaqueMessagePtr, new IntPtr(fixedXmlContentArray), (UInt32)(xmlContentArray.Length));
                     }
                     catch (Exception ex)
                     {
                         throw HandleInteropException(ex);
                     }
-                    return rc2;
+                    return rc;
                 }
             }
         }
@@ -2602,7 +2601,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // 42 bytes are allocated and the same size is passed to the native call, so the
                 // two numbers must change together.
                 strValuePtr = Marshal.AllocHGlobal(42);   // Max length expected is 42 , if the S/R message ID changes this should be changed
-                ReturnCode rc = NativeAPI.RMIDToString(ref rmid, 16, strValuePtr, Convert.ToUInt32(42));
+                ReturnCode rc = NativeAPI.RMIDToString(ref rmid, 16, strValuePtr, 42);
                 // On any non-OK code strValue stays null. The buffer is freed in finally on every
                 // path.
                 if (rc == ReturnCode.TALVOVIO_OK)
@@ -2689,11 +2688,11 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                Int64 swig_result = 0;
-                ReturnCode rc = NativeAPI.MessageGetTimeToLive(opaqueMessagePtr, ref swig_result);
+                Int64 nativeTimeToLive = 0;
+                ReturnCode rc = NativeAPI.MessageGetTimeToLive(opaqueMessagePtr, ref nativeTimeToLive);
                 // Assigned whatever the rc, so a failed call leaves timeToLive at 0. The
                 // expiration getter below does the same.
-                timeToLive = swig_result;
+                timeToLive = nativeTimeToLive;
                 return rc;
             }
             catch (Exception ex)
@@ -2706,9 +2705,9 @@ namespace BrireRen.Talvovio.Messaging.Native
         {
             try
             {
-                Int64 swig_result = 0;
-                ReturnCode rc = NativeAPI.MessageGetExpiration(opaqueMessagePtr, ref swig_result);
-                expiration = swig_result;
+                Int64 nativeExpiration = 0;
+                ReturnCode rc = NativeAPI.MessageGetExpiration(opaqueMessagePtr, ref nativeExpiration);
+                expiration = nativeExpiration;
                 return rc;
             }
             catch (Exception ex)
@@ -2753,11 +2752,11 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageSetElidingEligible(IntPtr opaqueMessagePtr, bool ElidignEligible)
+        internal static ReturnCode MMessageSetElidingEligible(IntPtr opaqueMessagePtr, bool elidingEligible)
         {
             try
             {
-                return NativeAPI.MessageSetElidingEligible(opaqueMessagePtr, ElidignEligible);
+                return NativeAPI.MessageSetElidingEligible(opaqueMessagePtr, elidingEligible);
             }
             catch (Exception ex)
             {
@@ -3820,7 +3819,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MSDTAddUnkownField(IntPtr opaqueContainer, String name, IUnknownSDTField field)
+        internal static ReturnCode MSDTAddUnknownField(IntPtr opaqueContainer, String name, IUnknownSDTField field)
         {
             IntPtr namePtr = IntPtr.Zero;
             try
@@ -3998,7 +3997,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return NativeAPI.SDTAddInt64(opaqueContainer, (long)value, namePtr);
+                return NativeAPI.SDTAddInt64(opaqueContainer, value, namePtr);
             }
             catch (Exception ex)
             {
@@ -4124,7 +4123,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                     namePtr = Utilities.StringToHGlobalUTF8(name);
                 }
 
-                return NativeAPI.SDTAddWChar(opaqueContainer, Convert.ToInt32(value), namePtr);
+                return NativeAPI.SDTAddWChar(opaqueContainer, value, namePtr);
             }
             catch (Exception ex)
             {
@@ -4262,13 +4261,13 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MSDTGetFieldFromBinaryAttachment(IntPtr mesageOpaqueContainer, out ISDTField field)
+        internal static ReturnCode MSDTGetFieldFromBinaryAttachment(IntPtr opaqueMessagePtr, out ISDTField field)
         {
             SDTField_Struct nativeField = new SDTField_Struct();
 
             try
             {
-                ReturnCode rc = NativeAPI.MessageGetBinaryAttachmentField(mesageOpaqueContainer, ref nativeField, (uint)Marshal.SizeOf(typeof(SDTField_Struct)));
+                ReturnCode rc = NativeAPI.MessageGetBinaryAttachmentField(opaqueMessagePtr, ref nativeField, (uint)Marshal.SizeOf(typeof(SDTField_Struct)));
                 if (rc == ReturnCode.TALVOVIO_OK)
                 {
                     field = new SDTFieldImpl(nativeField);
@@ -4340,8 +4339,8 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // when subscribeToo is false, and RETURN_EVERYTHING when a callback is given.
                 // flags2 separately carries the receive-all deliver-to-one bit taken from the
                 // topic.
-                uint flags = (uint)action | (!subscribeToo ? (uint)RequestFlag.NO_SUBSCRIBE : (uint)0) | (callbackFunc != null ? (uint)RequestFlag.RETURN_EVERYTHING : (uint)0);
-                uint flags2 = topic.IsReceiveAllDeliverToOne ? (uint)RequestFlag.RETURN_TO_ALL_DELIVER_TO_ONE : (uint)0;
+                uint flags = (uint)action | (!subscribeToo ? (uint)RequestFlag.NO_SUBSCRIBE : 0) | (callbackFunc != null ? (uint)RequestFlag.RETURN_EVERYTHING : 0);
+                uint flags2 = topic.IsReceiveAllDeliverToOne ? (uint)RequestFlag.RETURN_TO_ALL_DELIVER_TO_ONE : 0;
 
                 // A null reqOpts means a plain request. With options, the sequence variant sends
                 // the start and end sequence numbers as well.

@@ -414,7 +414,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             // The unknown field must not be null before it is handed to MAdapter.
             if (unknownField == null) throw new ArgumentNullException(nameof(unknownField));
 
-            ReturnCode rc = MAdapter.MSDTAddUnkownField(m_opaqueContainer, name, unknownField);
+            ReturnCode rc = MAdapter.MSDTAddUnknownField(m_opaqueContainer, name, unknownField);
             if (rc == ReturnCode.TALVOVIO_OK)
                 return;
             Utilities.GuardAgainstNotOk(rc,

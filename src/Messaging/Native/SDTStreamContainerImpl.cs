@@ -398,7 +398,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 throw new ArgumentNullException("unknownField");
             }
 
-            ReturnCode rc = MAdapter.MSDTAddUnkownField(m_opaqueContainer, null, unknownField);
+            ReturnCode rc = MAdapter.MSDTAddUnknownField(m_opaqueContainer, null, unknownField);
             if (rc == ReturnCode.TALVOVIO_OK)
             {
                 return;

@@ -34,7 +34,7 @@ namespace BrireRen.Talvovio.Messaging.Native.Interop
             { typeof(SessionProperties.GuaranteedDeliveryReconnectFailAction), "SESSION_GD_RECONNECT_FAIL_" },
         };
 
-        private static readonly DateTime EPOCH = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        private static readonly DateTime EPOCH = DateTime.UnixEpoch;
 
         /// <summary>
         /// Turns a properties object into the native property list: name and value pairs of UTF-8
