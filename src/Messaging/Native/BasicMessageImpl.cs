@@ -1114,8 +1114,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         // There is no OK check here. The result code is handed straight to GuardAgainstFail, as in
         // the other uncached setters.
         var rc = MAdapter.MMessageSetExpiration(m_opaqueMessagePtr, value);
-        var msg = "Failed to set Expiration to " + value;
-        Utilities.GuardAgainstFail(rc, msg);
+        Utilities.GuardAgainstFail(rc, "Failed to set Expiration to " + value);
       }
     }
 
@@ -1136,8 +1135,7 @@ namespace BrireRen.Talvovio.Messaging.Native
       {
         Utilities.GuardAgainstAlreadyDisposed(_IsDisposed(), MESSAGE_DISPOSED_ERRMSG);
         var rc = MAdapter.MMessageSetTimeToLive(m_opaqueMessagePtr, value);
-        var msg = "Failed to set TimeToLive to " + value;
-        Utilities.GuardAgainstFail(rc, msg);
+        Utilities.GuardAgainstFail(rc, "Failed to set TimeToLive to " + value);
       }
     }
 
@@ -1371,18 +1369,14 @@ namespace BrireRen.Talvovio.Messaging.Native
           Utilities.GuardAgainstNotOk(rc, "Failed to get message dump ");
 
           var bufsize = 0;
-          var fit = DynBuf.INSTANCE.DidItFit(ref bufsize);
-          if (fit)
+          if (DynBuf.INSTANCE.DidItFit(ref bufsize))
           {
-            var result = DynBuf.INSTANCE.GetAsString();
-            return result;
+            return DynBuf.INSTANCE.GetAsString();
           }
 
           // A false result means the buffer will not grow further. The caller then gets the fixed
           // text instead of an exception, so Dump can be used in logging paths.
-          var ret = DynBuf.INSTANCE.GrowIt(TEN_MBs);
-
-          if (!ret)
+          if (!DynBuf.INSTANCE.GrowIt(TEN_MBs))
           {
             // No exception; let's just return a string that
             // tells the caller that the message is too big to dump
@@ -1410,16 +1404,12 @@ namespace BrireRen.Talvovio.Messaging.Native
           Utilities.GuardAgainstNotOk(rc, "Failed to get message dump ");
 
           var bufsize = 0;
-          var fit = DynBuf.INSTANCE.DidItFit(ref bufsize);
-          if (fit)
+          if (DynBuf.INSTANCE.DidItFit(ref bufsize))
           {
-            var result = DynBuf.INSTANCE.GetAsString();
-            return result;
+            return DynBuf.INSTANCE.GetAsString();
           }
 
-          var ret = DynBuf.INSTANCE.GrowIt(TEN_MBs);
-
-          if (!ret)
+          if (!DynBuf.INSTANCE.GrowIt(TEN_MBs))
           {
             // No exception; let's just return a string that
             // tells the caller that the message is too big to dump

@@ -62,7 +62,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             flowProps.WindowSize = m_browserProperties.TransportWindowSize;
             flowProps.MaxReconnectTries = m_browserProperties.MaxReconnectTries;
             flowProps.ReconnectRetryIntervalMs = m_browserProperties.ReconnectRetryIntervalMs;
-            // Marks the flow as a browser flow. With client ack, the shown code acknowledges
+            // Marks the flow as a browser flow. With client ack, this class acknowledges
             // messages only through Remove.
             flowProps.SetPropertyValue(TALVOVIO_FLOW_PROP_BROWSER, TALVOVIO_PROP_ENABLE_VAL);
             try

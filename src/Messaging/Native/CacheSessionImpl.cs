@@ -30,9 +30,9 @@ namespace BrireRen.Talvovio.Messaging.Native
             return m_cacheRequestsDelegateInstanceManager;
         }
 
-        internal CacheSessionImpl(SessionImpl parentSession, Cache.CacheSessionProperties cacheSessionProperites)
+        internal CacheSessionImpl(SessionImpl parentSession, Cache.CacheSessionProperties cacheSessionProperties)
         {
-            if (cacheSessionProperites == null)
+            if (cacheSessionProperties == null)
             {
                 throw new System.ArgumentNullException("cacheSessionProperites");
             }
@@ -41,33 +41,33 @@ namespace BrireRen.Talvovio.Messaging.Native
                 throw new System.ArgumentNullException("parentSession");
             }
             m_parentSession = parentSession;
-            if (cacheSessionProperites.CacheName == null)
+            if (cacheSessionProperties.CacheName == null)
             {
                 throw new System.ArgumentOutOfRangeException("CacheName", "CacheName must not be null");
             }
             // Whitespace-only names are rejected as well, since the name is trimmed before the
             // comparison.
-            if (cacheSessionProperites.CacheName.Trim().Equals(""))
+            if (cacheSessionProperties.CacheName.Trim().Equals(""))
             {
                 throw new System.ArgumentOutOfRangeException("CacheName", "CacheName must not be an empty string");
             }
             // Zero passes these three checks; only negative values are rejected.
-            if (cacheSessionProperites.MaxMessagesPerTopic < 0)
+            if (cacheSessionProperties.MaxMessagesPerTopic < 0)
             {
                 throw new System.ArgumentOutOfRangeException("MaxMessagesPerTopic", "MaxMessagesPerTopic must not be a negative number");
             }
-            if (cacheSessionProperites.MaxMessageAgeInSecs < 0)
+            if (cacheSessionProperties.MaxMessageAgeInSecs < 0)
             {
                 throw new System.ArgumentOutOfRangeException("MaxMessageAgeInSecs", "MaxMessageAgeInSecs must not be a negative number");
             }
-            if (cacheSessionProperites.CacheRequestTimeoutInMsecs < 0)
+            if (cacheSessionProperties.CacheRequestTimeoutInMsecs < 0)
             {
                 throw new System.ArgumentOutOfRangeException("CacheRequestTimeoutInMsecs", "CacheRequestTimeoutInMsecs must not be a negative number");
             }
 
             // Cloned so later changes by the caller do not reach the native session; the clone is
             // what gets marshalled.
-            m_cacheSessionProperties = (Cache.CacheSessionProperties)cacheSessionProperites.Clone();
+            m_cacheSessionProperties = (Cache.CacheSessionProperties)cacheSessionProperties.Clone();
 
             // The marshalled strings are freed when the using block ends, after the create call
             // has returned.

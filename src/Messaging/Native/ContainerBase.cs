@@ -25,10 +25,10 @@ namespace BrireRen.Talvovio.Messaging.Native {
         /// </summary>
         protected volatile int m_isClosed = Utilities.FALSE;
 
-        internal ContainerBase(IntPtr opaqueCotainer, IntPtr unmanagedByteBuffer, int unmanagedByteBufferSize)
+        internal ContainerBase(IntPtr opaqueContainer, IntPtr unmanagedByteBuffer, int unmanagedByteBufferSize)
         {
             // A zero handle is rejected, so every instance holds a native container.
-            if (opaqueCotainer == IntPtr.Zero)
+            if (opaqueContainer == IntPtr.Zero)
             {
                 throw new ArgumentNullException("opaqueMapContainer");
             }
@@ -38,11 +38,11 @@ namespace BrireRen.Talvovio.Messaging.Native {
                 m_unmanagedByteBuffer = unmanagedByteBuffer;
                 m_unmanagedByteBufferSize = unmanagedByteBufferSize;
             }
-            m_opaqueContainer = opaqueCotainer;
+            m_opaqueContainer = opaqueContainer;
         }
 
-        internal ContainerBase(IntPtr opaqueCotainer)
-            : this(opaqueCotainer, IntPtr.Zero, 0)
+        internal ContainerBase(IntPtr opaqueContainer)
+            : this(opaqueContainer, IntPtr.Zero, 0)
         {
         }
 

@@ -24,7 +24,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         private static ISolLogger AppLogger;
         private static ISolLogger SdkLogger;
 
-        private ContextFactoryProperties m_factoryFactoryProperties;
+        private ContextFactoryProperties m_factoryProperties;
         private LogCallbackHandler m_logCallbackHandler;
         private IVersion m_version;
 
@@ -109,16 +109,16 @@ namespace BrireRen.Talvovio.Messaging.Native
         private void CheckVersionCompatibility()
         {
             // Goes through GetVersion, so a missing cached value is built here.
-            IVersion v1 = GetVersion();
-            if (v1 != null)
+            IVersion version = GetVersion();
+            if (version != null)
             {
-                string asmBld = v1.AssemblyVersion;
-                string nativebld = v1.NatvieTalvoVioVersion;
+                string asmBld = version.AssemblyVersion;
+                string nativebld = version.NatvieTalvoVioVersion;
 
                 // A null version string on either side is only logged. Init carries on.
                 if ((asmBld == null) || (nativebld == null))
                 {
-                    logger.Error(System.String.Format("Missing Assembly or Native libraries: {0} ", v1.ToString()));
+                    logger.Error(System.String.Format("Missing Assembly or Native libraries: {0} ", version.ToString()));
                 }
             }
         }
@@ -150,7 +150,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 if (props != null)
                 {
                     // Each call replaces the stored properties, not only the first.
-                    m_factoryFactoryProperties = props;
+                    m_factoryProperties = props;
                 }
                 else
                 {
@@ -188,14 +188,14 @@ namespace BrireRen.Talvovio.Messaging.Native
                 // Native init runs on every Init call, not just the first, so it pairs with the
                 // native cleanup in every Cleanup. The marshalled strings are freed when the block
                 // ends.
-                using (UnManagedStrings sdkProps = CustomMarshaller.DoMarshal(m_factoryFactoryProperties))
+                using (UnManagedStrings sdkProps = CustomMarshaller.DoMarshal(m_factoryProperties))
                 {
                     ReturnCode retCode = MAdapter.MTalvoVioInit(props.TalvoVioLogLevel, sdkProps.MarshalledData);
                     if (retCode != ReturnCode.TALVOVIO_OK)
                     {
                         if (AppLogger.IsCriticalEnabled)
                         {
-                            AppLogger.Critical("Failed to Init the ContextFactory " + m_factoryFactoryProperties?.ToString() + " Return Code: " + retCode);
+                            AppLogger.Critical("Failed to Init the ContextFactory " + m_factoryProperties?.ToString() + " Return Code: " + retCode);
                         }
                         // The count was already raised above, so a Cleanup call is still needed
                         // after this throw.
@@ -633,18 +633,18 @@ namespace BrireRen.Talvovio.Messaging.Native
         /// Called from native code for each log line. No exception may leave this method back into
         /// the native caller, hence the catch-all below.
         /// </summary>
-        void Context_LogCallbackFunc(ref LogCallbackInfo logCallBack, IntPtr user)
+        void Context_LogCallbackFunc(ref LogCallbackInfo logInfo, IntPtr user)
         {
             string msg = null;
 
             try
             {
                 // A zero pointer gives null here, which the loggers then receive as is.
-                msg = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(logCallBack.message);
+                msg = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(logInfo.message);
 
-                SolLogLevel logLevel = logCallBack.level;
+                SolLogLevel logLevel = logInfo.level;
 
-                var loggers = logCallBack.category == SDKLogCategory.Application ? APPLOGGER : SDKLOGGER;
+                var loggers = logInfo.category == SDKLogCategory.Application ? APPLOGGER : SDKLOGGER;
 
                 // The level's numeric value is used directly as an index. The order of APPLOGGER
                 // and SDKLOGGER (Emergency first, Debug last) must match the numeric values of
@@ -666,9 +666,9 @@ namespace BrireRen.Talvovio.Messaging.Native
                     {
                         sb.AppendFormat(" MessageString = {0},", msg);
                     }
-                    sb.AppendFormat(" MessageStringPointer = {0},", logCallBack.message.ToString());
-                    sb.AppendFormat(" Category = {0},", Enum.GetName(typeof(SDKLogCategory), logCallBack.category));
-                    sb.AppendFormat(" Level = {0},", Enum.GetName(typeof(SolLogLevel), logCallBack.level));
+                    sb.AppendFormat(" MessageStringPointer = {0},", logInfo.message.ToString());
+                    sb.AppendFormat(" Category = {0},", Enum.GetName(typeof(SDKLogCategory), logInfo.category));
+                    sb.AppendFormat(" Level = {0},", Enum.GetName(typeof(SolLogLevel), logInfo.level));
                     // Drops the trailing comma left by the last AppendFormat.
                     sb.Length = sb.Length - 1;
                     sb.Append(" ]");

@@ -10,7 +10,7 @@ namespace BrireRen.Talvovio.Messaging.Native
    {
       
 
-      private uint ID = 0;
+      private uint m_lastCorrelationId = 0;
       private object m_mapLock = new object();
       private Dictionary<uint, object> m_internalMap = new Dictionary<uint, object>();
       /// <summary>
@@ -31,12 +31,12 @@ namespace BrireRen.Talvovio.Messaging.Native
          lock (m_mapLock)
          {
             //The key must never be 0.
-            if (ID == SessionImpl.MAX_DTE_UNSUBSRIBE_CORRELATION_ID)
+            if (m_lastCorrelationId == SessionImpl.MAX_DTE_UNSUBSCRIBE_CORRELATION_ID)
             {
-               ID = 0;
+               m_lastCorrelationId = 0;
             }
-            m_internalMap.Add(++ID, correlationKey);
-            id = ID;
+            m_internalMap.Add(++m_lastCorrelationId, correlationKey);
+            id = m_lastCorrelationId;
          }
          return id;
       }
@@ -101,13 +101,13 @@ namespace BrireRen.Talvovio.Messaging.Native
                      // The correlation pointer holds the registered id. On 64-bit, the explicit
                      // IntPtr to int conversion throws OverflowException if the value falls
                      // outside the int range.
-                     uint casted_Correlation_Key = (uint)(int)sessionEventCallback.Correlation;
-                     var correlationKeyCandidate = GetCorrelationKey(casted_Correlation_Key);
+                     uint correlationId = (uint)(int)sessionEventCallback.Correlation;
+                     var correlationKeyCandidate = GetCorrelationKey(correlationId);
                      if (correlationKeyCandidate != null)
                      {
 
                         correlationKey = correlationKeyCandidate;
-                        Release(casted_Correlation_Key);
+                        Release(correlationId);
                      }
                   }
                   break;

@@ -11,7 +11,7 @@ namespace BrireRen.Talvovio.Messaging.Native
       /// <summary>
       /// Ids start at 0 and only grow, so every tagged message gets a fresh key.
       /// </summary>
-      private long MESSAGE_ID = 0;
+      private long m_nextMessageId = 0;
       private object m_mapLock = new object();
       private Dictionary<long, object> m_internalMap = new Dictionary<long, object>();
       internal static BasicMessageImpl CreateBasicMessage()
@@ -41,10 +41,10 @@ namespace BrireRen.Talvovio.Messaging.Native
       {
          lock (m_mapLock)
          {
-            long x = NextId();
-            msg.InternalMessageId = x;
-            m_internalMap.Add(x, correlationKey);
-            return x;
+            long messageId = NextId();
+            msg.InternalMessageId = messageId;
+            m_internalMap.Add(messageId, correlationKey);
+            return messageId;
          }
       }
 
@@ -75,7 +75,7 @@ namespace BrireRen.Talvovio.Messaging.Native
       /// </summary>
       internal long NextId()
       {
-         return MESSAGE_ID++;
+         return m_nextMessageId++;
       }
       #region PrivateVariables
 

@@ -84,12 +84,12 @@ namespace BrireRen.Talvovio.Messaging.Native
             if (otherId is ReplicationGroupMessageIdImpl)
             {
                 ReplicationGroupMessageIdImpl otherImpl = otherId as ReplicationGroupMessageIdImpl;
-                int equal = 0;
-                Utilities.GuardAgainstNotOk(MAdapter.MRMIDCompare(ref this.nativeId, ref otherImpl.nativeId, ref equal),
+                int comparison = 0;
+                Utilities.GuardAgainstNotOk(MAdapter.MRMIDCompare(ref this.nativeId, ref otherImpl.nativeId, ref comparison),
                     string.Format("Failed to compare id: '{0}' to other id: '{1}'", this, otherImpl), true, Logger);
-                // The native compare writes its result into equal, which is returned unchanged; 0
-                // means equal.
-                return equal;
+                // The native compare writes its result into comparison, which is returned unchanged;
+                // 0 means equal.
+                return comparison;
             }
             throw new ArgumentException("Can only compare API replication group message id object instances", nameof(otherId));
         }

@@ -15,8 +15,8 @@ namespace BrireRen.Talvovio.Messaging.Native
         /// Builds a stream container over an existing native container handle, with no unmanaged
         /// byte buffer; the base receives IntPtr.Zero and size 0.
         /// </summary>
-        internal SDTStreamContainerImpl(IntPtr opaqueMapContainer)
-            : base(opaqueMapContainer, IntPtr.Zero, 0)
+        internal SDTStreamContainerImpl(IntPtr opaqueStreamContainer)
+            : base(opaqueStreamContainer, IntPtr.Zero, 0)
         {
         }
 
@@ -24,8 +24,8 @@ namespace BrireRen.Talvovio.Messaging.Native
         /// Builds a stream container whose base also holds an unmanaged byte buffer and its size,
         /// as given by the caller.
         /// </summary>
-        internal SDTStreamContainerImpl(IntPtr opaqueMapContainer, IntPtr unmanagedByteBuffer, int unmanagedByteBufferSize)
-            : base(opaqueMapContainer, unmanagedByteBuffer, unmanagedByteBufferSize)
+        internal SDTStreamContainerImpl(IntPtr opaqueStreamContainer, IntPtr unmanagedByteBuffer, int unmanagedByteBufferSize)
+            : base(opaqueStreamContainer, unmanagedByteBuffer, unmanagedByteBufferSize)
         {
         }            
         #region IStreamContainer
@@ -81,7 +81,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 throw new InvalidOperationException("Cannot add int8 within a closed IStreamContainer");
             }
 
-            if ((value < -128) || (value > 127))
+            if ((value < SByte.MinValue) || (value > SByte.MaxValue))
             {
                 throw new ArgumentOutOfRangeException("value", value, value + " is out of range");
             }
@@ -106,7 +106,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 throw new InvalidOperationException("Cannot add uint16 within a closed IStreamContainer");
             }
 
-            if ((value < 0) || (value > 65535))
+            if ((value < 0) || (value > UInt16.MaxValue))
             {
                 throw new ArgumentOutOfRangeException("value", value, value + " is out of range");
             }
@@ -147,7 +147,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 throw new InvalidOperationException("Cannot add uint32 within a closed IStreamContainer");
             }
 
-            if ((value < 0) || (value > 0xffffffff))
+            if ((value < 0) || (value > UInt32.MaxValue))
             {
                 throw new ArgumentOutOfRangeException("value", value, value + " is out of range");
             }
@@ -826,17 +826,17 @@ namespace BrireRen.Talvovio.Messaging.Native
                 throw new InvalidOperationException("Cannot get map field from a closed IStreamContainer");
             }
 
-            IMapContainer getContainer; ;
-            ReturnCode rc = MAdapter.MSDTGetMap(m_opaqueContainer, null, out getContainer);
+            IMapContainer container;
+            ReturnCode rc = MAdapter.MSDTGetMap(m_opaqueContainer, null, out container);
             if (rc == ReturnCode.TALVOVIO_OK)
             {
-                return getContainer;
+                return container;
             }
 
             // Any non-OK code goes to the generic guard; this method has no separate end-of-stream
             // check.
             Utilities.GuardAgainstNotOk(rc, "Failed to get sub map field in IStreamContainer", true);
-            return getContainer;
+            return container;
         }
 
         /// <summary>
@@ -849,15 +849,15 @@ namespace BrireRen.Talvovio.Messaging.Native
                 throw new InvalidOperationException("Cannot get stream field from a closed IStreamContainer");
             }
 
-            IStreamContainer getContainer; ;
-            ReturnCode rc = MAdapter.MSDTGetStream(m_opaqueContainer, null, out getContainer);
+            IStreamContainer container;
+            ReturnCode rc = MAdapter.MSDTGetStream(m_opaqueContainer, null, out container);
             if (rc == ReturnCode.TALVOVIO_OK)
             {
-                return getContainer;
+                return container;
             }
 
             Utilities.GuardAgainstNotOk(rc, "Failed to get sub stream field in IStreamContainer", true);
-            return getContainer;
+            return container;
         }
 
         /// <summary>

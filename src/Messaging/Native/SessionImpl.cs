@@ -22,7 +22,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         /// Correlation ids wrap here. Events hand them back as a pointer that is read as an int,
         /// so they must stay within the positive int range.
         /// </summary>
-        internal const uint MAX_DTE_UNSUBSRIBE_CORRELATION_ID = 0x7FFFFFFF;
+        internal const uint MAX_DTE_UNSUBSCRIBE_CORRELATION_ID = 0x7FFFFFFF;
 
         /// <summary>
         /// Value of MarshalledSecureSessionTLSInfo.PKeyType when PKeyBuffer holds a PKCS#8 DER key.

@@ -28,9 +28,9 @@ namespace BrireRen.Talvovio.Messaging.Native
 
          // The marshalled name strings are only needed during the native create call and are freed
          // when the using block ends.
-         using (UnManagedStrings name = CustomMarshaller.DoMarshal(m_Properties))
+         using (UnManagedStrings strings = CustomMarshaller.DoMarshal(m_Properties))
          {
-            Utilities.GuardAgainstFailOrNotReady(MAdapter.MSessionCreateTransactedSession(m_ParentSession.GetUnmanagedHandle(), name.MarshalledData, out m_Opaque), "Failed to create a transacted session instance", true, logger);
+            Utilities.GuardAgainstFailOrNotReady(MAdapter.MSessionCreateTransactedSession(m_ParentSession.GetUnmanagedHandle(), strings.MarshalledData, out m_Opaque), "Failed to create a transacted session instance", true, logger);
          }
       }
 
@@ -44,8 +44,8 @@ namespace BrireRen.Talvovio.Messaging.Native
       {
          get
          {
-            String s;
-            ReturnCode rc = MAdapter.MTransactedSessionGetSessionName(GetUnmanagedHandle(), out s);
+            String sessionName;
+            ReturnCode rc = MAdapter.MTransactedSessionGetSessionName(GetUnmanagedHandle(), out sessionName);
 
             // Any code other than OK is raised as an error, not returned.
             if (ReturnCode.TALVOVIO_OK != rc)
@@ -53,7 +53,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                throw new OperationErrorException(rc, "Unable to get session name");
             }
 
-            return s;
+            return sessionName;
          }
       }
       public IFlow CreateFlow(FlowProperties flowProperties, IEndpoint endpoint, ISubscription subscription, EventHandler<MessageEventArgs> messageEventHandler, EventHandler<FlowEventArgs> flowEventHandler)
