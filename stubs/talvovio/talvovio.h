@@ -413,7 +413,7 @@ typedef enum talvovio_msgStat {
 /* DispatchType (Messaging/Native/DispatchType.cs): dispatchType of the rx dispatch info structs */
 #define TALVOVIO_DISPATCH_TYPE_CALLBACK             1
 
-/* talvovio_msg_tracing_context_type (Messaging/Native/talvovio_msg_tracing_context_type.cs).
+/* talvoVio_msg_tracing_context_type (Messaging/Native/talvoVio_msg_tracing_context_type.cs).
    C# also names TRANSPORT_CONTEXT TALVOVIO_MSG_TRACING_CONTEXT_OUTGOING. */
 typedef enum talvovio_msgTracingContext {
     TALVOVIO_TRACING_TRANSPORT_CONTEXT = 0,

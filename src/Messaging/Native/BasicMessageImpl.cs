@@ -1523,7 +1523,7 @@ namespace BrireRen.Talvovio.Messaging.Native
       {
         // Until a context with both ids is found, each call builds a fresh TraceContextImpl and
         // returns null. Only a complete context is cached.
-        var ctx = new TraceContextImpl(this, talvovio_msg_tracing_context_type.TRANSPORT_CONTEXT);
+        var ctx = new TraceContextImpl(this, talvoVio_msg_tracing_context_type.TRANSPORT_CONTEXT);
         /* Keep the context only if both trace id and span id are present */
         if (((ctx != null) && (ctx.TraceId != null)) && (ctx.SpanId != null))
           _transportContext = ctx;        
@@ -1536,7 +1536,7 @@ namespace BrireRen.Talvovio.Messaging.Native
     {
       if (_creationContext == null)
       {
-        var ctx = new TraceContextImpl(this, talvovio_msg_tracing_context_type.CREATION_CONTEXT);
+        var ctx = new TraceContextImpl(this, talvoVio_msg_tracing_context_type.CREATION_CONTEXT);
         /* Keep the context only if both trace id and span id are present */
         if (((ctx != null) && (ctx.TraceId != null)) && (ctx.SpanId != null))
           _creationContext = ctx;
@@ -1594,12 +1594,12 @@ namespace BrireRen.Talvovio.Messaging.Native
           if (_creationContext == null)
           {
             /* Create a new context if it's not already created */
-            _creationContext = new TraceContextImpl(this, talvovio_msg_tracing_context_type.CREATION_CONTEXT);
+            _creationContext = new TraceContextImpl(this, talvoVio_msg_tracing_context_type.CREATION_CONTEXT);
             return _creationContext;
           }
           else if (_transportContext == null)
           {
-            _transportContext = new TraceContextImpl(this, talvovio_msg_tracing_context_type.TRANSPORT_CONTEXT);
+            _transportContext = new TraceContextImpl(this, talvoVio_msg_tracing_context_type.TRANSPORT_CONTEXT);
             return _transportContext;
           }
         }

@@ -4535,7 +4535,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageGetTraceId(IntPtr msgPtr, out byte[] traceIdByteArray, talvovio_msg_tracing_context_type ctxtype)
+        internal static ReturnCode MMessageGetTraceId(IntPtr msgPtr, out byte[] traceIdByteArray, talvoVio_msg_tracing_context_type ctxtype)
         {
             IntPtr unmanagedBufferPtr = IntPtr.Zero;
             try
@@ -4572,7 +4572,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageGetSpanId(IntPtr msgPtr, out byte[] spanIdByteArray, talvovio_msg_tracing_context_type ctxtype)
+        internal static ReturnCode MMessageGetSpanId(IntPtr msgPtr, out byte[] spanIdByteArray, talvoVio_msg_tracing_context_type ctxtype)
         {
             IntPtr unmanagedBufferPtr = IntPtr.Zero;
             try
@@ -4630,7 +4630,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             return false;
         }
 
-        internal static ReturnCode MMessageGetSampled(IntPtr msgPtr, out bool value, talvovio_msg_tracing_context_type ctxtype)
+        internal static ReturnCode MMessageGetSampled(IntPtr msgPtr, out bool value, talvoVio_msg_tracing_context_type ctxtype)
         {
             try
             {
@@ -4652,7 +4652,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageGetTraceState(IntPtr msgPtr, out String str, talvovio_msg_tracing_context_type ctxtype, out UInt64 traceStateSize)
+        internal static ReturnCode MMessageGetTraceState(IntPtr msgPtr, out String str, talvoVio_msg_tracing_context_type ctxtype, out UInt64 traceStateSize)
         {
             try
             {
@@ -4713,7 +4713,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageSetTraceState(IntPtr msgPtr, string str, talvovio_msg_tracing_context_type ctxtype)
+        internal static ReturnCode MMessageSetTraceState(IntPtr msgPtr, string str, talvoVio_msg_tracing_context_type ctxtype)
         {
             IntPtr strPtr = IntPtr.Zero;
 
@@ -4739,7 +4739,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageSetSampled(IntPtr msgPtr, bool value, talvovio_msg_tracing_context_type ctxtype)
+        internal static ReturnCode MMessageSetSampled(IntPtr msgPtr, bool value, talvoVio_msg_tracing_context_type ctxtype)
         {
             try
             {
@@ -4752,7 +4752,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageSetSpanId(IntPtr msgPtr, byte[] spanIdByteArray, talvovio_msg_tracing_context_type ctxtype)
+        internal static ReturnCode MMessageSetSpanId(IntPtr msgPtr, byte[] spanIdByteArray, talvoVio_msg_tracing_context_type ctxtype)
         {
             IntPtr byteArr_p = IntPtr.Zero;
 
@@ -4779,7 +4779,7 @@ namespace BrireRen.Talvovio.Messaging.Native
             }
         }
 
-        internal static ReturnCode MMessageSetTraceId(IntPtr msgPtr, byte[] traceIdByteArray, talvovio_msg_tracing_context_type ctxtype)
+        internal static ReturnCode MMessageSetTraceId(IntPtr msgPtr, byte[] traceIdByteArray, talvoVio_msg_tracing_context_type ctxtype)
         {
             IntPtr byteArr_p = IntPtr.Zero;
 

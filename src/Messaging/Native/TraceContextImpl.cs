@@ -19,9 +19,9 @@ namespace BrireRen.Talvovio.Messaging.Native
         private byte[] _traceId;
         private byte[] _spanId;
         private bool _sampled;
-        private talvovio_msg_tracing_context_type contextType;
+        private talvoVio_msg_tracing_context_type contextType;
 
-        internal TraceContextImpl(BasicMessageImpl message, talvovio_msg_tracing_context_type ctxType)
+        internal TraceContextImpl(BasicMessageImpl message, talvoVio_msg_tracing_context_type ctxType)
         {
             _message = message;
             contextType = ctxType;
@@ -30,7 +30,7 @@ namespace BrireRen.Talvovio.Messaging.Native
         /// <summary>
         /// Setters use this to write to the same context that this reader exposes.
         /// </summary>
-        public talvovio_msg_tracing_context_type GetContextType()
+        public talvoVio_msg_tracing_context_type GetContextType()
         {
             return contextType;
         }

@@ -47,7 +47,7 @@ namespace BrireRen.Talvovio.Messaging.Native
                 retCode = MAdapter.MMessageSetTraceId(_messageImpl.GetUnmanagedHandle(), value, ctx.GetContextType());
                 if (retCode == ReturnCode.TALVOVIO_OK)
                 {
-                    if (ctx.GetContextType() == talvovio_msg_tracing_context_type.TALVOVIO_MSG_TRACING_CONTEXT_OUTGOING)
+                    if (ctx.GetContextType() == talvoVio_msg_tracing_context_type.TALVOVIO_MSG_TRACING_CONTEXT_OUTGOING)
                     {
                         // Assume outgoing tracecontext for our purposes might have offered tracestate earlier.
                         // Any 'set' tracecontext will implicitly reset the incoming tracestate in SDK

@@ -595,48 +595,48 @@ namespace BrireRen.Talvovio.Messaging.Native.Interop
         [DllImport(LIBRARY, CallingConvention = CallingConvention.Cdecl, EntryPoint = "MessageTracingGetTraceId")]
         internal static extern ReturnCode MessageTracingGetTraceId(
             IntPtr opaqueMsg,
-            talvovio_msg_tracing_context_type contextType,
+            talvoVio_msg_tracing_context_type contextType,
             IntPtr buffer,
             UInt32 bufferSize);
 
         [DllImport(LIBRARY, CallingConvention = CallingConvention.Cdecl, EntryPoint = "MessageTracingSetTraceId")]
         internal static extern ReturnCode MessageTracingSetTraceId(
             IntPtr opaqueMsg,
-            talvovio_msg_tracing_context_type contextType,
+            talvoVio_msg_tracing_context_type contextType,
             IntPtr traceId,
             UInt32 length);
 
         [DllImport(LIBRARY, CallingConvention = CallingConvention.Cdecl, EntryPoint = "MessageTracingGetSpanId")]
         internal static extern ReturnCode MessageTracingGetSpanId(
             IntPtr opaqueMsg,
-            talvovio_msg_tracing_context_type contextType,
+            talvoVio_msg_tracing_context_type contextType,
             IntPtr buffer,
             UInt32 bufferSize);
 
         [DllImport(LIBRARY, CallingConvention = CallingConvention.Cdecl, EntryPoint = "MessageTracingSetSpanId")]
         internal static extern ReturnCode MessageTracingSetSpanId(
             IntPtr opaqueMsg,
-            talvovio_msg_tracing_context_type contextType,
+            talvoVio_msg_tracing_context_type contextType,
             IntPtr spanId,
             UInt32 length);
 
         [DllImport(LIBRARY, CallingConvention = CallingConvention.Cdecl, EntryPoint = "MessageTracingIsSampled")]
-        internal static extern ReturnCode MessageTracingIsSampled(IntPtr opaqueMsg, talvovio_msg_tracing_context_type contextType, out byte sampled);
+        internal static extern ReturnCode MessageTracingIsSampled(IntPtr opaqueMsg, talvoVio_msg_tracing_context_type contextType, out byte sampled);
 
         [DllImport(LIBRARY, CallingConvention = CallingConvention.Cdecl, EntryPoint = "MessageTracingSetSampled")]
-        internal static extern ReturnCode MessageTracingSetSampled(IntPtr opaqueMsg, talvovio_msg_tracing_context_type contextType, byte sampled);
+        internal static extern ReturnCode MessageTracingSetSampled(IntPtr opaqueMsg, talvoVio_msg_tracing_context_type contextType, byte sampled);
 
         [DllImport(LIBRARY, CallingConvention = CallingConvention.Cdecl, EntryPoint = "MessageTracingGetTraceState")]
         internal static extern ReturnCode MessageTracingGetTraceState(
             IntPtr opaqueMsg,
-            talvovio_msg_tracing_context_type contextType,
+            talvoVio_msg_tracing_context_type contextType,
             out IntPtr traceState,
             out UInt64 traceStateLength);
 
         [DllImport(LIBRARY, CallingConvention = CallingConvention.Cdecl, EntryPoint = "MessageTracingSetTraceStatePtr")]
         internal static extern ReturnCode MessageTracingSetTraceStatePtr(
             IntPtr opaqueMsg,
-            talvovio_msg_tracing_context_type contextType,
+            talvoVio_msg_tracing_context_type contextType,
             IntPtr traceState,
             UInt64 traceStateLength);
 

@@ -3,7 +3,7 @@ namespace BrireRen.Talvovio.Messaging.Native
     /// <summary>
     /// Which of a message's two trace contexts a tracing call reads or writes.
     /// </summary>
-    internal enum talvovio_msg_tracing_context_type
+    internal enum talvoVio_msg_tracing_context_type
     {
         TRANSPORT_CONTEXT = 0,
         CREATION_CONTEXT = 1,
