@@ -134,7 +134,7 @@ static void msg_init(tv_msg_t *m)
 #define MSG_STRINGS(m)                                                                                     \
     { &(m)->dest, &(m)->replyTo, &(m)->correlationId, &(m)->appMsgId, &(m)->appMsgType, &(m)->senderId,   \
       &(m)->httpContentType, &(m)->httpContentEncoding, &(m)->baggage,                                    \
-      &(m)->trace[TALVOVIO_TRACING_TRANSPORT_CONTEXT].traceState,                                                      \
+      &(m)->trace[TALVOVIO_TRACING_TRANSPORT_CONTEXT].traceState,                                         \
       &(m)->trace[TALVOVIO_TRACING_CREATION_CONTEXT].traceState }
 
 /* Frees everything the message holds and leaves it as msg_init did. */
